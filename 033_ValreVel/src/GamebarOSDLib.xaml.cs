@@ -1,0 +1,74 @@
+#pragma warning disable CA1416
+
+using System;
+using System.Linq;
+using System.Windows;
+using Windows.Management.Deployment;
+
+namespace ValreVel;
+
+public partial class GamebarOSDLib : Window
+{
+    public GamebarOSDLib()
+    {
+        InitializeComponent();
+    }
+
+    private static Windows.ApplicationModel.PackageVersion GetInstalledGameBarAppVersion()
+    {
+        // Only packages installed for the current user are searched, matched by exact package
+        // name.
+        var package =
+            new PackageManager().FindPackagesForUser("")
+                .FirstOrDefault(p => p.Id.Name == "Microsoft.XboxGamingOverlay");
+        if (package == null)
+        {
+            MainWindow.WriteLog("Game Bar App not found.");
+            return default;
+        }
+
+        var installedVersion = package.Id.Version;
+
+        return installedVersion;
+    }
+
+    private static Windows.ApplicationModel.PackageVersion GetInstalledGameBarWidgetVersion()
+    {
+        var package =
+            new PackageManager().FindPackagesForUser("")
+                .FirstOrDefault(p => p.Id.Name.Contains("PELRAVELQuickSettings"));
+        if (package == null)
+        {
+            MainWindow.WriteLog("Game Bar widget PELRAVELQuickSettings not found.");
+            return default;
+        }
+
+        var installedVersion = package.Id.Version;
+        var version =
+            $"{installedVersion.Major}.{installedVersion.Minor}.{installedVersion.Build}.{installedVersion.Revision}";
+        MainWindow.WriteLog("Game Bar widget PELRAVELQuickSettings version is " + version);
+        return installedVersion;
+    }
+
+    public static bool IsInstalledGameBarOSD()
+    {
+        try
+        {
+            var gameBarAppVer = GetInstalledGameBarAppVersion();
+            var gameBarWidgetVer = GetInstalledGameBarWidgetVersion();
+
+            // A package that was not found yields the default version with every part zero, so
+            // this check then returns false. Each part is compared on its own, not as an ordered
+            // version number.
+            if (gameBarAppVer.Major >= 7 && gameBarAppVer.Minor >= 224 && gameBarWidgetVer.Major >= 1 &&
+                gameBarWidgetVer.Minor >= 0 && gameBarWidgetVer.Build >= 1)
+                return true;
+
+            return false;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+}

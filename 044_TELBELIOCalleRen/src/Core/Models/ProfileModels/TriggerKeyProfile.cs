@@ -1,0 +1,39 @@
+using TELBELIO.CalleRen.Core.Architecture.Basic;
+using TELBELIO.CalleRen.Core.Profiles;
+using System.Collections.Generic;
+
+namespace TELBELIO.CalleRen.Core.Models.ProfileModels
+{
+    /// <summary>
+    /// 11 bytes: a 6-byte key block with the dead-zone module enabled, then a 5-byte linear block.
+    /// </summary>
+    public class TriggerKeyProfile : ReversibleBaseModel
+    {
+        public const int PACKET_LENGTH = 11;
+        public TriggerKeyProfile(string keyName, IEnumerable<byte> rawData) : base(rawData)
+        {
+            KeyName = keyName;
+        }
+
+        public string KeyName { get; set; }
+        public KeyProfile BasicKeyProfile { get; set; }
+        public LinearModule LinearModule { get; set; }
+
+        public override void Parse()
+        {
+            BasicKeyProfile = new KeyProfile(KeyName, TakeBytes(6), false) { EnableDeadModule = true };
+            // Parse is called again explicitly after construction, so the key block's fields are
+            // read once the initializer has set EnableDeadModule.
+            BasicKeyProfile.Parse();
+            LinearModule = new LinearModule(TakeBytes(5));
+        }
+
+        public override IEnumerable<byte> Serialize()
+        {
+            var bytes = new List<byte>();
+            bytes.AddRange(BasicKeyProfile.Serialize());
+            bytes.AddRange(LinearModule.Serialize());
+            return bytes;
+        }
+    }
+}
