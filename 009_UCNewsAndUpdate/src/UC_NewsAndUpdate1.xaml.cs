@@ -16,6 +16,7 @@ using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Win32;
 
 using SharedData;
+using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
 
 
 namespace UC_NewsAndUpdate

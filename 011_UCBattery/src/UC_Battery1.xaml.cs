@@ -1,4 +1,5 @@
 using SharedData;
+using Localization = SharedData.Localization;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

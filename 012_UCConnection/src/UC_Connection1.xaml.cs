@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using SharedData;
+using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
 
 namespace UC_Connection
 {

@@ -62,12 +62,12 @@ namespace API_Battery
                         {
                             if (NativeMethods.ShouldSystemUseDarkMode())
                             {
-                                CurrentTheme = API.CustomTheme.System_mode_DarkTheme.ToString();
+                                CurrentTheme = API.CustomTheme.Dark.ToString();
                                 logtofile.WriteLine("CurrentTheme from system: " + CurrentTheme);
                             }
                             else
                             {
-                                CurrentTheme = API.CustomTheme.System_mode_LightTheme.ToString(); ;
+                                CurrentTheme = API.CustomTheme.Light.ToString(); ;
                                 logtofile.WriteLine("CurrentTheme from system: " + CurrentTheme);
                             }
                         }
@@ -86,12 +86,12 @@ namespace API_Battery
                             {
                                 if (NativeMethods.ShouldSystemUseDarkMode())
                                 {
-                                    CurrentTheme = API.CustomTheme.System_mode_DarkTheme.ToString();
+                                    CurrentTheme = API.CustomTheme.Dark.ToString();
                                     logtofile.WriteLine("CurrentTheme from system: " + CurrentTheme);
                                 }
                                 else
                                 {
-                                    CurrentTheme = API.CustomTheme.System_mode_LightTheme.ToString(); ;
+                                    CurrentTheme = API.CustomTheme.Light.ToString(); ;
                                     logtofile.WriteLine("CurrentTheme from system: " + CurrentTheme);
                                 }
                             }
@@ -253,7 +253,7 @@ namespace API_Battery
 
                 }
                 else
-                    ECBatteryMemory = NativeNamedPipeClient.ReadMemory(0xFC0008EFul, ref result);
+                    ECBatteryMemory = NativeNamedPipeClient.ReadMemory(0xFC0008EFul, out result);
             }
             catch (Exception ex)
             {
@@ -441,7 +441,7 @@ namespace API_Battery
         private bool WriteECBatteryMode_WMIACPI_2(BatteryMode batteryMode)
         {
             bool bSuccess = false;
-            byte[] ReadData = NativeNamedPipeClient.WMI2.Get_Data(0xD7, ref bSuccess);
+            byte[] ReadData = NativeNamedPipeClient.WMI2.Get_Data(0xD7, out bSuccess);
             if (!bSuccess)
             {
                 logtofile.WriteLine("NativeNamedPipeClient.ReadMemory(0xFC0008EF) failed");
@@ -499,7 +499,7 @@ namespace API_Battery
         private bool WriteECBatteryMode_WMIACPI_1(BatteryMode batteryMode)
         {
             bool bSuccess = false;
-            uint EC_ReadData = NativeNamedPipeClient.ReadMemory(0xFC0008EFul, ref bSuccess);
+            uint EC_ReadData = NativeNamedPipeClient.ReadMemory(0xFC0008EFul, out bSuccess);
             // Masking with 0x7F keeps bit 7 and replaces only the limit; for example 0xD0 - 0x50 +
             // 0x3C gives 0xBC.
             UInt32 Bit7654_data = EC_ReadData & 0x7F;

@@ -238,7 +238,7 @@ namespace ExportSystemInfo
             }
             
             bool isSuccess = false;
-            byte[]  data = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_EC(ref isSuccess);
+            byte[]  data = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_EC(out isSuccess);
             if (isSuccess )
             {
 

@@ -7,7 +7,7 @@ namespace UC_AiEngine
     public static class DataCenter
     {
         public static ComponentLoader componentLoader;
-        public static UserControl1 myUc1;
+        public static AiUC myUc1;
         public static AiUC aiUC;
         public const string regeditPath = "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario";
         public const string regeditAiPath = "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center\\Component\\AI Engine";

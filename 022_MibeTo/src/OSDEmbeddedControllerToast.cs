@@ -55,7 +55,7 @@ namespace MibeTo
                 TextAntiAliasing = true
             };
 
-            _window = new GraphicsWindow(startX, startY, MibeTo.OSDEmbeddedControllerToast.width, MibeTo.OSDEmbeddedControllerToast.height, thishandle, gfx)
+            _window = new GraphicsWindow(startX, startY, OSDEmbeddedControllerToast.width, OSDEmbeddedControllerToast.height, thishandle, gfx)
             {
                 FPS = 24,
                 IsTopmost = true,

@@ -53,7 +53,7 @@ namespace MibeTo
 
                 if (CT == ControlType.AirPlaneMode)
                 {
-                    byte[] data = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_Data(217, ref ok);
+                    byte[] data = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_Data(217, out ok);
                     // If the read fails, nothing is written.
                     if (ok == true)
                     {

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using SharedData;
+using Localization = SharedData.Localization;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Diagnostics;
 using SharedData;
+using Localization = SharedData.Localization;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Interop;

@@ -101,7 +101,7 @@ namespace API_Service
                             {
                                 case SOLLANO.SollaNo.MakeUFDStatus.SUCCESS:
                                     return new byte[] { 1 };
-                                case SOLLANO.SollaNo.MakeUFDStatus.PROCESS:
+                                case SOLLANO.SollaNo.MakeUFDStatus.PROCESSING:
                                     return new byte[] { 2 };
                                 case SOLLANO.SollaNo.MakeUFDStatus.NONE:
                                     return new byte[] { 3 };

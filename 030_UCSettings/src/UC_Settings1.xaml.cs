@@ -9,6 +9,7 @@ using System.Windows.Threading;
 using System.Text;
 using SharedData;
 using System.Globalization;
+using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
 
 namespace UC_Settings
 {

@@ -90,13 +90,13 @@ namespace UC_GameLibrary
                 return (System.Text.Encoding.UTF8.GetBytes("1"));            }
             else if(strData.StartsWith("ChangeThemeTo", StringComparison.InvariantCultureIgnoreCase))
             {
-                // Theme2 maps to layout 0 and Theme1 to layout 1. Other themes change nothing.
+                // Dark maps to layout 0 and Light to layout 1. Other themes change nothing.
                 SharedData.API.CustomTheme currTheme = SharedData.API.GetTheme();
-                if (currTheme == SharedData.API.CustomTheme.Theme2)
+                if (currTheme == SharedData.API.CustomTheme.Dark)
                 {
                     DynamicChangeUIStyle(0);
                 }
-                else if (currTheme == SharedData.API.CustomTheme.Theme1)
+                else if (currTheme == SharedData.API.CustomTheme.Light)
                 {
                     DynamicChangeUIStyle(1);
                 }

@@ -16,7 +16,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using static SharedData.SharedData;
 
 namespace UC_GameLibrary
 {

@@ -317,7 +317,7 @@ namespace UC_GameLibrary
         /// true hides the navigation bar and false shows it again. It is hidden while a full-panel
         /// view such as add or delete is open.
         /// </summary>
-        private void HiddenIcBtn(bool v)
+        private void HiddenIcBtn(bool v = false)
         {
             if (v)
             {

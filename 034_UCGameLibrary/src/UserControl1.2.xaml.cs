@@ -25,21 +25,9 @@ namespace UC_GameLibrary
     /// </summary>
     public partial class UserControl1 : UserControl
     {
-        public ObservableCollection<Item> GL_Items;
-
-        private ObservableCollection<Item> glItems;
-
-        //1 : Game Library
+        //bFormPage 1 : Game Library
         //2 : Add Game
         //3 : Update Game
-        private int bFormPage;
-        // Open file dialog
-        public WndOpenDialog _wnd_openDialog;
-
-        //Manipulate a Game Library a item to a loop
-        private ObservableCollection<Item> Manipulate_GL_Items;
-
-        public Logger LoggerToFile;
 
         #region 自定義背景 自動播放
 
@@ -59,9 +47,6 @@ namespace UC_GameLibrary
         }
 
         #endregion 自定義背景 自動播放
-
-        private List<CustomBGItem> _customBgPaths;
-        private int _currentCustomBgIndex = 0;
 
         #region 呼叫 Listbox 匯入方法
 
@@ -125,9 +110,6 @@ namespace UC_GameLibrary
             // to that field store the same reference twice.
             return Manipulate_GL_Items;
         }
-
-        private List<Item> manipulateItem;
-        private int lv_gl_default_focus_index;
 
         #endregion 呼叫 Listbox 匯入方法
 

@@ -164,7 +164,7 @@ namespace UC_GameLibrary
                                 if (selectedItem.IdentificationCode == "game library")
                                 {
                                     this.gl_main.Visibility = Visibility.Hidden;
-                                    this.GL_main_Do_When_VisibleChanged(show: false);
+                                    this.GL_main_Do_When_VisibleChanged(isVisible: false);
                                     this.uc_gamelibrary.Visibility = Visibility.Visible;
                                     DataCenter.bUC_gamelibraryactive = true;
                                     break;
@@ -172,7 +172,7 @@ namespace UC_GameLibrary
                                 if (selectedItem.IdentificationCode == "add game")
                                 {
                                     this.gl_main.Visibility = Visibility.Hidden;
-                                    this.GL_main_Do_When_VisibleChanged(show: false);
+                                    this.GL_main_Do_When_VisibleChanged(isVisible: false);
                                     this.uc_gamelibrary.Visibility = Visibility.Visible;
                                     this.uc_gl_btn_addgame.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
                                     DataCenter.bUC_gamelibraryactive = true;
@@ -213,7 +213,7 @@ namespace UC_GameLibrary
                                         }
                                         else if (selectedItem.FileExePath.Contains("Steam") || selectedItem.FileExePath.Contains("steam"))
                                         {
-                                            process.StartInfo.FileName = UserControl1.Steam_Exe;
+                                            process.StartInfo.FileName = this.Steam_Exe;
                                             // For store clients the whole stored string, for
                                             // example a store URI or command, is handed to the
                                             // client as its arguments.
@@ -227,7 +227,7 @@ namespace UC_GameLibrary
                                         }
                                         else if (selectedItem.FileExePath.Contains("Ubisoft") || selectedItem.FileExePath.Contains("uplay"))
                                         {
-                                            process.StartInfo.FileName = UserControl1.UbSoft_Exe;
+                                            process.StartInfo.FileName = this.UbSoft_Exe;
                                             process.StartInfo.Arguments = (selectedItem.FileExePath ?? "");
                                             LoggerToFile.WriteAsync("Selected item exe path: " + process.StartInfo.WorkingDirectory);
                                             process.Start();
@@ -236,7 +236,7 @@ namespace UC_GameLibrary
                                         }
                                         else if (selectedItem.FileExePath.Contains("Epic") || selectedItem.FileExePath.Contains("Epic Games"))
                                         {
-                                            process.StartInfo.FileName = UserControl1.Epic_Exe;
+                                            process.StartInfo.FileName = this.Epic_Exe;
                                             process.StartInfo.Arguments = (selectedItem.FileExePath ?? "");
                                             LoggerToFile.WriteAsync("Selected item exe path: " + process.StartInfo.WorkingDirectory);
                                             process.Start();
@@ -540,7 +540,7 @@ namespace UC_GameLibrary
                         this.radiobtn_gameinfo.IsChecked = new bool?(true);
                         this.uc_gameprofile.Visibility = Visibility.Visible;
                         this.gl_main.Visibility = Visibility.Hidden;
-                        this.GL_main_Do_When_VisibleChanged(show: false);
+                        this.GL_main_Do_When_VisibleChanged(isVisible: false);
                         DataCenter.bUC_gameprofileactive = true;
                         int num2 = 0;
                         foreach (Item item in this.listView_GL.Items)
@@ -754,11 +754,11 @@ namespace UC_GameLibrary
             // game.
             if (identificationCode == "game library" || identificationCode == "add game")
             {
-                UserControl1.AddOpacityAnimation(this.sb_lv, this.grid_gl_listView_bigF2_second_part_for_manipulate, 0.0);
+                this.AddOpacityAnimation(this.sb_lv, this.grid_gl_listView_bigF2_second_part_for_manipulate, 0.0);
             }
             else
             {
-                UserControl1.AddOpacityAnimation(this.sb_lv, this.grid_gl_listView_bigF2_second_part_for_manipulate, 1.0);
+                this.AddOpacityAnimation(this.sb_lv, this.grid_gl_listView_bigF2_second_part_for_manipulate, 1.0);
             }
             int num2 = 0;
             using (IEnumerator<ListViewItem> enumerator = list.GetEnumerator())
@@ -842,7 +842,7 @@ namespace UC_GameLibrary
                     // works because the ListViewItems and the Manipulate_GL_Items are enumerated
                     // in the same order.
                     bool flag = num2 == num;
-                    UserControl1.AnimationZoomItem(this.sb_lv, lvit, list2[num2], flag);
+                    this.AnimationZoomItem(this.sb_lv, lvit, list2[num2], flag);
                     num2++;
                 }
             }

@@ -528,7 +528,7 @@ namespace UC_GameLibrary
         /// given. With a path, nothing happens unless the universal background option is checked;
         /// without one, nothing happens when it is checked or no game is given.
         /// </summary>
-        private void UpdateBackground(Item selectedGame, string imagePath)
+        private void UpdateBackground(Item selectedGame, string imagePath = null)
         {
             BitmapImage newBgImageSource = null;
             bool newIsIcon = false;

@@ -160,11 +160,11 @@ namespace UC_GameLibrary
             SharedData.API.CustomTheme m_lastTheme = SharedData.API.GetTheme();
             // Only the dark theme swaps the resource layout here. Any other theme keeps the layout
             // loaded by InitializeComponent.
-            if (m_lastTheme == SharedData.API.CustomTheme.light)
+            if (m_lastTheme == SharedData.API.CustomTheme.Light)
             {
                 Console.WriteLine($"Dark UI.");
             }
-            else if (m_lastTheme == SharedData.API.CustomTheme.dark)
+            else if (m_lastTheme == SharedData.API.CustomTheme.Dark)
             {
                 SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", $"Resx_Skin_{SharedData.API.GetTheme()}", this);
             }

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using RpcClient;
 using RpcServer;
 using SharedData;
-using SharedData.Data;
+using static SharedData.Data;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -35,17 +35,6 @@ namespace NormeLor
 {
     public partial class MainWindow : Window, INotifyPropertyChanged, IMMNotificationClient
     {
-        private Boolean mFlag_ProcessingHotkey_MainUI = false;
-        private const String DateTimeFormat = "yyyyMMddHHmmssfff";
-        private Boolean mFlag_DoNotChangeControlMode = false;
-        private Dictionary<String, SharedData.IComponentLoader> mCmptLoaderPair = null;
-        private Object mSelectedCmpt_FromMainMenu = null;
-        public UC_GameLibrary.UserControl1 uc_gameLib = null;
-        private const Int32 DEBOUNCE_TIME_WM_DEVICECHANGE = 1000;
-        private GamePadListenerV2 mGamePadListener = null;
-        private Boolean mFlag_minimizedByGameLibrary_blockStateChanged = false;
-        private Boolean mFlag_EnterFromHeader = false;
-
         /// <summary>
         /// Handles one text command from the background service or a plug-in module, in the form
         /// "caller;command[;arg...]". It returns a byte array: { 0x01 } for a command that was

@@ -214,23 +214,6 @@ namespace NormeLor
             }
         }
 
-        /// <summary>
-        /// Fire-and-forget: the Topmost change happens about timeout ms later on the UI thread.
-        /// Several calls close together land in the order their delays expire, not the order they
-        /// were made.
-        /// </summary>
-        private async void SetTopmostAsync(bool setToStatus, int timeout)
-        {
-            await Task.Run(async () =>
-            {
-                await Task.Delay(timeout);
-                this.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    Topmost = setToStatus;
-                }), DispatcherPriority.Input);
-            });
-        }
-
         private void SetWindowState(WindowState state, string caller = "")
         {
             if (this.Dispatcher.CheckAccess() == false)

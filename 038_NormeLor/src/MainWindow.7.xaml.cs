@@ -721,7 +721,6 @@ namespace NormeLor
 
         #region Local Time
 
-        public event PropertyChangedEventHandler PropertyChanged;
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
@@ -795,7 +794,6 @@ namespace NormeLor
 
 
         #region Battery Status
-        private string _currentTime;
         public string CurrentTime
         {
             get { return _currentTime; }
@@ -807,7 +805,6 @@ namespace NormeLor
         }
 
 
-        private BitmapImage _currentBatteryStatus;
         public BitmapImage CurrentBatteryStatus
         {
             get { return _currentBatteryStatus; }
@@ -818,14 +815,12 @@ namespace NormeLor
             }
         }
 
-        private Visibility _currentBatteryVisibility;
         public Visibility CurrentBatteryVisibility
         {
             get { return _currentBatteryVisibility; }
             set { _currentBatteryVisibility = value; OnPropertyChanged("CurrentBatteryVisibility"); }
         }
 
-        private string _currentBatteryPercentage;
         public string CurrentBatteryPercentage
         {
             get { return _currentBatteryPercentage; }
@@ -952,7 +947,6 @@ namespace NormeLor
 
 
         #region Airplane Mode
-        private Visibility _currentAirplaneVisibility;
         public Visibility CurrentAirplaneVisibility
         {
             get
@@ -1028,7 +1022,6 @@ namespace NormeLor
         #endregion
 
         #region Earphones
-        private Visibility _currentEarphonesVisibility;
         public Visibility CurrentEarphonesVisibility
         {
             get { return _currentEarphonesVisibility; }

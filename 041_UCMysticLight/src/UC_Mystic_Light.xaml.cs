@@ -14,6 +14,8 @@ using Microsoft.Win32;
 using System.Reflection;
 using SharedData;
 using Class_API;
+using API_MysticLight;
+using static API_MysticLight.Class_LightingBrightness;
 
 namespace UC_MysticLight
 {

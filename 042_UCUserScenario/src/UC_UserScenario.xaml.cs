@@ -12,6 +12,7 @@ using UC_Dynamic;
 using Microsoft.Win32;
 using NamedPipeClientLib;
 using System.Windows.Media.Animation;
+using SharedData.Model;
 
 namespace UC_UserScenario
 {

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using SharedData;
+using SharedData.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

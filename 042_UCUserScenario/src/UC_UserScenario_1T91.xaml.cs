@@ -3,6 +3,7 @@
 using Microsoft.Win32;
 using NamedPipeClientLib;
 using SharedData;
+using SharedData.Model;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

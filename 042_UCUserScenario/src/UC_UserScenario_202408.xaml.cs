@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using SharedData;
+using SharedData.Model;
 using Microsoft.Win32;
 using System.IO.Pipes;
 using NamedPipeClientLib;
@@ -65,7 +66,7 @@ namespace UC_UserScenario
             string newLayout = "Resx_Skin_" + API.GetTheme().ToString();
             if (newLayout != DataCenter.CurrentLayout)
             {
-                Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, newLayout, this);
+                SharedData.Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, newLayout, this);
                 DataCenter.CurrentLayout = newLayout;
             }
 
@@ -1403,34 +1404,5 @@ namespace UC_UserScenario
                 //log mark
             }
         }
-
-        #region Enum
-        /// <summary>
-        /// Numeric values match the strings stored in the "Mode" registry value, for example "4"
-        /// for Manual.
-        /// </summary>
-        public enum UserScenarioModeEnum
-        {
-            Non=0,
-            HightPerformance=1,
-            Balanced=2,
-            SuperBattery=3,
-            Manual=4,
-            AI_Engine=5
-        }
-        /// <summary>
-        /// Numeric values match the strings stored in the "Fan" registry value: "1" for Auto and
-        /// "3" for Advanced.
-        /// </summary>
-        public enum FanModeEnum
-        {
-            Non = 0,
-            Auto=1,
-            CoolerBoost = 2,
-            Advanced =3
-        }
-
-        #endregion
-
     }
 }

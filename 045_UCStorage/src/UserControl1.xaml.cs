@@ -80,7 +80,7 @@ namespace UC_Storage
             {
                 // Storage location
                 bool bRegValueNameExist = false;
-                storeTo = NamedPipeClientLib.NativeNamedPipeClient.ReadRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.LocalMachine, registryKey, registryValueName, ref bRegValueNameExist);
+                storeTo = NamedPipeClientLib.NativeNamedPipeClient.ReadRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.LocalMachine, registryKey, registryValueName, out bRegValueNameExist);
                 // If the Location value does not exist, "Local" is written as the default and used
                 // from then on.
                 if (bRegValueNameExist == false)

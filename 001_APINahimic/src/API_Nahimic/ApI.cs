@@ -64,6 +64,7 @@ namespace API_Nahimic
         /// </summary>
         public int MainEntry()
         {
+            DataCenter.Processor = new CommandProcessor();
             NamedPipeClientLib.NativeNamedPipeClient.ConnectNamedPipeServer(IntPtr.Zero);
             // Creation happens once. A later call skips initialisation but still starts another
             // pair of watchers.

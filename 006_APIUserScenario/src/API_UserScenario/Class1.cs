@@ -93,6 +93,7 @@ namespace API_UserScenario
 
         public int MainEntry()
         {
+            DataCenter.Processor = new ScenarioProcessor();
             try
             {
                 Init();

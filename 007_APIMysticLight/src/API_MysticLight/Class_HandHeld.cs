@@ -137,10 +137,10 @@ namespace API_MysticLight
                                     List_ColorSetting2.Add(Color);
                                 }
                                 StyleSetting.List_ColorSetting = List_ColorSetting2;
-                                // The default speed is Middle, stored as its numeric value.
+                                // The default speed is Medium, stored as its numeric value.
                                 StyleSetting.LightSpeed = (API_MysticLight.Enum_LightSpeed)Enum.Parse(typeof(API_MysticLight.Enum_LightSpeed),
                                                                                                         Profile_FileInfo.IniReadValue(DataCenter.MainDeviceName, "Button_Style_" + StyleSetting.Style.ToString() + "_LightSpeed",
-                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Middle).ToString()));
+                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Medium).ToString()));
                                 break;
                             case API_MysticLight.EnumStyle.ColorCycle:
                                 StyleSetting.RGBModeType = (API_MysticLight.Enum_RGBModeType)Enum.Parse(typeof(API_MysticLight.Enum_RGBModeType),
@@ -170,13 +170,13 @@ namespace API_MysticLight
                                 StyleSetting.List_ColorSetting = List_ColorSetting3;
                                 StyleSetting.LightSpeed = (API_MysticLight.Enum_LightSpeed)Enum.Parse(typeof(API_MysticLight.Enum_LightSpeed),
                                                                                                         Profile_FileInfo.IniReadValue(DataCenter.MainDeviceName, "Button_Style_" + StyleSetting.Style.ToString() + "_LightSpeed",
-                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Middle).ToString()));
+                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Medium).ToString()));
                                 break;
                             case API_MysticLight.EnumStyle.Wave:
                                 StyleSetting.RGBModeType = (API_MysticLight.Enum_RGBModeType)Enum.Parse(typeof(API_MysticLight.Enum_RGBModeType),
                                                                                                         Profile_FileInfo.IniReadValue(DataCenter.MainDeviceName, "Button_Style_" + StyleSetting.Style.ToString() + "_RGBModeType", ((int)API_MysticLight.Enum_RGBModeType.Type1).ToString()));
                                 // Wave reads four colour keys. It is the only style that also
-                                // loads a Direction, defaulting to Left.
+                                // loads a Direction, defaulting to Clockwise.
                                 List<API_MysticLight.ColorSetting> Default_List_ColorSetting4 = new List<API_MysticLight.ColorSetting>() { new API_MysticLight.ColorSetting() { R = 255, G = 000, B = 00, IsEnable = true }, new API_MysticLight.ColorSetting() { R = 255, G = 060, B = 60, IsEnable = true }, new API_MysticLight.ColorSetting() { R = 255, G = 150, B = 150, IsEnable = true }, new API_MysticLight.ColorSetting() { R = 255, G = 255, B = 255, IsEnable = true } };//Red, Rosy, Pink, White
                                 List<API_MysticLight.ColorSetting> List_ColorSetting4 = new List<API_MysticLight.ColorSetting>();
 
@@ -201,10 +201,10 @@ namespace API_MysticLight
                                 StyleSetting.List_ColorSetting = List_ColorSetting4;
                                 StyleSetting.LightSpeed = (API_MysticLight.Enum_LightSpeed)Enum.Parse(typeof(API_MysticLight.Enum_LightSpeed),
                                                                                                         Profile_FileInfo.IniReadValue(DataCenter.MainDeviceName, "Button_Style_" + StyleSetting.Style.ToString() + "_LightSpeed",
-                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Middle).ToString()));
+                                                                                                        ((int)API_MysticLight.Enum_LightSpeed.Medium).ToString()));
                                 StyleSetting.Direction = (API_MysticLight.Enum_Direction)Enum.Parse(typeof(API_MysticLight.Enum_Direction),
                                                                                                         Profile_FileInfo.IniReadValue(DataCenter.MainDeviceName, "Button_Style_" + StyleSetting.Style.ToString() + "_Direction",
-                                                                                                        ((int)API_MysticLight.Enum_Direction.Left).ToString()));
+                                                                                                        ((int)API_MysticLight.Enum_Direction.Clockwise).ToString()));
                                 break;
                             // These styles keep only Style and LEDEffect. Their colour list stays
                             // null, and so does InfoMode's, which has no case here.

@@ -153,7 +153,9 @@ namespace API_MysticLight
         public static readonly string AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
         public static readonly string CurrentWorkPath = System.AppDomain.CurrentDomain.BaseDirectory;
         // OS path C
-        public static readonly string Path_C_Drive = Path.GetPathRoot(Environment.SystemDirectory);
+        // Mono on Linux has no system directory (""), where GetPathRoot would throw: the file
+        // system's root stands for the system drive there.
+        public static readonly string Path_C_Drive = Path.GetPathRoot(String.IsNullOrEmpty(Environment.SystemDirectory) ? "/" : Environment.SystemDirectory);
         public static readonly string Path_PromgramData = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         /// <summary>
         /// Profiles live under the system drive root. Logs live under CommonApplicationData.

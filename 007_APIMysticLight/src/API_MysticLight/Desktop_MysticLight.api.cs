@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using Microsoft.Win32;
-using static API_MysticLight.Class_API;
+using Class_API;
 
 namespace API_MysticLight
 {

@@ -1,7 +1,7 @@
 using SharedData;
 using System;
 using System.Collections.Generic;
-using static API_MysticLight.Class_API;
+using Class_API;
 using System.Text;
 using Microsoft.Win32;
 using System.Linq;

@@ -9,7 +9,7 @@ namespace UC_Dynamic
     /// Swaps the merged language dictionary of a WPF element according to a Windows LCID; any LCID
     /// not listed falls back to English.
     /// </summary>
-    static class Localization
+    public static class Localization
     {
         const string ResxFileBaseName = "Resource_";
         const string DefaultLanguageResource = "Resource_en-US";
@@ -18,7 +18,7 @@ namespace UC_Dynamic
         /// Changes the form's language to the selected language.
         /// </summary>
         /// <param name="LCID">The selected language code.</param>
-        internal static void ChangeToSelectedLanguage(System.Windows.FrameworkElement frameworkElement ,uint LCID)
+        public static void ChangeToSelectedLanguage(System.Windows.FrameworkElement frameworkElement ,uint LCID)
         {
             string selectedResourceFileName = ""; //To be used in ReplaceResourcesFile()
 
@@ -74,7 +74,7 @@ namespace UC_Dynamic
         /// <param name="originalResxFileName">The resources file to be replaced.</param>
         /// <param name="newResxFileName">The new resources file.</param>
         /// <param name="ResxFileNameKeyword">Use for in case the original resource file has been removed, to resolve the base URI.</param>
-        internal static void ReplaceResourcesFile(string originalResxFileName, string newResxFileName, string ResxFileNameKeyword, System.Windows.FrameworkElement frameworkElement)
+        public static void ReplaceResourcesFile(string originalResxFileName, string newResxFileName, string ResxFileNameKeyword, System.Windows.FrameworkElement frameworkElement)
         {
             // Works only when the element still holds the English dictionary; after a switch to
             // another language, the name searched for no longer matches and this branch is

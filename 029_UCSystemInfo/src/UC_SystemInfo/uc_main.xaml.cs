@@ -217,7 +217,7 @@ namespace UC_SystemInfo
                 Registry_Path = Registry_Path.Replace("HKEY_LOCAL_MACHINE\\", "");
                 NamedPipeClientLib.NativeNamedPipeClient.ConnectNamedPipeServer(IntPtr.Zero);
                 str = NamedPipeClientLib.NativeNamedPipeClient.ReadRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE,
-                    Registry_Path, Registry_Name, ref bOK);
+                    Registry_Path, Registry_Name, out bOK);
             }
             catch { }
             return str;

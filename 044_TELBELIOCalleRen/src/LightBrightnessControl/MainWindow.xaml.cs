@@ -3,13 +3,11 @@ using System;
 using System.Management;
 using System.Threading;
 using System.Windows;
-using TELBELIO.CalleRen.Core.Interfaces.Command;
 using Microsoft.Win32;
 using TELBELIO.CalleRen.Core.Models.CommandModels;
 using TELBELIO.CalleRen.Core;
 using System.IO;
 using TELBELIO.CalleRen.Core.Architecture.Basic;
-using TELBELIO.CalleRen.Core.Command.Commands;
 using TELBELIO.CalleRen.Core.Services;
 using TELBELIO.CalleRen.Demo.ViewModels;
 

@@ -15,7 +15,7 @@ namespace TELBELIO.CalleRen.Core.Services
     /// Speaks the vendor report protocol for the bound pad. Every packet is 64 bytes: a 9-byte
     /// header plus up to 55 profile bytes, which is why SINGLE_HID_PACKET_LENGTH is 55.
     /// </summary>
-    public class DeviceProxyService
+    public partial class DeviceProxyService
     {
         public const int SINGLE_HID_PACKET_LENGTH = 55;
         public event Action<KeyframeProfile> OnRgbUpdated;
@@ -41,6 +41,8 @@ namespace TELBELIO.CalleRen.Core.Services
 
         public void LoadProfile()
         {
+            CommandQueue.Instance.OnMessageFailed -= CommandQueue_OnMessageFailed;
+            CommandQueue.Instance.OnMessageFailed += CommandQueue_OnMessageFailed;
             CommandQueue.Instance.Push(DeviceInfo, GetReadProfileCommand());
         }
 
@@ -50,9 +52,9 @@ namespace TELBELIO.CalleRen.Core.Services
         /// </summary>
         public void SaveProfile()
         {
-            LightBrightnessControl.MainWindow.WriteLog("SaveProfile next to execute PreviewProfile");
+            Logger.Debug("SaveProfile next to execute PreviewProfile");
             PreviewProfile();
-            LightBrightnessControl.MainWindow.WriteLog("SaveProfile next to execute SyncToROM");
+            Logger.Debug("SaveProfile next to execute SyncToROM");
             SyncToROM();
         }
 
@@ -62,7 +64,7 @@ namespace TELBELIO.CalleRen.Core.Services
         /// </summary>
         public void PreviewProfile()
         {
-            LightBrightnessControl.MainWindow.WriteLog("PreviewProfile next to execute WriteProfileToRAM");
+            Logger.Debug("PreviewProfile next to execute WriteProfileToRAM");
             WriteProfileToRAM(DeviceInfo.Profile.Serialize(), @override: false);
         }
 
@@ -86,7 +88,7 @@ namespace TELBELIO.CalleRen.Core.Services
 
         public void SyncRGB()
         {
-            CommandQueue.Instance.Push(DeviceInfo, DeviceMessage.Immediate(CommandType.ReadFirmwareVersion));
+            CommandQueue.Instance.Push(DeviceInfo, DeviceMessage.Immediate(CommandType.SyncRGB));
         }
 
         //Start or Pause to Play the key light

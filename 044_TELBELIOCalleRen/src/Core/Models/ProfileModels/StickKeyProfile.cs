@@ -25,10 +25,9 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
         public bool FlipX { get; set; }
         public bool FlipY { get; set; }
         /// <summary>
-        /// Set only through MapKeyName or Parse, so it always holds an index from KeyMapDefine or a
-        /// raw byte.
+        /// The KeyMapDefine index the stick is mapped to (SticksModel sets 1 or 2 for a swap).
         /// </summary>
-        public int MapValue { get; private set; }
+        public int MapValue { get; set; }
         public string MapKeyName
         {
             get

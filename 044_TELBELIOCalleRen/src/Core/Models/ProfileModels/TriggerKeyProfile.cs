@@ -5,11 +5,11 @@ using System.Collections.Generic;
 namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 {
     /// <summary>
-    /// 11 bytes: a 6-byte key block with the dead-zone module enabled, then a 5-byte linear block.
+    /// 15 bytes: a 10-byte key block with the dead-zone module enabled, then a 5-byte linear block.
     /// </summary>
     public class TriggerKeyProfile : ReversibleBaseModel
     {
-        public const int PACKET_LENGTH = 11;
+        public const int PACKET_LENGTH = 15;
         public TriggerKeyProfile(string keyName, IEnumerable<byte> rawData) : base(rawData)
         {
             KeyName = keyName;
@@ -21,7 +21,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
         public override void Parse()
         {
-            BasicKeyProfile = new KeyProfile(KeyName, TakeBytes(6), false) { EnableDeadModule = true };
+            BasicKeyProfile = new KeyProfile(KeyName, TakeBytes(KeyProfile.PACKET_LENGTH_WITH_DEAD_MODULE), false) { EnableDeadModule = true };
             // Parse is called again explicitly after construction, so the key block's fields are
             // read once the initializer has set EnableDeadModule.
             BasicKeyProfile.Parse();

@@ -110,7 +110,7 @@ namespace TELBELIO.CalleRen.Core.Architecture
             if (!queueData.DeviceMessageQueue.TryPeek(out var deviceMessage) || deviceMessage == null)
                 return;
 
-            if (deviceMessage.MessageStatus == MessageStatus.Pending)
+            if (deviceMessage.MessageStatus == MessageStatus.Waiting)
             {
                 try
                 {
@@ -303,7 +303,7 @@ namespace TELBELIO.CalleRen.Core.Architecture
 
         private bool HasSameMessage(ConcurrentQueue<DeviceMessage> queue, byte[] aMsgToSend)
         {
-            if (queue.Any(x => x.MessageStatus == MessageStatus.Pending && x.Data.SequenceEqual(aMsgToSend)))
+            if (queue.Any(x => x.MessageStatus == MessageStatus.Waiting && x.Data.SequenceEqual(aMsgToSend)))
             {
                 return true;
             }

@@ -10,7 +10,7 @@ namespace TELBELIO.CalleRen.Core.Models
     /// Snapshot of one HID interface. String properties stay null when the device refuses to report
     /// them.
     /// </summary>
-    public class DeviceInfo
+    public partial class DeviceInfo
     {
         public bool IsLoadingProfile { get; set; } = true;
         public delegate void KeyChangedEventHandler(DeviceInfo deviceInfo, string keyName, double oldValue, double newValue);

@@ -46,9 +46,8 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public override IEnumerable<byte> Serialize()
 		{
-			// Arguments run from bit 7 down to bit 0, and bit 0 is always written as false, so
-			// KeyTurboEn does not survive a round trip.
-			return new byte[1] { BitCalc.BoolsToByte(Reserve3, Reserve2, Reserve1, Reserve0, KeyLinearEn, MapOrMacroEn, KeyDeadEn, false) };
+			// Arguments run from bit 7 down to bit 0, the reverse of the indices read in Parse.
+			return new byte[1] { BitCalc.BoolsToByte(Reserve3, Reserve2, Reserve1, Reserve0, KeyLinearEn, MapOrMacroEn, KeyDeadEn, KeyTurboEn) };
 		}
 	}
 }

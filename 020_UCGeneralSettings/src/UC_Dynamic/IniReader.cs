@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.IO;
+
+namespace UC_Dynamic
+{
+    /// <summary>
+    /// Reads a model's limits from an INI file, as API_UserScenario's own reader does: "key=value"
+    /// lines under "[section]"; ';' lines and blank lines are skipped; the last repeated key wins.
+    /// </summary>
+    public partial class IniReader
+    {
+        private Dictionary<string, Dictionary<string, string>> data = new Dictionary<string, Dictionary<string, string>>();
+
+        public IniReader(string path)
+        {
+            string currentSection = "";
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string trimmedLine = line.Trim();
+                if (string.IsNullOrEmpty(trimmedLine) || trimmedLine.StartsWith(";"))
+                    continue;
+
+                if (trimmedLine.StartsWith("[") && trimmedLine.EndsWith("]"))
+                {
+                    currentSection = trimmedLine.Substring(1, trimmedLine.Length - 2);
+                    if (!data.ContainsKey(currentSection))
+                        data[currentSection] = new Dictionary<string, string>();
+                }
+                else
+                {
+                    string[] keyValue = trimmedLine.Split('=');
+                    if (keyValue.Length == 2 && data.ContainsKey(currentSection))
+                        data[currentSection][keyValue[0].Trim()] = keyValue[1].Trim();
+                }
+            }
+        }
+
+        public string GetValue(string section, string key, string defaultValue = "")
+        {
+            if (data.ContainsKey(section) && data[section].ContainsKey(key))
+                return data[section][key];
+            return defaultValue;
+        }
+    }
+}

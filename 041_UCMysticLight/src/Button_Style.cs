@@ -1,0 +1,46 @@
+using System.Windows.Controls;
+using API_MysticLight;
+
+namespace UC_MysticLight
+{
+    /// <summary>
+    /// One style button of WrapPanel_Style; its caption is the language string ML_String_Style_(style).
+    /// </summary>
+    public class Button_Style : Button
+    {
+        public EnumStyle EnumStyle_Button { get; private set; }
+
+        public Button_Style(EnumStyle enumStyle)
+        {
+            EnumStyle_Button = enumStyle;
+            Uid = ((int)enumStyle).ToString();
+            Tag = "UnChecked";
+            Width = 160;
+            Height = 56;
+            Margin = new System.Windows.Thickness(0, 0, 16, 0);
+            SetResourceReference(ContentProperty, "ML_String_Style_" + enumStyle.ToString());
+        }
+    }
+
+    /// <summary>
+    /// The styles offered as buttons; each name is also an EnumStyle name.
+    /// </summary>
+    public enum Enum_StyleButton
+    {
+        Off,
+        Steady,
+        Breath,
+        ColorCycle,
+        Wave,
+        Customize,
+        InfoMode
+    }
+
+    /// <summary>
+    /// Values of the user scenario "Mode" registry value that the lighting screen checks.
+    /// </summary>
+    public enum Enum_AIEngineStatus
+    {
+        AIGAME_Gametime = 5
+    }
+}

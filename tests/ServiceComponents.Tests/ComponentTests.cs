@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Text;
+using API_MysticLight;
+using Class_API;
+using Xunit;
+
+namespace ServiceComponents.Tests
+{
+    // Each service component as the service runs it: MainEntry, then a command through DataReceived.
+    public class ComponentTests
+    {
+        private static string Send(SharedData.IComponentLoader loader, string command)
+        {
+            return Encoding.UTF8.GetString(loader.DataReceived(Encoding.UTF8.GetBytes(command)));
+        }
+
+        [Fact]
+        public void GameLibrary_EchoesCommandsAfterMainEntry()
+        {
+            var loader = new API_GameLibrary.ComponentLoader();
+            Assert.Equal("GameLibrary", loader.ComponentName());
+            Assert.Equal(1, loader.MainEntry());
+            Assert.Equal("After Process in API_GameLibrary:Refresh", Send(loader, "Refresh"));
+            Assert.StartsWith("Return Current DateTime from GameLibrary", Send(loader, "gettime"));
+        }
+
+        [Fact]
+        public void UserScenario_AnswersAfterMainEntry()
+        {
+            var loader = new API_UserScenario.ComponentLoader();
+            try
+            {
+                loader.MainEntry();
+            }
+            catch (System.NotImplementedException)
+            {
+                // Mono has no WMI (System.Management): the machine part of MainEntry ends there.
+            }
+            Assert.Equal("After Process in API_UserScenario:UI;Unknown", Send(loader, "UI;Unknown"));
+        }
+
+        [Fact]
+        public void MysticLight_SetsAndReportsTheLightProfile()
+        {
+            var loader = new API_MysticLight.ComponentLoader();
+            loader.MainEntry();
+            var steady = new StyleSetting { Style = EnumStyle.Steady, RGBModeType = Enum_RGBModeType.Type2,
+                List_ColorSetting = new List<ColorSetting> { new ColorSetting { R = 12, G = 34, B = 56, IsEnable = true } } };
+            var device = new Device_Item { DeviceName = API_MysticLight.DataCenter.MainDeviceName, StyleSelectedIndex = 0,
+                List_StyleSetting = new List<StyleSetting> { steady } };
+            var profiles = new List<Profile_Item> { new Profile_Item { List_Device_Item = new List<Device_Item> { device } } };
+
+            Send(loader, "SetDeviceLight|0|" + Class_JSON<List<Profile_Item>>.Serialize(profiles));
+            // A profile list that is not JSON is refused and the one set before stays.
+            Send(loader, "SetDeviceLight|0|{not json");
+
+            string reply = Send(loader, "GetLightProfile");
+            Assert.StartsWith("GetLightProfile|", reply);
+            var synced = Class_JSON<Class_SyncToLight>.Deserialize(reply.Substring("GetLightProfile|".Length));
+            Assert.Equal("Steady", synced.CurrentStyle);
+            Assert.Equal(Enum_RGBModeType.Type2, synced.CurrentRGBModeType);
+            Assert.Equal(new byte[] { 12, 34, 56 }, new[] { synced.CurrentList_ColorSetting[0].R, synced.CurrentList_ColorSetting[0].G, synced.CurrentList_ColorSetting[0].B });
+        }
+    }
+}
