@@ -1,4 +1,3 @@
-using Intel.Ipf.ExtensibleFramework;
 using DalveZo.Properties;
 using Newtonsoft.Json.Linq;
 using NamedPipeClientLib;
@@ -507,13 +506,13 @@ namespace DalveZo
                     // opened.
                     processStartInfo.Arguments = "-stop_existing_session";
                     processStartInfo.FileName = fileName;
-                    int ProcessId;
+                    int ProcessId = 0;
                     bool success = false;
                     if (File.Exists(fileName))
                     {
                         if (!IsGetFPSPorcessRunning())
                         {
-                            NativeNamedPipeClient.RunExecutableByService(processStartInfo, out ProcessId, out success);
+                            NativeNamedPipeClient.RunExecutableByService(processStartInfo, ref ProcessId, ref success);
                         }
                     }
                 }

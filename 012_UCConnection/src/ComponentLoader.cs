@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using SharedData;
+using Localization = SharedData.Localization;
 
 namespace UC_Connection
 {

@@ -12,6 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Markup;
 using SharedData;
 using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
+using Localization = SharedData.Localization;
 
 namespace UC_Connection
 {

@@ -73,9 +73,24 @@ namespace MibeTo
             OSDMain.thishandle = this.Handle;
             WriteLog(string.Format("Screen {0}x{1}, OSD {2}x{3}, UI LCID {4}", screenWidth, screenHeight, osdWidth, osdHeight, iUILCID));
 
-            OSD_toast = new OSDToastMessage(this.Handle);
-            OSD_toast._window.IsVisible = false;
-            new Thread(OSD_toast.Run) { IsBackground = true }.Start();
+            // The low-battery toast reads the battery charge; a platform that cannot tell it
+            // (Mono's X11 driver) gets no low-battery watch.
+            bool bPowerStatus = true;
+            try
+            {
+                float f = SystemInformation.PowerStatus.BatteryLifePercent;
+            }
+            catch (NotImplementedException)
+            {
+                bPowerStatus = false;
+                WriteLog("Battery charge cannot be read on this platform, low battery toast is off.");
+            }
+            if (bPowerStatus)
+            {
+                OSD_toast = new OSDToastMessage(this.Handle);
+                OSD_toast._window.IsVisible = false;
+                new Thread(OSD_toast.Run) { IsBackground = true }.Start();
+            }
 
             OSD_screenshot = new OSDScreenShotToast(this.Handle);
             OSD_screenshot._window.IsVisible = false;

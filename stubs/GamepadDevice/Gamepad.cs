@@ -35,9 +35,6 @@ namespace GamepadDevice
         public override int ReleaseNumberBcd => ReleaseNumber;
 
         public override string GetFileSystemName() => DevicePath;
-        public override string GetManufacturer() => "PELRAVEL";
-        public override string GetProductName() => "Gamepad";
-        public override string GetSerialNumber() => "0";
         public override int GetMaxInputReportLength() => 64;
         public override int GetMaxOutputReportLength() => 64;
         public override int GetMaxFeatureReportLength() => 0;

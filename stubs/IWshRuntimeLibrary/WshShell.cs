@@ -1,9 +1,9 @@
-// Stand-in for IWshRuntimeLibrary.WshShell (Windows Script Host COM object): opens .lnk shortcuts.
+// Stand-in for IWshRuntimeLibrary.WshShell (COM): CreateShortcut opens a .lnk file as an IWshShortcut.
 namespace IWshRuntimeLibrary
 {
     public partial class WshShell
     {
-        /// <summary>The shortcut at that path, its target read from the file when it exists.</summary>
+        // As in COM, the file is read when the shortcut is created; a missing file gives an empty shortcut.
         public object CreateShortcut(string PathLink)
         {
             return new WshShortcut(PathLink);

@@ -1,41 +1,21 @@
 using System;
-using System.Globalization;
 using System.Windows;
 
 namespace UC_Dynamic
 {
     /// <summary>
-    /// Language and colour switching of the screens that merge a "Lang_&lt;name&gt;.xaml" string
-    /// dictionary and a "Resx_Skin_&lt;theme&gt;.xaml" colour dictionary.
+    /// Language and colour switching of the screens that merge a "Resx_Lang_&lt;culture&gt;.xaml"
+    /// string dictionary and a "Resx_Skin_&lt;theme&gt;.xaml" colour dictionary (SharedData.Localization's names).
     /// </summary>
     public static partial class C_Localization
     {
-        const string LanguageKeyword = "Lang_";
+        const string LanguageKeyword = "Resx_Lang_";
         const string SkinKeyword = "Resx_Skin_";
 
-        /// <summary>
-        /// The name of the string dictionary for the current UI culture (Localization's LCID list;
-        /// any other culture is English).
-        /// </summary>
+        /// <summary>The language dictionary of the current UI culture, as SharedData names it ("Resx_Lang_en-US").</summary>
         public static string GetCurrentUILanguageResourceName()
         {
-            switch (CultureInfo.CurrentUICulture.LCID)
-            {
-                case 1028: return "TW";
-                case 1031: return "DE";
-                case 1036: return "FR";
-                case 1040: return "IT";
-                case 1041: return "JA";
-                case 1042: return "KO";
-                case 1043: return "NL";
-                case 1045: return "PL";
-                case 1049: return "RU";
-                case 1055: return "TR";
-                case 2052: return "CN";
-                case 2070: return "PT";
-                case 3082: return "ES";
-                default: return "EN";
-            }
+            return SharedData.Localization.GetCurrentUILanguageResourceName();
         }
 
         /// <summary>The same name, for the AI Engine Lite window that runs outside the main program.</summary>
@@ -46,7 +26,7 @@ namespace UC_Dynamic
 
         public static void ChangeToSelectedLanguage(string languageName, FrameworkElement frameworkElement)
         {
-            ReplaceDictionary(LanguageKeyword, LanguageKeyword + languageName, frameworkElement);
+            ReplaceDictionary(LanguageKeyword, languageName, frameworkElement);
         }
 
         /// <summary>LayoutIndex is a SharedData.API.CustomTheme value.</summary>

@@ -104,7 +104,7 @@ namespace UC_SystemInfo
 
             //EC Version
             bool bOK = false;
-            byte[] pData = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_EC(ref bOK);
+            byte[] pData = NamedPipeClientLib.NativeNamedPipeClient.WMI2.Get_EC(out bOK);
             if (bOK && pData != null)
             {
                 ECVersion = System.Text.Encoding.UTF8.GetString(pData);

@@ -24,14 +24,15 @@ namespace TELBELIO.CalleRen.Core.Services
     /// </summary>
     public class ComputerStatusService : IDisposable
     {
-        public static readonly ComputerStatusService Instance = new ComputerStatusService();
-
         private static readonly TimeSpan TimerInterval = TimeSpan.FromSeconds(1);
         /// <summary>
         /// A heartbeat gap over 10 seconds counts as a wake; with a 1 s timer, a tick 12 s after
         /// the previous one reports ResumedByTimer with Elapsed 12 s.
         /// </summary>
         private static readonly TimeSpan WakeUpThreshold = TimeSpan.FromSeconds(10);
+        // Declared after the intervals: static fields are set in text order, and the constructor
+        // reads TimerInterval.
+        public static readonly ComputerStatusService Instance = new ComputerStatusService();
 
         private readonly System.Timers.Timer timer;
         private readonly object syncRoot = new object();

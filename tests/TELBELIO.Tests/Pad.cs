@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using GamepadDevice;
+using TELBELIO.CalleRen.Core.Models;
+using TELBELIO.CalleRen.Core.Services;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TELBELIO.Tests
+{
+    /// <summary>
+    /// Plugs the gamepad stand-in in and out of the core the way DeviceListener reports a HID
+    /// device: through its Added and Removed events.
+    /// </summary>
+    internal static class Pad
+    {
+        public static readonly Gamepad Device = new Gamepad { ReleaseNumber = 0x0205 };
+        private static DeviceInfo info;
+
+        static Pad()
+        {
+            AppServices.Instance.Initialize();
+        }
+
+        public static void Connect()
+        {
+            if (AppServices.Instance.IsConnected)
+                return;
+            info = new DeviceInfo(Device, Device.GetReportDescriptor());
+            Raise("Added", info);
+            Assert.True(WaitUntil(() => !AppServices.Instance.IsProfileLoading && AppServices.Instance.CurrentProfile != null, 10000));
+        }
+
+        public static void Disconnect()
+        {
+            if (AppServices.Instance.IsConnected)
+                Raise("Removed", AppServices.Instance.CurrentDevice);
+        }
+
+        private static void Raise(string eventName, DeviceInfo device)
+        {
+            var handler = (Delegate)typeof(DeviceListener).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DeviceListener.Instance);
+            handler?.DynamicInvoke(device);
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs)
+        {
+            return SpinWait.SpinUntil(condition, timeoutMs);
+        }
+
+        public static byte[][] Written(byte command)
+        {
+            lock (Device.Stream.Written)
+                return Device.Stream.Written.Where(x => x.Length > 4 && x[4] == command).ToArray();
+        }
+    }
+}
