@@ -25,6 +25,10 @@ namespace NormeLor_Server
             () => new API_Service.ComponentLoader(),
             () => new API_NoiseCancellation.ComponentLoader(),
             () => new API_Nahimic.ComponentLoader(),
+            () => new API_UserScenario.ComponentLoader(),
+            () => new API_MysticLight.ComponentLoader(),
+            () => new API_LiveUpdate.ComponentLoader(),
+            () => new API_GameLibrary.ComponentLoader(),
         };
 
         private static readonly LogWriter LogToFile = new LogWriter();

@@ -17,6 +17,7 @@ using Microsoft.Win32;
 
 using SharedData;
 using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
+using Localization = SharedData.Localization;
 
 
 namespace UC_NewsAndUpdate
@@ -87,7 +88,7 @@ namespace UC_NewsAndUpdate
         {
             InitializeComponent();
             Localization.ChangeToCurrentUILanguage(this);
-            Theme currTheme = API.GetTheme();
+            API.CustomTheme currTheme = API.GetTheme();
             currTheme.ToString();
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkAvailabilityChanged);
 

@@ -21,7 +21,4 @@ namespace UC_Battery
             return items;
         }
     }
-
-    /// <summary>The two skins of the screen; the value is the index into aryUIStyle.</summary>
-    public enum UIStyle { Dark, Light }
 }

@@ -10,6 +10,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using SharedData;
+using UC_Dynamic;
 
 
 namespace ExportSystemInfo

@@ -1120,18 +1120,19 @@ namespace API_LiveUpdate
 									RemoveItemsAfterQueryComplete();
 
 									Helpers.Log($"There are {m_dataset.DrvLst_NeedToBeUpdated.FindAll(d => d.OS.IgnoreCaseEquals(os)).Count} new updates for \"{os}\".");
-									m_dataset.SaveStoredUpdatesToFile(m_dataset.DrvLst_NeedToBeUpdated.ToList());
-									lock (SyncObject)
-									{
-
-										DataCenter.IsCheckingUpdate = false;
-										DataCenter.ResultCode = "Succeed";
-										DataCenter.ResultCode_Reason = "";
-										DataCenter.IsScanThreadBusy = false;
-									}
-									Thread_CheckUpdate.Interrupt();
-									return;
 								}
+								// With no updates too the scan ends here: its (empty) list is stored and reported.
+								m_dataset.SaveStoredUpdatesToFile(m_dataset.DrvLst_NeedToBeUpdated.ToList());
+								lock (SyncObject)
+								{
+
+									DataCenter.IsCheckingUpdate = false;
+									DataCenter.ResultCode = "Succeed";
+									DataCenter.ResultCode_Reason = "";
+									DataCenter.IsScanThreadBusy = false;
+								}
+								Thread_CheckUpdate.Interrupt();
+								return;
 							}
 						} 
 						#endregion

@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using SharedData;
+using Localization = SharedData.Localization;
 
 namespace UC_Wifi
 {

@@ -527,7 +527,7 @@ namespace UC_Wifi
             // Neither case may switch the radio.
             if (!IsInitialized) return;
             if (isDenyByUser) return;
-            WifiCheck( sender,  e);
+            ChkboxWifiChecked();
         }
 
         private void Chkbox_wifi_Unchecked(object sender, RoutedEventArgs e)

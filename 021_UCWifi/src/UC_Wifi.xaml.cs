@@ -1,4 +1,4 @@
-using NetshHelper;
+using static UC_Wifi.NetshHelper;
 using SharedData;
 using System;
 using System.Collections.Concurrent;

@@ -10,10 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using NewDisplayHelper;
-using UC_Wifi.Resources.llBanner_Speaker;
-using UC_Wifi.Resources.Wifi_Connect_Icon;
-using UC_Wifi.UICtrls;
+using static UC_Wifi.NewDisplayHelper;
 using Windows.Devices.Radios;
 using Windows.Devices.WiFi;
 using Windows.Foundation;
@@ -27,7 +24,6 @@ namespace UC_Wifi
     /// </summary>
     public partial class UC_Wifi1 : UserControl, INotifyPropertyChanged
     {
-        private static object syncLockObj = new object();
 
         /// <summary>
         /// Builds one line per profile found, e.g. "Home - 4% - 已連線"; the number shown is the raw

@@ -19,39 +19,6 @@ namespace UC_Wifi
 {
     public partial class UC_Wifi1 : UserControl, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Returns the first Wi-Fi adapter the system lists, or null when there is none. It also
-        /// hooks the adapter's AvailableNetworksChanged event, so later report changes redraw the
-        /// list without another call to Scan.
-        /// </summary>
-        private async Task<WiFiAdapter> GetFirstWiFiAdapterAsync()
-        {
-            var access = await WiFiAdapter.RequestAccessAsync();
-            if (access != WiFiAccessStatus.Allowed)
-            {
-                // When access is not granted, the code waits one second and then enumerates
-                // adapters anyway. It does not return early.
-                await Task.Delay(TimeSpan.FromSeconds(1));
-            }
-
-            var result = await DeviceInformation.FindAllAsync(WiFiAdapter.GetDeviceSelector());
-            if (result.Count >= 1)
-            {
-                var y = await WiFiAdapter.FromIdAsync(result[0].Id);
-
-                // Every adapter returned here redraws the list from its current NetworkReport
-                // whenever the available networks change.
-                y.AvailableNetworksChanged += FirstAdapter_AvailableNetworksChanged;
-
-                return y;
-            }
-            else
-            {
-                return null;
-            }
-        }
-
-
         private void FirstAdapter_AvailableNetworksChanged(WiFiAdapter sender, object args)
         {
             // Available networks changed, we can retrigger the scan.

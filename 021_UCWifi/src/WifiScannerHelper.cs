@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
-using NewDisplayHelper;
+using static UC_Wifi.NewDisplayHelper;
 
 namespace UC_Wifi
 {

@@ -18,7 +18,6 @@ using static UC_ControlMode.ControlProfile;
 using static UC_ControlMode.ControlProfile.MacroProfile;
 using static UC_ControlMode.ControlProfile.MappingsProfile;
 using static UC_ControlMode.DataCenter;
-using static UC_ControlMode.MsgFilter;
 
 namespace UC_ControlMode
 {

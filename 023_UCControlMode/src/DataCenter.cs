@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Runtime.Serialization;
 using System.IO;
-using PELRAVEL.CC;
 using System.Management;
 using Microsoft.Win32;
 using SharedData;
@@ -121,6 +120,10 @@ namespace UC_ControlMode
         /// </summary>
         public static int CurrentLCID = System.Globalization.CultureInfo.CurrentUICulture.LCID;
         public static string str_CurrentTheme = SharedData.API.GetTheme() == SharedData.API.CustomTheme.Light ? "Light" : "Dark";
+        /// <summary>
+        /// The values str_CurrentTheme holds, compared by name.
+        /// </summary>
+        public enum Theme { Light, Dark }
 
         #region Flags - KeyMapping V2
         public static bool isRecording = false;
@@ -137,6 +140,14 @@ namespace UC_ControlMode
         public static int editIndex = -1;
         public static int deleteIndex = -1;
         public static int screenSize = 7;
+        /// <summary>
+        /// Values of screenSize (diagonal in inches) under the names the screens compare with.
+        /// </summary>
+        public static class ScreenSize
+        {
+            public const int Inch8 = 8;
+            public const int Display8Inch = Inch8;
+        }
         /// <summary>
         /// -1.0 means no firmware version has been read yet.
         /// </summary>

@@ -13,8 +13,6 @@ using SharpDX.XInput;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
-using static UC_ControlMode.UC_ControlMode;
-using static ControlProfile.AutoFireOption;
 
 namespace UC_ControlMode
 {

@@ -10,6 +10,7 @@ using System.Text;
 using SharedData;
 using System.Globalization;
 using RadioButtonWithIcon = UC_Dynamic.RadioButtonWithIcon;
+using Localization = SharedData.Localization;
 
 namespace UC_Settings
 {

@@ -28,6 +28,8 @@ using InTheHand.Net.Sockets;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net;
 using System.Linq.Expressions;
+using Localization = SharedData.Localization;
+using UC_Wifi;
 
 
 namespace UC_Bluetooth

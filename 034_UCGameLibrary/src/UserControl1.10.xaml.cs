@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using UC_GameLibraryDisplayer;
 using Brushes = System.Windows.Media.Brushes;
 using Array = System.Array;
 using TextBox = System.Windows.Controls.TextBox;

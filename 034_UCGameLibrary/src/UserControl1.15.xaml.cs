@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using NPClient;
 using SharedData;
 
 namespace UC_GameLibrary

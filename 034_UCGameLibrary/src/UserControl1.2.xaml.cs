@@ -1,8 +1,5 @@
-using FormsPageGameLibrary;
 using NamedPipeClientLib;
 using Newtonsoft.Json;
-using SharedModels;
-using SharedModules;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using UC_GameLibrary.Helpers;
 
 namespace UC_GameLibrary
 {

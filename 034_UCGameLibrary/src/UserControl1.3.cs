@@ -18,9 +18,7 @@ using System.Windows.Resources;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 
-using MouseState;
 using SharedData;
-using IPSGeneral;
 using NamedPipeClientLib;
 using System.Net;
 using Microsoft.Win32;

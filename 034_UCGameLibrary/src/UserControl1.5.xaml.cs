@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using UC_GameLibrary.Utilities;
 
 namespace UC_GameLibrary
 {

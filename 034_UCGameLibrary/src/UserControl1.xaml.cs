@@ -174,6 +174,10 @@ namespace UC_GameLibrary
 
             _ = LoggerToFile.WriteAsync($"Star to log...");
 
+            // The main window creates this control itself; registering it here lets the loader's
+            // commands (and MainEntry, which then creates no second control) reach the one shown.
+            DataCenter.myUc1 = this;
+
             // bInitialGLDone guards LoadingNecessaryData from re-entry while it runs. It is set
             // back to true only after the call returns without throwing.
             if (bInitialGLDone)

@@ -1,4 +1,3 @@
-using ProductData;
 using SharedData;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using UserControlLib;
 using TabControl = System.Windows.Controls.TabControl;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;

@@ -37,17 +37,10 @@ using UC_Storage;
 using UC_SystemInfo;
 using UC_UserScenario;
 using UC_Wifi;
-using static NormeLor.RpcMsgAttr;
-using static GamingExperience;
+using SharedData;
 using static SharedData.API;
 using static System.Net.Mime.MediaTypeNames;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
-using static UC_Bluetooth.UC_Bluetooth;
-using static UC_ControlMode.UC_ControlMode;
-using static UC_Service.UC_Service;
-using static UC_Settings.UC_Settings;
-using static UC_Storage.NVMe;
-using static UC_Storage.UC_Storage;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -58,7 +51,6 @@ using ListViewItem = System.Windows.Controls.ListViewItem;
 using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using TextBox = System.Windows.Controls.TextBox;
-using ToggleSwitch = UC_OsdEditor.ToggleSwitch;
 
 namespace NormeLor
 {

@@ -1,4 +1,3 @@
-using NormeLor.Pages;
 using System;
 using System.ComponentModel;
 using System.IO.Pipes;
@@ -7,24 +6,18 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;
-using RpcServer;
 using System.Management;
 using System.Windows.Markup;
-using NormeLor.CustomizedUI;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation;
-using static NormeLor.Pages.UC_AllPages;
 using UC_UserScenario;
 using System.CodeDom.Compiler;
 using System.Windows.Media.Media3D;
-using UC_System;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using UC_ControlMode;
 using UC_NewsAndUpdate;
 using UC_MysticLight;
-using static UC_Storage.Pages.UC_Storage;
-using static UC_NewsAndUpdate.Msg.Flags;
 
 namespace NormeLor
 {

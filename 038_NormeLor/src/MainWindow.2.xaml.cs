@@ -1,6 +1,4 @@
-using PELRAVEL.Mystic_Light;
 using Newtonsoft.Json.Linq;
-using NPTriggerLib;
 using SharedData;
 using System;
 using System.ComponentModel;

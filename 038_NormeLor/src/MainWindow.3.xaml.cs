@@ -3,8 +3,6 @@ using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RpcClient;
-using RpcServer;
 using SharedData;
 using static SharedData.Data;
 using System;
@@ -40,9 +38,6 @@ using UC_Storage;
 using UC_SystemInfo;
 using UC_UserScenario;
 using UC_Wifi;
-using NS_PELRAVEL_MainService.RuntimeData;
-using NS_PELRAVEL_MainService.CommandsAPI;
-using WPF_AngleRotation;
 
 namespace NormeLor
 {

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using NormeLor.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NAudio.CoreAudioApi;

@@ -25,11 +25,8 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using System.Drawing.Drawing2D;
 using Point = System.Drawing.Point;
-using Windows.Media.Protection.PlayReady;
 using System.Runtime.InteropServices.ComTypes;
-using static PELRAVEL_Center_NPS.SettingsCenter;
 using Newtonsoft.Json.Linq;
-using Windows.ApplicationModel.Store;
 
 namespace NormeLor
 {

@@ -16,7 +16,6 @@ using UC_LiveUpdate;
 using UC_NewsAndUpdate;
 using UC_Settings;
 using UC_UserScenario;
-using Windows.Foundation.Collections;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using SharedData;
@@ -43,7 +42,7 @@ namespace NormeLor
             {
                 lock (syncLockObj)
                 {
-                    SharedData.DataCenter.Flag_UserDidEnteredComponent = true;
+                    DataCenter.Flag_UserDidEnteredComponent = true;
                 }
 
                 var cnt = Grid_Component.Children.Count;
@@ -466,8 +465,8 @@ namespace NormeLor
             // closes and a stale sender is not reused.
             lock (syncLockObj)
             {
-                SharedData.DataCenter.Flag_ShowWaiting_Cancellable = false;
-                SharedData.DataCenter.Sender_Of_ShowWaiting_Cancellable = "";
+                DataCenter.Flag_ShowWaiting_Cancellable = false;
+                DataCenter.Sender_Of_ShowWaiting_Cancellable = "";
             }
             SetUiElementVisibility(Grid_Waiting, Visibility.Collapsed);
             SetUiElementVisibility(grid_footer_CancellableWaiting, Visibility.Collapsed);
@@ -481,7 +480,7 @@ namespace NormeLor
         {
             if (e.Key == Key.Escape)
             {
-                if (SharedData.DataCenter.Flag_ShowWaiting_Cancellable)
+                if (DataCenter.Flag_ShowWaiting_Cancellable)
                 {
                     HideWaiting_Cancellable();
                     e.Handled = true;
@@ -505,7 +504,7 @@ namespace NormeLor
             {
                 if (e.Key == Key.Escape)
                 {
-                    if (SharedData.DataCenter.Flag_ShowWaiting_Cancellable)
+                    if (DataCenter.Flag_ShowWaiting_Cancellable)
                     {
                         HideWaiting_Cancellable();
                     }

@@ -24,14 +24,10 @@ using System.Diagnostics;
 using Windows.Devices.WiFi;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using RpcServer.GenericServerThread;
-using Microsoft.Win32.TaskScheduler;
 using Task = System.Threading.Tasks.Task;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.Principal;
-using System.DirectoryServices.AccountManagement;
 using System.Threading.Tasks;
-using Windows.Services.Maps;
 
 namespace NormeLor
 {

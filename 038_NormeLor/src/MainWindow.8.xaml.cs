@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Windows.ApplicationModel.Core;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Power;
 using Windows.Devices.Radios;
@@ -143,7 +142,7 @@ namespace NormeLor
                     CurrentWifiVisibility = Visibility.Visible;
                 }
                 object obj;
-                if (API.GetTheme() == API.CustomTheme.Rok && isInEntryUI)
+                if (API.GetTheme() == API.CustomTheme.Light && isInEntryUI)
                 {
                     obj = this.TryFindResource(ResourceKey_CurrentWifiStatus + Keyword_forEntryUI);
                 }
@@ -227,7 +226,7 @@ namespace NormeLor
                     {
                         ResourceKey_CurrentWifiStatus = "Icon_LanState";
                         object resourceDictObj;
-                        if (API.GetTheme() == API.CustomTheme.Rok && isInEntryUI)
+                        if (API.GetTheme() == API.CustomTheme.Light && isInEntryUI)
                         {
                             resourceDictObj = this.TryFindResource(ResourceKey_CurrentWifiStatus + Keyword_forEntryUI);
                         }
@@ -357,7 +356,7 @@ namespace NormeLor
                 // is used. The brush is replaced only when the lookup yields an ImageBrush, so a
                 // missing resource keeps the old icon.
                 object resourceDictObj_;
-                if (API.GetTheme() == API.CustomTheme.Rok && isInEntryUI)
+                if (API.GetTheme() == API.CustomTheme.Light && isInEntryUI)
                 {
                     resourceDictObj_ = this.TryFindResource(ResourceKey_CurrentWifiStatus + Keyword_forEntryUI);
                 }
@@ -472,7 +471,7 @@ namespace NormeLor
             {
                 this.Dispatcher.BeginInvoke(new Action(ChangeHeaderBarToDarkThemeInLightThemeSetting), System.Windows.Threading.DispatcherPriority.Input);
             }
-            else if (API.GetTheme() == API.CustomTheme.Rok && isInEntryUI)
+            else if (API.GetTheme() == API.CustomTheme.Light && isInEntryUI)
             {
                 try
                 {

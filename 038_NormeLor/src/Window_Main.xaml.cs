@@ -1,4 +1,3 @@
-using NormeLor.GameLibrary;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using NamedPipeClientLib;

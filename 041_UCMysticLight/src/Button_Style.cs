@@ -4,7 +4,7 @@ using API_MysticLight;
 namespace UC_MysticLight
 {
     /// <summary>
-    /// One style button of WrapPanel_Style; its caption is the language string ML_String_Style_(style).
+    /// One style button of WrapPanel_Style, captioned with its style name.
     /// </summary>
     public class Button_Style : Button
     {
@@ -18,7 +18,7 @@ namespace UC_MysticLight
             Width = 160;
             Height = 56;
             Margin = new System.Windows.Thickness(0, 0, 16, 0);
-            SetResourceReference(ContentProperty, "ML_String_Style_" + enumStyle.ToString());
+            Content = enumStyle.ToString();
         }
     }
 

@@ -50,7 +50,7 @@ namespace UC_MysticLight
                     data.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Close) ||
                     data.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Exit))
                 {
-                    if (!DataCenter.bModified_ML || DataCenter._Mystic_Light == null)
+                    if (!DataCenter.bModified_ML)
                     {
                         return DataCenter.CMD_MysticLight_UnLockUI_ML;
                     }
@@ -58,6 +58,10 @@ namespace UC_MysticLight
                         DataCenter.bModified_ML_BackToPreviousComponent || DataCenter.bModified_ML_Profile)
                     {
                         return DataCenter.CMD_MysticLight_LockUI_ML;
+                    }
+                    if (DataCenter._Mystic_Light == null)
+                    {
+                        return DataCenter.CMD_MysticLight_UnLockUI_ML;
                     }
 
                     if (data.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Close))

@@ -42,34 +42,43 @@ namespace UC_UserScenario
             return new byte[1];
         }
 
+        UserControl screen;
+
         /// <summary>
-        /// A new screen on every visit: each one applies the current language and skin and reads
-        /// the registry in its constructor. 1T41 shows UC_UserScenario, 1T42 and 1T52 share one
-        /// screen, 1T8K and 1T91 have their own, and any other model gets UC_UserScenario_202408.
+        /// The screen is built once (its constructor starts the registry watchers that keep it
+        /// current) and shown again on later visits. 1T41 shows UC_UserScenario, 1T42 and 1T52
+        /// share one screen, 1T8K and 1T91 have their own, and any other model gets
+        /// UC_UserScenario_202408.
         /// </summary>
         public void MapToContent(string DisplayName, Grid Grid_Content)
         {
-            string modelName = API.GetModelName() ?? "";
-            UserControl screen;
-            if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T41))
+            if (screen == null)
             {
-                screen = new UC_UserScenario();
+                string modelName = API.GetModelName() ?? "";
+                if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T41))
+                {
+                    screen = new UC_UserScenario();
+                }
+                else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T42) || modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T52))
+                {
+                    screen = new UC_UserScenario_1T421T52();
+                }
+                else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T8K))
+                {
+                    screen = new UC_UserScenario_1T8K();
+                }
+                else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T91))
+                {
+                    screen = new UC_UserScenario_1T91();
+                }
+                else
+                {
+                    screen = new UC_UserScenario_202408();
+                }
             }
-            else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T42) || modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T52))
+            if (screen.Parent is Panel oldParent)
             {
-                screen = new UC_UserScenario_1T421T52();
-            }
-            else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T8K))
-            {
-                screen = new UC_UserScenario_1T8K();
-            }
-            else if (modelName.IgnoreCaseContains(Data.PELRAVEL_DEVICE_MODEL_A_1T91))
-            {
-                screen = new UC_UserScenario_1T91();
-            }
-            else
-            {
-                screen = new UC_UserScenario_202408();
+                oldParent.Children.Remove(screen);
             }
             Grid_Content.Children.Add(screen);
         }

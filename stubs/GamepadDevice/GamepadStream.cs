@@ -11,7 +11,9 @@ namespace GamepadDevice
     public partial class GamepadStream : HidStream
     {
         private readonly Gamepad pad;
-        private readonly BlockingCollection<byte[]> replies = new BlockingCollection<byte[]>();
+        // A reply leaves the pad at its next USB poll, a few milliseconds after the packet came in.
+        private const int ReplyDelayMs = 8;
+        private readonly BlockingCollection<Tuple<DateTime, byte[]>> replies = new BlockingCollection<Tuple<DateTime, byte[]>>();
         private readonly CancellationTokenSource closed = new CancellationTokenSource();
         private byte calibrationMode;
 
@@ -44,22 +46,22 @@ namespace GamepadDevice
                     var offset = packet[6] * 256 + packet[7];
                     var reply = Report(0x05, packet[5], packet[6], packet[7], packet[8]);
                     Array.Copy(pad.Memory, offset, reply, 9, Math.Min((int)packet[8], 55));
-                    replies.Add(reply);
+                    Reply(reply);
                     break;
                 case 0x21: // WriteProfile: stored at offset, then acknowledged
                     Array.Copy(packet, 9, pad.Memory, packet[6] * 256 + packet[7], Math.Min((int)packet[8], packet.Length - 9));
-                    replies.Add(Report(0x06));
+                    Reply(Report(0x06));
                     break;
                 case 0x24: // SwitchMode: no reply of its own
                     pad.Mode = packet[5];
                     pad.MKeysFunction = packet[6];
                     break;
                 case 0x26: // ReadGamepadMode
-                    replies.Add(Report(0x27, pad.Mode, pad.MKeysFunction));
+                    Reply(Report(0x27, pad.Mode, pad.MKeysFunction));
                     break;
                 case 0xFD: // CalibrationControl: enter, complete, cancel, status
                     calibrationMode = (byte)(packet[5] == 0 || packet[5] == 3 ? 1 : 0);
-                    replies.Add(Report(0xFE, calibrationMode, (byte)(packet[5] == 3 ? 0x1F : 0)));
+                    Reply(Report(0xFE, calibrationMode, (byte)(packet[5] == 3 ? 0x1F : 0)));
                     break;
                 case 0x28: // ResetDevice
                 case 0x2C: // SetFeatureState
@@ -68,9 +70,14 @@ namespace GamepadDevice
                 case 0x09: // SyncRGB
                     break;
                 default:
-                    replies.Add(Report(0x06));
+                    Reply(Report(0x06));
                     break;
             }
+        }
+
+        private void Reply(byte[] report)
+        {
+            replies.Add(Tuple.Create(DateTime.UtcNow.AddMilliseconds(ReplyDelayMs), report));
         }
 
         private static byte[] Report(byte command, params byte[] data)
@@ -87,8 +94,12 @@ namespace GamepadDevice
         {
             try
             {
-                if (!replies.TryTake(out var report, ReadTimeout, closed.Token))
+                if (!replies.TryTake(out var reply, ReadTimeout, closed.Token))
                     throw new TimeoutException();
+                var wait = reply.Item1 - DateTime.UtcNow;
+                if (wait > TimeSpan.Zero)
+                    Thread.Sleep(wait);
+                var report = reply.Item2;
                 var length = Math.Min(count, report.Length);
                 Array.Copy(report, 0, buffer, offset, length);
                 return length;

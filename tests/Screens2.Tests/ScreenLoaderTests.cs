@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using NamedPipeClientLib;
 using Xunit;
 
 namespace Screens2.Tests
@@ -52,15 +53,23 @@ namespace Screens2.Tests
         }
 
         [Fact]
-        public void Nahimic_ThemeChangeBeforePage_RepliesOneByte()
-        {
-            Assert.Equal(new byte[1], new UC_Nahimic.ComponentLoader().DataReceived(Bytes("ChangeThemeTo;Dark")));
-        }
-
-        [Fact]
         public void AiEngine_ThemeChangeBeforePanel_RepliesOneByte()
         {
             Assert.Equal(new byte[1], new UC_AiEngine.ComponentLoader().DataReceived(Bytes("ChangeThemeTo;Dark")));
+        }
+
+        [Fact]
+        public void AiEngine_ResetToDefaultBeforePanel_WritesTheDefaultsThroughThePipeService()
+        {
+            const string key = "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\AI Engine";
+            string[] names = { "Lighting", "Audio", "Performance", "SmartAuoOSD" };
+            foreach (string name in names)
+                NativeNamedPipeClient.WriteRegistry(NativeNamedPipeClient.RegistryRoot.Local, key, name, "0");
+
+            Assert.Equal(new byte[1], new UC_AiEngine.ComponentLoader().DataReceived(Bytes("ResetToDefault")));
+
+            foreach (string name in names)
+                Assert.Equal("1", NativeNamedPipeClient.ReadRegistry(NativeNamedPipeClient.RegistryRoot.Local, key, name, out bool exist));
         }
     }
 }

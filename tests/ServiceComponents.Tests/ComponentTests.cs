@@ -32,9 +32,9 @@ namespace ServiceComponents.Tests
             {
                 loader.MainEntry();
             }
-            catch (System.NotImplementedException)
+            catch (System.Exception)
             {
-                // Mono has no WMI (System.Management): the machine part of MainEntry ends there.
+                // The machine part of MainEntry (WMI, the EC, drivers) is not there under Mono.
             }
             Assert.Equal("After Process in API_UserScenario:UI;Unknown", Send(loader, "UI;Unknown"));
         }

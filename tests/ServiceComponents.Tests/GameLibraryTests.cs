@@ -60,6 +60,14 @@ namespace ServiceComponents.Tests
             }
         }
 
+        // A miss waits for a network to be reported; a machine with none fails here instead of hanging.
+        private static string Fetch(string url, string imageType)
+        {
+            var task = GogImageCacheManager.DownloadAndCacheImageWithEventAsync(url, "1207658924", imageType);
+            Assert.True(task.Wait(20000), "no network reported available");
+            return task.Result;
+        }
+
         [Fact]
         public void GogImageCache_DownloadsOnAMissAndServesTheFileOnAHit()
         {
@@ -82,14 +90,14 @@ namespace ServiceComponents.Tests
                 });
                 string url = $"http://localhost:{port}/images/logo.png";
 
-                string miss = GogImageCacheManager.DownloadAndCacheImageWithEventAsync(url, "1207658924", "logo").Result;
+                string miss = Fetch(url, "logo");
                 Assert.Equal(Path.Combine(cacheDir, "1207658924_logo.png"), miss);
                 Assert.Equal("png-bytes", File.ReadAllText(miss));
 
                 server.Stop();  // a hit needs no server
-                Assert.Equal(miss, GogImageCacheManager.DownloadAndCacheImageWithEventAsync(url + "?v=2", "1207658924", "logo").Result);
+                Assert.Equal(miss, Fetch(url + "?v=2", "logo"));
                 // A miss that the server cannot answer gives no file.
-                Assert.Null(GogImageCacheManager.DownloadAndCacheImageWithEventAsync(url, "1207658924", "bg").Result);
+                Assert.Null(Fetch(url, "bg"));
             }
             finally
             {

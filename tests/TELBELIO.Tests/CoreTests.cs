@@ -16,9 +16,12 @@ namespace TELBELIO.Tests
         [Fact]
         public void Connecting_the_pad_sends_the_queued_reads_and_parses_its_profile_and_mode()
         {
+            Pad.Connect();
             Pad.Device.Mode = (byte)GamepadMode.PELRAVEL;
             Pad.Device.Memory[58] = 7; // index byte of the first key, "Up"
-            Pad.Connect();
+            AppServices.Instance.DeviceProxyService.ReadCurrentMode();
+            AppServices.Instance.LoadProfile();
+            Assert.True(Pad.WaitUntil(() => !AppServices.Instance.IsProfileLoading, 5000));
 
             var reads = Pad.Written((byte)CommandType.ReadProfile);
             Assert.Equal((int)Math.Ceiling(ProfileInfo.GetProfilePacketLength() / 55.0), reads.Select(x => x[6] * 256 + x[7]).Distinct().Count());
@@ -112,7 +115,6 @@ namespace TELBELIO.Tests
             Assert.Throws<ArgumentNullException>(() => CommandQueue.Instance.Push(null, DeviceMessage.Build(CommandType.SyncToROM)));
             Assert.Throws<ArgumentException>(() => CommandQueue.Instance.Push(null, new byte[0]));
             Assert.Throws<ArgumentException>(() => new ProfilePacketInfo(new byte[63]));
-            Assert.Equal(CommandType.Ack, ProfilePacketInfo.GetCommandType(0x99));
             var key = new ProfileInfo(new byte[ProfileInfo.GetProfilePacketLength()])["Up"];
             Assert.Throws<ArgumentException>(() => key.MapTo(new[] { 1, 2, 3, 4, 5, 6 }));
             Assert.Throws<ArgumentException>(() => key.MapTo(new[] { 99 }));

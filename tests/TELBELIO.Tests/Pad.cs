@@ -17,8 +17,10 @@ namespace TELBELIO.Tests
     /// </summary>
     internal static class Pad
     {
-        public static readonly Gamepad Device = new Gamepad { ReleaseNumber = 0x0205 };
-        private static DeviceInfo info;
+        private static int plugCount;
+
+        /// <summary>The pad plugged in last; each plug is a new device path, as a real replug is.</summary>
+        public static Gamepad Device { get; private set; }
 
         static Pad()
         {
@@ -29,8 +31,8 @@ namespace TELBELIO.Tests
         {
             if (AppServices.Instance.IsConnected)
                 return;
-            info = new DeviceInfo(Device, Device.GetReportDescriptor());
-            Raise("Added", info);
+            Device = new Gamepad("gamepad-stand-in-" + ++plugCount) { ReleaseNumber = 0x0205 };
+            Raise("Added", new DeviceInfo(Device, Device.GetReportDescriptor()));
             Assert.True(WaitUntil(() => !AppServices.Instance.IsProfileLoading && AppServices.Instance.CurrentProfile != null, 10000));
         }
 

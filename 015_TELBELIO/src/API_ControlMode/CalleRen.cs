@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using TELBELIO.CalleRen.Core.Models.CommandModels;
 using TELBELIO.CalleRen.Core.Models.ProfileModels;
+using TELBELIO.CalleRen.Core.Profiles;
 using TELBELIO.CalleRen.Core.Services;
 using static API_ControlMode.DataCenter;
 using static API_ControlMode.DataCenter.ControlProfile;
@@ -116,20 +117,26 @@ namespace API_ControlMode
 
         public byte[] GetMacroProfile() => Reply(API_JSON<List<MacroProfile>>.Serialize(StoredProfile.List_MacroProfile ?? new List<MacroProfile>()));
 
+        /// <summary>
+        /// A key mapped to pad keys (KeyMapDefine names, "NC" disables it) is mapped in the pad; a key
+        /// mapped to anything else (keyboard, mouse, actions) keeps its own function in the pad, and
+        /// the host translates it.
+        /// </summary>
         public void SyncToMappings(byte[] data)
         {
             var list = Payload<List<MappingsProfile>>(data);
             StoredProfile.List_MappingsProfile = list;
-            foreach (var mapping in list.Where(x => Profile != null))
+            foreach (var mapping in Profile == null ? new List<MappingsProfile>() : list)
             {
                 var source = mapping.KeyValueEntrys?.Key ?? mapping.KeyValuePairs.Key;
                 var target = mapping.KeyValueEntrys?.Value ?? mapping.KeyValuePairs.Value;
                 var key = source == null ? null : Profile[source];
                 if (key == null)
                     continue;
+                var padTarget = target != null && target.Split(',').All(x => KeyMapDefine.KeyIndexMappings.ContainsKey(x));
                 key.Index = 1;
-                key.MapKeyName = target;
-                key.KeyBasicFlag.MapOrMacroEn = source != target;
+                key.MapKeyName = padTarget ? target : source;
+                key.KeyBasicFlag.MapOrMacroEn = padTarget && source != target;
                 key.KeyBasicFlag.KeyTurboEn = mapping.TurboEn;
                 key.TurboSpeed = mapping.TurboSpeed;
             }

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace ValreVel;
+
+public partial class App : Application
+{
+}

@@ -1,0 +1,5 @@
+// Stands for the Windows Runtime's Windows.Devices.Radios.RadioAccessStatus.
+namespace Windows.Devices.Radios
+{
+    public enum RadioAccessStatus { Unspecified = 0, Allowed = 1, DeniedByUser = 2, DeniedBySystem = 3 }
+}

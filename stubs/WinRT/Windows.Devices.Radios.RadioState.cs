@@ -1,0 +1,5 @@
+// Stands for the Windows Runtime's Windows.Devices.Radios.RadioState.
+namespace Windows.Devices.Radios
+{
+    public enum RadioState { Unknown = 0, On = 1, Off = 2, Disabled = 3 }
+}
