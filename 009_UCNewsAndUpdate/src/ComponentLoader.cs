@@ -38,30 +38,34 @@ namespace UC_NewsAndUpdate
         {
             try
             {
-                string message = Encoding.UTF8.GetString(data);
-                UC_NewsAndUpdate1 uc = DataCenter.UC_NewsAndUpdate1;
-                if (message.StartsWith("ChangeComponent"))
-                {
-                    string[] strArray = message.Split(';');
-                    if (strArray.Length >= 2 && uc != null)
-                        uc.ChangeComponent(strArray[1]);
-                }
-                else if (message.Contains("ChangeThemeTo"))
-                {
-                    if (uc != null)
-                        uc.Dispatcher.BeginInvoke(new Action(() => uc.ChangeUITheme(API.GetTheme().ToString())), DispatcherPriority.Input);
-                }
-                else if (message.Contains("UserCancelWaiting"))
-                {
-                    if (uc != null)
-                        uc.Dispatcher.BeginInvoke(new Action(() => uc.CancelWaiting(false)), DispatcherPriority.Input);
-                }
+                // Before the screen exists there is nothing to switch, re-skin or cancel.
+                if (DataCenter.UC_NewsAndUpdate1 != null)
+                    Deliver(Encoding.UTF8.GetString(data));
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
             return new byte[1];
+        }
+
+        private static void Deliver(string message)
+        {
+            UC_NewsAndUpdate1 uc = DataCenter.UC_NewsAndUpdate1;
+            if (message.StartsWith("ChangeComponent"))
+            {
+                string[] strArray = message.Split(';');
+                if (strArray.Length >= 2)
+                    uc.ChangeComponent(strArray[1]);
+            }
+            else if (message.Contains("ChangeThemeTo"))
+            {
+                uc.Dispatcher.BeginInvoke(new Action(() => uc.ChangeUITheme(API.GetTheme().ToString())), DispatcherPriority.Input);
+            }
+            else if (message.Contains("UserCancelWaiting"))
+            {
+                uc.Dispatcher.BeginInvoke(new Action(() => uc.CancelWaiting(false)), DispatcherPriority.Input);
+            }
         }
 
         public string[] DisplayName()

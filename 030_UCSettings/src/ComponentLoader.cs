@@ -87,8 +87,8 @@ namespace UC_Settings
                         mTriggerLockUiFrom = SourceToTriggerLockUi.None;
                     }
                     // "_ML": the lighting page released the lock itself and the user stays there.
-                    if (!data.SequenceEqual(CMD_MysticLight_UnLockUI_ML) && held != SourceToTriggerLockUi.None)
-                        DataCenter.UC_Settings1?.Action_Resume_After_Unlock(held);
+                    if (!data.SequenceEqual(CMD_MysticLight_UnLockUI_ML) && held != SourceToTriggerLockUi.None && DataCenter.UC_Settings1 != null)
+                        ResumeAfterUnlock(held);
                     return reply;
                 }
 
@@ -99,31 +99,19 @@ namespace UC_Settings
                     if (strArray.Length >= 2)
                     {
                         string cmptName = strArray[1];
-                        if (DataCenter.UC_Settings1 != null && DataCenter.UC_Settings1.IsLoaded)
-                        {
-                            DataCenter.UC_Settings1.ChangeComponent(cmptName);
-                        }
-                        else
-                        {
+                        if (DataCenter.UC_Settings1 == null || !ShowComponent(cmptName))
                             DataCenter.SwitchToComponent = cmptName;
-                        }
                     }
                 }
                 else if (message.StartsWith("BackToSubMenu"))
                 {
-                    DataCenter.UC_Settings1?.BackToSubMenu();
+                    if (DataCenter.UC_Settings1 != null)
+                        BackToSubMenu();
                 }
                 else if (message.Contains("ChangeThemeTo"))
                 {
                     if (DataCenter.UC_Settings1 != null)
-                    {
-                        string layoutName = "Resx_Skin_" + API.GetTheme();
-                        if (layoutName != DataCenter.CurrentLayout)
-                        {
-                            Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.UC_Settings1);
-                            DataCenter.CurrentLayout = layoutName;
-                        }
-                    }
+                        ApplyCurrentTheme();
                 }
             }
             catch (Exception ex)
@@ -131,6 +119,36 @@ namespace UC_Settings
                 Console.WriteLine(ex.Message);
             }
             return reply;
+        }
+
+        // The steps that reach the screen itself (only once it exists).
+        private static void ResumeAfterUnlock(SourceToTriggerLockUi held)
+        {
+            DataCenter.UC_Settings1.Action_Resume_After_Unlock(held);
+        }
+
+        /// <summary>False while the screen is not loaded: the page is then shown when it loads.</summary>
+        private static bool ShowComponent(string cmptName)
+        {
+            if (!DataCenter.UC_Settings1.IsLoaded)
+                return false;
+            DataCenter.UC_Settings1.ChangeComponent(cmptName);
+            return true;
+        }
+
+        private static void BackToSubMenu()
+        {
+            DataCenter.UC_Settings1.BackToSubMenu();
+        }
+
+        private static void ApplyCurrentTheme()
+        {
+            string layoutName = "Resx_Skin_" + API.GetTheme();
+            if (layoutName != DataCenter.CurrentLayout)
+            {
+                Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.UC_Settings1);
+                DataCenter.CurrentLayout = layoutName;
+            }
         }
 
         /// <summary>Asks the lighting page (one of the screens handed over) about its lock.</summary>
@@ -160,12 +178,7 @@ namespace UC_Settings
             }
             else
             {
-                string layoutName = "Resx_Skin_" + API.GetTheme();
-                if (layoutName != DataCenter.CurrentLayout)
-                {
-                    Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.UC_Settings1);
-                    DataCenter.CurrentLayout = layoutName;
-                }
+                ApplyCurrentTheme();
             }
             Grid_Content.Children.Add(DataCenter.UC_Settings1);
         }

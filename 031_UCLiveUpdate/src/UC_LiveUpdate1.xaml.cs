@@ -20,6 +20,8 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using Newtonsoft.Json;
+using Localization = SharedData.Localization;
+using UC_Wifi;
 
 namespace UC_LiveUpdate
 {

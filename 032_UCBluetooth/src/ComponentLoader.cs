@@ -32,19 +32,12 @@ namespace UC_Bluetooth
             if (message.Contains("ChangeThemeTo"))
             {
                 if (DataCenter.myUc1 != null)
-                {
-                    string layoutName = "Resx_Skin_" + API.GetTheme().ToString();
-                    if (layoutName != DataCenter.CurrentLayout)
-                    {
-                        Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.myUc1);
-                        DataCenter.CurrentLayout = layoutName;
-                    }
-                }
+                    ApplyCurrentTheme();
             }
             else if (message.Contains("UserCancelWaiting"))
             {
                 if (DataCenter.myUc1 != null)
-                    DataCenter.myUc1.userCancelWaiting = true;
+                    CancelWaiting();
             }
             return new byte[1] { 0 };
         }
@@ -68,14 +61,25 @@ namespace UC_Bluetooth
             }
             else
             {
-                string layoutName = "Resx_Skin_" + API.GetTheme().ToString();
-                if (layoutName != DataCenter.CurrentLayout)
-                {
-                    Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.myUc1);
-                    DataCenter.CurrentLayout = layoutName;
-                }
+                ApplyCurrentTheme();
             }
             Grid_Content.Children.Add(DataCenter.myUc1);
+        }
+
+        // The steps that reach the panel itself (only once it exists).
+        private static void ApplyCurrentTheme()
+        {
+            string layoutName = "Resx_Skin_" + API.GetTheme().ToString();
+            if (layoutName != DataCenter.CurrentLayout)
+            {
+                Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, layoutName, DataCenter.myUc1);
+                DataCenter.CurrentLayout = layoutName;
+            }
+        }
+
+        private static void CancelWaiting()
+        {
+            DataCenter.myUc1.userCancelWaiting = true;
         }
 
         public void Release()

@@ -413,12 +413,12 @@ namespace NormeLor
                 }
                 else
                 {
-                    IntPtr ret = SharedData.NativeMethods.PostMessage(intPtr_0, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
+                    bool ret = SharedData.NativeMethods.PostMessage(intPtr_0, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
                     Log($"PostMessage({m_1_UWP_CMD}) to {intPtr_0.ToString("X")} = {ret}");
 
-                    // A zero return means PostMessage failed, so the Maximize request is sent
+                    // A false return means PostMessage failed, so the Maximize request is sent
                     // through the shared data channel instead.
-                    if (ret == IntPtr.Zero)
+                    if (!ret)
                     {
                         SharedData.API.SendDataToMainUI(Encoding.UTF8.GetBytes("Maximize"));
                     }
@@ -436,10 +436,10 @@ namespace NormeLor
                         {
                             if (currentProcess.Id != theOthers[i].Id)
                             {
-                                IntPtr ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
+                                bool ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
                                 Log($"PostMessage({m_1_UWP_CMD}) to {theOthers[i].Id}::{theOthers[i].MainWindowHandle.ToString("X")} = {ret}");
 
-                                if (ret == IntPtr.Zero)
+                                if (!ret)
                                 {
                                     SharedData.API.SendDataToMainUI(Encoding.UTF8.GetBytes("Maximize"));
                                 }

@@ -906,6 +906,8 @@ namespace NormeLor
             source.AddHook(WndProc);
 
             _usbNotificationHandle = WinApi.RegisterUsbEvent(mHandle_CurrentWindow);
+            // Device changes reach the display switcher through WndProc.
+            mDisplayAutoSwitcher = new DisplayAutoSwitcher(LogToFile);
 
             // The delegate is kept in a field because native code holds it. A delegate that only
             // lived in a local could be garbage-collected while the hook is still active.

@@ -666,6 +666,8 @@ namespace NormeLor
         {
             System.Console.WriteLine("5_Window_Closing");
             m_NotifyIcon?.Dispose();
+            // The display layout the user had before is put back.
+            mDisplayAutoSwitcher?.MainWindow_Closing();
 
             // Unregistering uses the same registration token that was stored at registration. The
             // flag prevents a second unregister.

@@ -123,7 +123,7 @@ namespace NormeLor
             }
 
             // Use GetWindow function for a more reliable check
-            return GetWindow(hWnd, GW.OWNER) == IntPtr.Zero;
+            return SharedData.NativeMethods.GetWindow(hWnd, GW.OWNER) == IntPtr.Zero;
         }
 
         private void Imgbtn_min_Click(object sender, RoutedEventArgs e)

@@ -68,6 +68,7 @@ namespace NormeLor
 
       private enum WMIEventCode
       {
+         Undefined = 0,
          LaunchMcxMainUI = 0x59,
          LaunchMcxOSD = 0x5A,
          TurnOnAirPlaneMode = 0xF1,
@@ -389,12 +390,12 @@ namespace NormeLor
             {
                if (API.IsDebugMode())
                {
-                  ((TextWriter)LogToFile).WriteLine(log);
+                  LogToFile.WriteLine(log);
                }
             }
             else
             {
-               ((TextWriter)LogToFile).WriteLine(log);
+               LogToFile.WriteLine(log);
             }
          }
          catch (Exception)

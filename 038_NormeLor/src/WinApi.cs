@@ -56,6 +56,15 @@ namespace NormeLor
         [DllImport("user32.dll")]
         public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, UIntPtr dwExtraInfo);
 
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern IntPtr RegisterSuspendResumeNotification(IntPtr hRecipient, int flags);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern int GetClassName(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);
+
+        [DllImport("user32.dll")]
+        public static extern bool GetCursorPos(out SharedData.NativeMethods.POINT lpPoint);
+
         [DllImport("kernel32.dll")]
         public static extern int GetUserGeoID(GeoClassType geoClass);
 
@@ -99,5 +108,11 @@ namespace NormeLor
                 Marshal.FreeHGlobal(buffer);
             }
         }
+    }
+
+    // Window attributes of DwmSetWindowAttribute that the main window sets.
+    internal enum DWMWINDOWATTRIBUTE
+    {
+        DWMWA_TRANSITIONS_FORCEDISABLED = 3,
     }
 }

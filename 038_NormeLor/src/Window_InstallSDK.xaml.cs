@@ -130,7 +130,7 @@ namespace NormeLor
             if (API.UpdateThemeAccordingToSystem())
             {
                 string styleDictName = API.GetTheme().ToString();
-                Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + styleDictName, this);
+                SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + styleDictName, this);
                 Log("Change current theme to " + styleDictName + " according to the result of ShouldSystemUseDarkMode()");
             }
         }
@@ -176,8 +176,8 @@ namespace NormeLor
         {
             InitializeComponent();
             if (API.Is8inchModel()) { Grid_Root.Height = DataCenter.DefaultHeight; }
-            Localization.ChangeToCurrentUILanguage(this);
-            Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + API.GetTheme().ToString(), this);
+            SharedData.Localization.ChangeToCurrentUILanguage(this);
+            SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + API.GetTheme().ToString(), this);
             SizeChange();
             // This is a static event; the handler stays registered for the life of the process.
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += new Microsoft.Win32.UserPreferenceChangedEventHandler(SystemEvents_UserPreferenceChanged);

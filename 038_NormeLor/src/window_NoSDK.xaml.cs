@@ -62,7 +62,7 @@ namespace NormeLor
             if (API.UpdateThemeAccordingToSystem())
             {
                 string NewTheme = API.GetTheme().ToString();
-                Localization.ChangeToSelectedLayout("Resx_Skin_Dark", $"Resx_Skin_{NewTheme}", this);
+                SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", $"Resx_Skin_{NewTheme}", this);
             }
         }
 
@@ -77,10 +77,10 @@ namespace NormeLor
                 this.Grid_Root.Height = DataCenter.DefaultHeight;
             }
 
-            Localization.ChangeToCurrentUILanguage(this);
+            SharedData.Localization.ChangeToCurrentUILanguage(this);
             // The Dark skin is replaced with the skin named after the current theme, so the theme
             // name must match a Resx_Skin_ resource.
-            Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + API.GetTheme().ToString(), this); // change the default skin to API's theme
+            SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", "Resx_Skin_" + API.GetTheme().ToString(), this); // change the default skin to API's theme
 
             SizeChange();
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Win32;
 using SharedData;
 
@@ -17,11 +18,20 @@ namespace Screens3.Tests
             lock (gate)
             {
                 if (themeSet) return;
-                Registry.SetValue(Data.MCM_REG_PATH, "CurrentTheme", "Dark");
-                API.GetTheme();
-                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M", true))
+                try
                 {
-                    key?.DeleteValue("CurrentTheme", false);
+                    Registry.SetValue(Data.MCM_REG_PATH, "CurrentTheme", "Dark");
+                    API.GetTheme();
+                    using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M", true))
+                    {
+                        key?.DeleteValue("CurrentTheme", false);
+                    }
+                }
+                catch (Exception)
+                {
+                    // No write access to the machine registry: set it through SharedData (which
+                    // also tries to tell the absent service, and gives up after a few seconds).
+                    API.SetTheme(API.CustomTheme.Dark);
                 }
                 themeSet = true;
             }

@@ -98,7 +98,7 @@ namespace TELBELIO.Tests
 
             Assert.Equal("done", Send(loader, mapping("CRO", false)));
             Assert.True(Pad.WaitUntil(() => Pad.Device.Memory[cro + 1] == 0 && Pad.Device.Memory[cro + 2] == 0, 5000));
-            Assert.Contains(Pad.Written(0x22), x => true); // SyncToROM after each write
+            Assert.NotEmpty(Pad.Written(0x22)); // SyncToROM after the writes
         }
     }
 }

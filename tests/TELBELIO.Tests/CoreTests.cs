@@ -40,7 +40,7 @@ namespace TELBELIO.Tests
             try
             {
                 AppServices.Instance.LoadProfile();
-                Assert.True(Pad.WaitUntil(() => !AppServices.Instance.IsProfileLoading, 9000));
+                Assert.True(Pad.WaitUntil(() => failed != "" && !AppServices.Instance.IsProfileLoading, 9000));
             }
             finally
             {
