@@ -29,6 +29,7 @@ namespace NormeLor_Server
             () => new API_MysticLight.ComponentLoader(),
             () => new API_LiveUpdate.ComponentLoader(),
             () => new API_GameLibrary.ComponentLoader(),
+            () => new API_ControlMode.ComponentLoader(),
         };
 
         private static readonly LogWriter LogToFile = new LogWriter();
@@ -48,7 +49,8 @@ namespace NormeLor_Server
             }
             Serve(Data.NPS_NAME_MainSrv, MainSrvDataReceived);
 
-            Thread.Sleep(Timeout.Infinite);
+            // The components' timers (DispatcherTimer) tick on the thread that ran their MainEntry.
+            System.Windows.Threading.Dispatcher.Run();
         }
 
         /// <summary>

@@ -5,7 +5,8 @@ namespace UC_Dynamic
 {
     /// <summary>
     /// Reads a model's limits from an INI file, as API_UserScenario's own reader does: "key=value"
-    /// lines under "[section]"; ';' lines and blank lines are skipped; the last repeated key wins.
+    /// lines under "[section]" (a key line before any section throws); ';' lines and blank
+    /// lines are skipped; the last repeated key wins.
     /// </summary>
     public partial class IniReader
     {
@@ -29,7 +30,7 @@ namespace UC_Dynamic
                 else
                 {
                     string[] keyValue = trimmedLine.Split('=');
-                    if (keyValue.Length == 2 && data.ContainsKey(currentSection))
+                    if (keyValue.Length == 2)
                         data[currentSection][keyValue[0].Trim()] = keyValue[1].Trim();
                 }
             }

@@ -140,7 +140,7 @@ namespace UC_Dynamic
             List<PnPSignedDriver> list = new List<PnPSignedDriver>();
             try
             {
-                using (ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT DeviceClass, DriverVersion, FriendlyName, Description, InstallDate FROM Win32_PnPSignedDriver"))
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT DeviceClass, DriverVersion, FriendlyName, Description, InstallDate, DeviceID FROM Win32_PnPSignedDriver"))
                 {
                     foreach (ManagementBaseObject mo in mos.Get())
                     {
@@ -151,6 +151,7 @@ namespace UC_Dynamic
                             FriendlyName = mo["FriendlyName"]?.ToString() ?? "",
                             Description = mo["Description"]?.ToString() ?? "",
                             InstallDate = mo["InstallDate"]?.ToString() ?? "",
+                            ExtendedConfigurationIds = GetExtendedConfigurationIds(mo["DeviceID"]?.ToString()),
                         };
                         if (log)
                             Console.WriteLine($"SysInfo: {d.DeviceClass} {d.Description} {d.DriverVersion}");
@@ -163,6 +164,30 @@ namespace UC_Dynamic
                 Console.WriteLine("SysInfo: Win32_PnPSignedDriver failed. " + ex.Message);
             }
             return list;
+        }
+
+        /// <summary>
+        /// The extension INFs applied to a device: its driver's class key (named by the device's
+        /// "Driver" value) lists them in "ExtendedConfigurationIds"; "" when there are none.
+        /// </summary>
+        static string GetExtendedConfigurationIds(string deviceId)
+        {
+            if (string.IsNullOrEmpty(deviceId))
+                return "";
+            try
+            {
+                string driverKey = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Enum\" + deviceId, "Driver", null) as string;
+                if (string.IsNullOrEmpty(driverKey))
+                    return "";
+                object ids = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Class\" + driverKey, "ExtendedConfigurationIds", null);
+                if (ids is string[] list)
+                    return string.Join(",", list);
+                return ids?.ToString() ?? "";
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         /// <summary>The devices that Device Manager flags with a problem code.</summary>
@@ -200,6 +225,7 @@ namespace UC_Dynamic
         public string FriendlyName { get; set; }
         public string Description { get; set; }
         public string InstallDate { get; set; }
+        public string ExtendedConfigurationIds { get; set; } = "";
     }
 
     /// <summary>One row of Win32_PnPEntity.</summary>
