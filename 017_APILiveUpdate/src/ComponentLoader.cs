@@ -90,7 +90,6 @@ namespace API_LiveUpdate
         public int MainEntry()
         {
             // Must run before DataReceived can answer commands; returns 1 to the host.
-            DataCenter.componentLoader = this;
             DataCenter._update = new C_Update();
             DataCenter._update.Process_Main();
             DataCenter.Processor = new CommandProcessor();

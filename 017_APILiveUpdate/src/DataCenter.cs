@@ -8,7 +8,6 @@ namespace API_LiveUpdate
         /// Shared static state for the whole component: the update engine and what its scan and
         /// install threads report to DataReceived.
         /// </summary>
-        public static ComponentLoader componentLoader;
         public static CommandProcessor Processor;
         public static string ComponentName = "LiveUpdate";
         internal static C_Update _update;

@@ -30,22 +30,8 @@ namespace API_LiveUpdate
             computedCrc32 = "";
             try
             {
-                uint c = 0xFFFFFFFF;
                 using (var stream = File.OpenRead(path))
-                {
-                    var buffer = new byte[81920];
-                    int read;
-                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < read; i++)
-                        {
-                            c ^= buffer[i];
-                            for (int k = 0; k < 8; k++)
-                                c = (c & 1) != 0 ? (c >> 1) ^ 0xEDB88320 : c >> 1;
-                        }
-                    }
-                }
-                computedCrc32 = "0x" + (~c).ToString("x8");
+                    computedCrc32 = "0x" + ((uint)new Ionic.Crc.CRC32().GetCrc32(stream)).ToString("x8");
                 return computedCrc32.IgnoreCaseEquals(crc?.Trim());
             }
             catch (Exception e)

@@ -5,7 +5,6 @@ namespace API_GameLibrary
         /// <summary>
         /// Shared static state for the whole component.
         /// </summary>
-        public static ComponentLoader componentLoader;
         public static CommandProcessor Processor;
         public static string ComponentName = "GameLibrary";
     }

@@ -26,14 +26,23 @@ namespace UC_GameLibrary
     {
         private void Btn_gp_ubisoft_Click(object sender, RoutedEventArgs e)
         {
+            LaunchGamePlatform(UbSoft_Exe, UbSoft_Url, btn_gp_ubisoft);
+        }
+
+        /// <summary>
+        /// Starts a game platform: the installed client when its exe exists, otherwise its
+        /// download page; the red frame then moves to the platform's button.
+        /// </summary>
+        private void LaunchGamePlatform(string exePath, string url, Button button)
+        {
             string url_or_path = string.Empty;
-            if (File.Exists(UbSoft_Exe))
+            if (File.Exists(exePath))
             {
-                url_or_path = UbSoft_Exe;
+                url_or_path = exePath;
             }
             else
             {
-                url_or_path = UbSoft_Url;
+                url_or_path = url;
             }
             try
             {
@@ -87,8 +96,8 @@ namespace UC_GameLibrary
             // afterwards so the next animation starts from this button.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                StartAnimationAction(last_focusIndex, btn_gp_ubisoft.TabIndex);
-                last_focusIndex = btn_gp_ubisoft.TabIndex;
+                StartAnimationAction(last_focusIndex, button.TabIndex);
+                last_focusIndex = button.TabIndex;
             });
         }
 

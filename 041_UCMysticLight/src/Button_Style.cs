@@ -23,20 +23,6 @@ namespace UC_MysticLight
     }
 
     /// <summary>
-    /// The styles offered as buttons; each name is also an EnumStyle name.
-    /// </summary>
-    public enum Enum_StyleButton
-    {
-        Off,
-        Steady,
-        Breath,
-        ColorCycle,
-        Wave,
-        Customize,
-        InfoMode
-    }
-
-    /// <summary>
     /// Values of the user scenario "Mode" registry value that the lighting screen checks.
     /// </summary>
     public enum Enum_AIEngineStatus

@@ -32,7 +32,6 @@ namespace UC_MysticLight
         public static readonly string Path_Log = Path_PromgramData + "\\PELRAVEL\\NormeLor\\Log\\UC\\MysticLight\\UC_MysticLight.txt";
         public static Class_API.Class_Log Log_Writer = new Class_API.Class_Log(Path_Log);
 
-        public static readonly string Path_Reg_MCM = API_MysticLight.DataCenter.Path_Reg_MCM;
         public static readonly string Path_Reg_AIEngine = API_MysticLight.DataCenter.Path_Reg_AIEngine;
         public static readonly string Path_Reg_UserScenario = API_MysticLight.DataCenter.Path_Reg_UserScenario;
         public static readonly string Path_Reg_OsdEditor = API_MysticLight.DataCenter.Path_Reg_OsdEditor;

@@ -16,6 +16,8 @@ using SharedData;
 using Class_API;
 using API_MysticLight;
 using static API_MysticLight.Class_LightingBrightness;
+// The styles offered as buttons are the service's styles.
+using Enum_StyleButton = API_MysticLight.EnumStyle;
 
 namespace UC_MysticLight
 {

@@ -51,11 +51,14 @@ namespace UC_MediaGallery
             return SendDataEvent(data);
         }
 
-        /// <summary>Asks API_MediaGallery to delete the files; true when it answered that it did.</summary>
+        /// <summary>
+        /// Asks API_MediaGallery to delete the files ("MGDeleteFiles: " and the paths joined by ',');
+        /// true when it answered that it did.
+        /// </summary>
         public bool DeleteFiles(string[] filePaths)
         {
             if (filePaths.Length == 0) return false;
-            byte[] reply = SendData(Encoding.UTF8.GetBytes(MediaFiles.DeleteCommand(filePaths)));
+            byte[] reply = SendData(Encoding.UTF8.GetBytes("MGDeleteFiles: " + string.Join(",", filePaths)));
             return reply != null && Encoding.UTF8.GetString(reply) == bool.TrueString;
         }
     }

@@ -26,11 +26,5 @@ namespace UC_MediaGallery
                 .Select(f => f.FullName)
                 .ToArray();
         }
-
-        /// <summary>API_MediaGallery's delete command: "MGDeleteFiles: " and the paths joined by ','.</summary>
-        public static string DeleteCommand(string[] filePaths)
-        {
-            return "MGDeleteFiles: " + string.Join(",", filePaths);
-        }
     }
 }

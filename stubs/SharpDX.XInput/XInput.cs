@@ -8,8 +8,7 @@ namespace SharpDX.XInput
         One = 0,
         Two = 1,
         Three = 2,
-        Four = 3,
-        Any = 255
+        Four = 3
     }
 
     [Flags]
@@ -45,7 +44,6 @@ namespace SharpDX.XInput
 
     public partial struct State
     {
-        public int PacketNumber;
         public Gamepad Gamepad;
     }
 
@@ -53,7 +51,7 @@ namespace SharpDX.XInput
     {
         public UserIndex UserIndex { get; }
 
-        public Controller(UserIndex userIndex = UserIndex.Any)
+        public Controller(UserIndex userIndex)
         {
             UserIndex = userIndex;
         }

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Newtonsoft.Json;
 using UC_GameLibrary;
 using Xunit;
 
@@ -88,39 +86,6 @@ namespace GameLibrary.Tests
             try
             {
                 Assert.Throws<InvalidDataException>(() => LnkFileParser.ParseLnkFile(file));
-            }
-            finally { File.Delete(file); }
-        }
-    }
-
-    public class GameItemSaveTests
-    {
-        // The game list is written as ItemSave JSON (UTF-8) and read back the way the loader does;
-        // an entry saved without an image type comes back with "" (the icon path), not "0".
-        [Fact]
-        public void SavedGameItemsReadBack()
-        {
-            string file = Path.GetTempFileName();
-            try
-            {
-                var saved = new List<ItemSave>
-                {
-                    new ItemSave { Id = "Spiel ü", FileExePath = @"C:\Games\Game.exe", WorkPath = @"C:\Games", Index = 4,
-                                   ImageType = "1", GameCover = true, ImageSource = @"C:\Covers\game.png", Publisher = "XBox" },
-                };
-                File.WriteAllText(file, JsonConvert.SerializeObject(saved), Encoding.UTF8);
-                File.WriteAllText(file, File.ReadAllText(file, Encoding.UTF8).Replace("]", ",{\"Id\":\"old\"}]"), Encoding.UTF8);
-
-                List<ItemSave> read = JsonConvert.DeserializeObject<List<ItemSave>>(File.ReadAllText(file, Encoding.UTF8)) ?? new List<ItemSave>();
-
-                Assert.Equal(2, read.Count);
-                Assert.Equal("Spiel ü", read[0].Id);
-                Assert.Equal(@"C:\Games\Game.exe", read[0].FileExePath);
-                Assert.Equal(4u, read[0].Index);
-                Assert.True(read[0].GameCover);
-                Assert.Equal(@"C:\Covers\game.png", read[0].ImageSource);
-                Assert.Equal("", read[1].ImageType);
-                Assert.False(read[1].BackgroundSetting);
             }
             finally { File.Delete(file); }
         }

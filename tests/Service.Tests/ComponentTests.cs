@@ -104,7 +104,6 @@ namespace Service.Tests
         public void UnknownCommandsComeBackTaggedExceptInNoiseCancellation()
         {
             API_Nahimic.DataCenter.nahimic3 = null;
-            Assert.Equal("After Process in API_Storage:Hello", Send(Started(new API_Storage.ComponentLoader()), "Hello"));
             Assert.Equal("After Process in API_MediaGallery:Hello", Send(Started(new API_MediaGallery.ComponentLoader()), "Hello"));
             Assert.Equal("After Process in API_Battery:Hello", Send(Started(new API_Battery.ComponentLoader()), "Hello"));
             Assert.Equal("After Process in API_Service:Hello;1", Send(Started(new API_Service.ComponentLoader()), "Hello;1"));

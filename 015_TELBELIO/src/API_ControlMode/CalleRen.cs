@@ -334,24 +334,20 @@ namespace API_ControlMode
             macros?.ClearM2MacroCommand.Execute(null);
         }
 
-        /// <summary>
-        /// "SetRegistryDWordValue|key path|value name|value", under HKEY_LOCAL_MACHINE.
-        /// </summary>
-        public void SetRegistryDWordValue(byte[] data)
-        {
-            var parts = Encoding.UTF8.GetString(data).Split('|');
-            using (var key = Registry.LocalMachine.CreateSubKey(parts[1]))
-            {
-                key.SetValue(parts[2], int.Parse(parts[3]), RegistryValueKind.DWord);
-            }
-        }
+        public void SetRegistryDWordValue(byte[] data) => SetRegistryValue(data, RegistryValueKind.DWord);
 
-        public void SetRegistryStringValue(byte[] data)
+        public void SetRegistryStringValue(byte[] data) => SetRegistryValue(data, RegistryValueKind.String);
+
+        /// <summary>
+        /// "command|key path|value name|value", under HKEY_LOCAL_MACHINE; the registry turns the
+        /// text into the kind.
+        /// </summary>
+        private static void SetRegistryValue(byte[] data, RegistryValueKind kind)
         {
             var parts = Encoding.UTF8.GetString(data).Split('|');
             using (var key = Registry.LocalMachine.CreateSubKey(parts[1]))
             {
-                key.SetValue(parts[2], parts[3], RegistryValueKind.String);
+                key.SetValue(parts[2], parts[3], kind);
             }
         }
 
