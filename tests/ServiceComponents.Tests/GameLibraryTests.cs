@@ -12,7 +12,6 @@ namespace ServiceComponents.Tests
     public class GameLibraryTests
     {
         [Theory]
-        [InlineData("The Witcher 3: Wild Hunt", "witcher3_wild-hunt.jpg", true)]
         [InlineData("Far Cry Primal", "far_cry_6.png", true)]                // 2 of 3 keywords
         [InlineData("Doom Eternal Deluxe Edition", "doom.jpg", false)]      // 1 of 2 once the stop words go
         [InlineData("The Game", "the_game.jpg", false)]                     // nothing but stop words

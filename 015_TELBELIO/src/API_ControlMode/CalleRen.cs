@@ -126,7 +126,9 @@ namespace API_ControlMode
         {
             var list = Payload<List<MappingsProfile>>(data);
             StoredProfile.List_MappingsProfile = list;
-            foreach (var mapping in Profile == null ? new List<MappingsProfile>() : list)
+            if (Profile == null)
+                return;
+            foreach (var mapping in list)
             {
                 var source = mapping.KeyValueEntrys?.Key ?? mapping.KeyValuePairs.Key;
                 var target = mapping.KeyValueEntrys?.Value ?? mapping.KeyValuePairs.Value;
