@@ -9,7 +9,7 @@ namespace SharedData
     {
         public static readonly string __FOLDER_PATH_TO_APPLICATION_SETTINGS__ = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PELRAVEL", "NoteBook", "Live Update");
 
-        public const string __FN_DAT_STORED_UPDATE_LIST__ = "StoredUpdateList.dat";
+        public const string __FN_DAT_STORED_UPDATE_LIST__ = "StoredUpdates.json";
         public const string __FN_DAT_UPDATE_PROGRESS__ = "UpdateProgress.dat";
         public const string __FN_DAT_UPDATE_HISTORY_LIST__ = "UpdateHistoryList.dat";
         public const string __FN_DAT_TEMP_FOLDER_PATH__ = "TempFolderPath.dat";

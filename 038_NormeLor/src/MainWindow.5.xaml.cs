@@ -185,6 +185,9 @@ namespace NormeLor
 
                             SetUiElementVisibility(Grid_Waiting, Visibility.Visible);
                             SetUiElementVisibility(grid_footer_CancellableWaiting, Visibility.Collapsed);
+                            // The percentage, title and content (fields 2 to 4) are shown; this also
+                            // clears Flag_ProcessingShowWaiting, which HideWaiting waits for.
+                            this.Dispatcher.BeginInvoke(() => { DataCenter_SignalTransfer_ShowWaitingEvent(dataStrArray); }, System.Windows.Threading.DispatcherPriority.Input);
 
                             returnByteArray = new Byte[1]; returnByteArray[0] = 0x01;
                             break;
@@ -217,6 +220,7 @@ namespace NormeLor
                                     SetUiElementVisibility(grid_footer_CancellableWaiting, Visibility.Collapsed);
                                 }
                             }
+                            this.Dispatcher.BeginInvoke(() => { DataCenter_SignalTransfer_UpdateWaitingMessageEvent(dataStrArray); }, System.Windows.Threading.DispatcherPriority.Input);
 
                             returnByteArray = new Byte[1]; returnByteArray[0] = 0x01;
                             break;

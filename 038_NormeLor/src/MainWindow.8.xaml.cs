@@ -102,6 +102,8 @@ namespace NormeLor
 
         private async void InitWifiIcon(bool forceToRunGetRadiosAsync)
         {
+            // The Wi-Fi radio and the network status drive the icon (Action_Tray_Exit unhooks them).
+            RegisterNetworkStatusNotifyInit();
         }
 
         private void RadioWifi_StateChanged(Radio sender, object args)

@@ -394,11 +394,7 @@ namespace NormeLor
 
         private void Btn_UserScenario_Click(object sender, RoutedEventArgs e)
         {
-            // UC_Settings.ComponentLoader does not hold Flag_UC_UerScen yet (only UC_Connection's loader
-            // does): the line builds once the Settings screen declares it.
-#if UC_SETTINGS_HAS_FLAG_UC_UERSCEN
             (mCmptLoaderPair["Settings"] as UC_Settings.ComponentLoader).Flag_UC_UerScen = true;
-#endif
             mSelectedCmpt_FromMainMenu = sender;
             // The repeated focus thread is stopped before the page switch, so it does not pull
             // focus back to the menu.

@@ -234,6 +234,8 @@ namespace NormeLor
                 Log("Exception on AppIdChecker: " + ex.Message);
             }
 
+            // Desktop check and the Game Bar events (Window_Closing removes them).
+            InitUI();
             InitializeGamingExperience();
         }
 
