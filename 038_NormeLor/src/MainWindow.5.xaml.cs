@@ -659,7 +659,7 @@ namespace NormeLor
                         mCmptLoaderPair["Settings"].DataReceived(dataFromCmptNameCaller);
                         returnByteArray = new Byte[1] { 0x01 };
                     }
-                    else if (dataFromCmptNameCaller.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI) || dataFromCmptNameCaller.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Close))
+                    else if (dataFromCmptNameCaller.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI) || dataFromCmptNameCaller.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Close) || dataFromCmptNameCaller.SequenceEqual(DataCenter.CMD_MysticLight_UnLockUI_Exit))
                     {
                         // This is the only write to Flag_LockUI made outside the lock. It is
                         // followed by the same write inside the lock.
