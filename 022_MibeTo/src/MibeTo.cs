@@ -178,7 +178,8 @@ namespace MibeTo
                     return false;
                 var appVersion = app.Id.Version;
                 var widgetVersion = widget.Id.Version;
-                return appVersion.Major >= 7 && appVersion.Minor >= 224 && widgetVersion.Major >= 1 && widgetVersion.Minor >= 0 && widgetVersion.Build >= 1;
+                return new Version(appVersion.Major, appVersion.Minor) >= new Version(7, 224)
+                    && new Version(widgetVersion.Major, widgetVersion.Minor, widgetVersion.Build) >= new Version(1, 0, 1);
             }
             catch
             {

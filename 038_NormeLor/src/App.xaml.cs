@@ -413,12 +413,12 @@ namespace NormeLor
                 }
                 else
                 {
-                    bool ret = SharedData.NativeMethods.PostMessage(intPtr_0, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
+                    IntPtr ret = SharedData.NativeMethods.PostMessage(intPtr_0, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
                     Log($"PostMessage({m_1_UWP_CMD}) to {intPtr_0.ToString("X")} = {ret}");
 
-                    // A false return means PostMessage failed, so the Maximize request is sent
+                    // A zero return means PostMessage failed, so the Maximize request is sent
                     // through the shared data channel instead.
-                    if (!ret)
+                    if (ret == IntPtr.Zero)
                     {
                         SharedData.API.SendDataToMainUI(Encoding.UTF8.GetBytes("Maximize"));
                     }
@@ -436,10 +436,10 @@ namespace NormeLor
                         {
                             if (currentProcess.Id != theOthers[i].Id)
                             {
-                                bool ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
+                                IntPtr ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
                                 Log($"PostMessage({m_1_UWP_CMD}) to {theOthers[i].Id}::{theOthers[i].MainWindowHandle.ToString("X")} = {ret}");
 
-                                if (!ret)
+                                if (ret == IntPtr.Zero)
                                 {
                                     SharedData.API.SendDataToMainUI(Encoding.UTF8.GetBytes("Maximize"));
                                 }

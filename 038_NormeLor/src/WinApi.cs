@@ -14,13 +14,11 @@ namespace NormeLor
         public enum GeoClassType
         {
             GEOCLASS_NATION = 16,
-            GEOCLASS_REGION = 14,
         }
 
         public enum GeoInfoType
         {
             GEO_ISO2 = 4,
-            GEO_ISO3 = 5,
         }
 
         [DllImport("user32.dll")]

@@ -56,16 +56,12 @@ namespace GameOverlay.Drawing
         public string FontFamilyName { get; }
         public float FontSize { get; }
         public bool Bold { get; }
-        public bool Italic { get; }
-        public bool WordWeapping { get; }
 
         public Font(string fontFamilyName, float size, bool bold = false, bool italic = false, bool wordWrapping = false)
         {
             FontFamilyName = fontFamilyName;
             FontSize = size;
             Bold = bold;
-            Italic = italic;
-            WordWeapping = wordWrapping;
         }
 
         public void Dispose()
@@ -106,11 +102,8 @@ namespace GameOverlay.Drawing
 
     public partial class Geometry : IDisposable
     {
-        public bool IsOpen { get; private set; } = true;
-
         public void Close()
         {
-            IsOpen = false;
         }
 
         public void Dispose()
@@ -128,18 +121,10 @@ namespace GameOverlay.Drawing
         public bool MeasureFPS { get; set; }
         public bool PerPrimitiveAntiAliasing { get; set; }
         public bool TextAntiAliasing { get; set; }
-        public bool VSync { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public IntPtr WindowHandle { get; set; }
-        public bool IsInitialized { get; private set; }
         /// <summary>Frames drawn during the last full second (when MeasureFPS is on).</summary>
         public int FPS { get; private set; }
-
-        public void Setup()
-        {
-            IsInitialized = true;
-        }
 
         public void Resize(int width, int height)
         {
@@ -164,15 +149,7 @@ namespace GameOverlay.Drawing
             }
         }
 
-        public void ClearScene()
-        {
-        }
-
         public void ClearScene(SolidBrush brush)
-        {
-        }
-
-        public void ClearScene(Color color)
         {
         }
 
@@ -184,11 +161,6 @@ namespace GameOverlay.Drawing
         public SolidBrush CreateSolidBrush(int r, int g, int b, int a = 255)
         {
             return new SolidBrush(new Color(r, g, b, a));
-        }
-
-        public SolidBrush CreateSolidBrush(Color color)
-        {
-            return new SolidBrush(color);
         }
 
         public Font CreateFont(string fontFamilyName, float size, bool bold = false, bool italic = false, bool wordWrapping = false)
@@ -232,19 +204,11 @@ namespace GameOverlay.Drawing
         {
         }
 
-        public void DrawText(Font font, float fontSize, SolidBrush brush, float x, float y, string text)
-        {
-        }
-
         public void DrawTextWithBackground(Font font, SolidBrush brush, SolidBrush background, float x, float y, string text)
         {
         }
 
         public void DrawImage(Image image, float left, float top, float right, float bottom, float opacity = 1.0f, bool linearScale = true)
-        {
-        }
-
-        public void DrawImage(Image image, float x, float y, float opacity = 1.0f)
         {
         }
 
@@ -266,7 +230,6 @@ namespace GameOverlay.Drawing
 
         public void Dispose()
         {
-            IsInitialized = false;
         }
     }
 }

@@ -20,16 +20,12 @@ namespace GameOverlay.Windows
     public partial class DrawGraphicsEventArgs : EventArgs
     {
         public Graphics Graphics { get; }
-        public int FrameCount { get; }
         public long FrameTime { get; }
-        public long DeltaTime { get; }
 
-        public DrawGraphicsEventArgs(Graphics graphics, int frameCount, long frameTime, long deltaTime)
+        public DrawGraphicsEventArgs(Graphics graphics, long frameTime)
         {
             Graphics = graphics;
-            FrameCount = frameCount;
             FrameTime = frameTime;
-            DeltaTime = deltaTime;
         }
     }
 
@@ -47,26 +43,17 @@ namespace GameOverlay.Windows
     {
         private Thread _thread;
         private volatile bool _isRunning;
-        private bool _isTopmost;
 
         /// <summary>Read directly by the callers (the vendor's build of GameOverlay exposes it).</summary>
         public volatile bool _isVisible;
 
-        public int X { get; set; }
-        public int Y { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
         public int FPS { get; set; } = 60;
-        public IntPtr ParentHandle { get; }
         public Graphics Graphics { get; }
         public bool IsInitialized { get; private set; }
-        public bool IsRunning => _isRunning;
 
-        public bool IsTopmost
-        {
-            get { return _isTopmost; }
-            set { _isTopmost = value; }
-        }
+        public bool IsTopmost { get; set; }
 
         public bool IsVisible
         {
@@ -80,11 +67,8 @@ namespace GameOverlay.Windows
 
         public GraphicsWindow(int x, int y, int width, int height, IntPtr parentWindow, Graphics device = null)
         {
-            X = x;
-            Y = y;
             Width = width;
             Height = height;
-            ParentHandle = parentWindow;
             Graphics = device ?? new Graphics();
         }
 
@@ -108,12 +92,9 @@ namespace GameOverlay.Windows
         {
             Graphics.Width = Width;
             Graphics.Height = Height;
-            Graphics.Setup();
             SetupGraphics?.Invoke(this, new SetupGraphicsEventArgs(Graphics, false));
 
             var start = DateTime.Now;
-            long lastFrame = 0;
-            int frameCount = 0;
             while (_isRunning)
             {
                 long now = (long)(DateTime.Now - start).TotalMilliseconds;
@@ -121,10 +102,9 @@ namespace GameOverlay.Windows
                 {
                     Graphics.Resize(Width, Height);
                     Graphics.BeginScene();
-                    DrawGraphics?.Invoke(this, new DrawGraphicsEventArgs(Graphics, ++frameCount, now, now - lastFrame));
+                    DrawGraphics?.Invoke(this, new DrawGraphicsEventArgs(Graphics, now));
                     Graphics.EndScene();
                 }
-                lastFrame = now;
                 Thread.Sleep(FPS > 0 ? 1000 / FPS : 1);
             }
 
@@ -146,18 +126,6 @@ namespace GameOverlay.Windows
         public void Hide()
         {
             _isVisible = false;
-        }
-
-        public void Move(int x, int y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public void Resize(int width, int height)
-        {
-            Width = width;
-            Height = height;
         }
 
         public void Dispose()

@@ -1,13 +1,10 @@
-// Stands for the Windows Runtime's Windows.Devices.Enumeration.DevicePairingRequestedEventArgs.
+// Stands for the Windows Runtime's Windows.Devices.Enumeration.DevicePairingRequestedEventArgs (no pairing runs here, so there is nothing to accept).
 namespace Windows.Devices.Enumeration
 {
     public sealed partial class DevicePairingRequestedEventArgs
     {
-        public bool Accepted { get; private set; }
-
         public void Accept()
         {
-            Accepted = true;
         }
     }
 }

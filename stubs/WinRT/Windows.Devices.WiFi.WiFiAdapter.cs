@@ -15,11 +15,6 @@ namespace Windows.Devices.WiFi
             return "System.Devices.InterfaceClassGuid:=\"{9E4D8FD3-1C98-4F5B-A3F5-DDB9D9A6F25F}\"";
         }
 
-        public static IAsyncOperation<WiFiAccessStatus> RequestAccessAsync()
-        {
-            return TaskAsyncOperation<WiFiAccessStatus>.FromResult(WiFiAccessStatus.Allowed);
-        }
-
         public static IAsyncOperation<WiFiAdapter> FromIdAsync(string deviceId)
         {
             return TaskAsyncOperation<WiFiAdapter>.FromResult(null);
@@ -27,12 +22,9 @@ namespace Windows.Devices.WiFi
 
         public WiFiNetworkReport NetworkReport { get; private set; } = new WiFiNetworkReport();
 
-        public event TypedEventHandler<WiFiAdapter, object> AvailableNetworksChanged;
-
         public IAsyncAction ScanAsync()
         {
             NetworkReport = new WiFiNetworkReport();
-            AvailableNetworksChanged?.Invoke(this, null);
             return TaskAsyncAction.FromResult();
         }
 

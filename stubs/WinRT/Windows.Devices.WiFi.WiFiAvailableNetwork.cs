@@ -9,7 +9,6 @@ namespace Windows.Devices.WiFi
         public string Bssid { get; internal set; }
         public double NetworkRssiInDecibelMilliwatts { get; internal set; }
         public byte SignalBars { get; internal set; }
-        public int ChannelCenterFrequencyInKilohertz { get; internal set; }
         public NetworkSecuritySettings SecuritySettings { get; internal set; } = new NetworkSecuritySettings();
     }
 }

@@ -6,7 +6,6 @@ namespace Windows.Foundation
     public partial interface IAsyncOperation<TResult>
     {
         AsyncStatus Status { get; }
-        TResult GetResults();
         Task<TResult> AsTask();
     }
 }

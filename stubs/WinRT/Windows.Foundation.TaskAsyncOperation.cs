@@ -14,8 +14,6 @@ namespace Windows.Foundation
 
         public AsyncStatus Status => TaskAsyncAction.StatusOf(task);
 
-        public TResult GetResults() { return task.GetAwaiter().GetResult(); }
-
         public Task<TResult> AsTask() { return task; }
     }
 }

@@ -3,13 +3,8 @@ namespace Windows.Gaming.Input
 {
     public partial struct GamepadReading
     {
-        public ulong Timestamp;
         public GamepadButtons Buttons;
-        public double LeftTrigger;
-        public double RightTrigger;
         public double LeftThumbstickX;
         public double LeftThumbstickY;
-        public double RightThumbstickX;
-        public double RightThumbstickY;
     }
 }

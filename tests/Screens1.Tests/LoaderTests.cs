@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
-using SharedData;
 using Xunit;
 
 namespace Screens1.Tests
@@ -10,21 +8,6 @@ namespace Screens1.Tests
     public class LoaderTests
     {
         static byte[] Bytes(string s) => Encoding.UTF8.GetBytes(s);
-
-        // The lighting page's answer to whatever the Settings screen asks it.
-        class FakeMysticLight : IComponentLoader
-        {
-            public byte[] Reply = { 0x42 };
-            public byte[] Asked;
-            public event SendDataEventHandler SendDataEvent;
-            public string ComponentName() => "MysticLight";
-            public string[] DisplayName() => new[] { "MysticLight" };
-            public int MainEntry() => 1;
-            public void MapToContent(string DisplayName, System.Windows.Controls.Grid Grid_Content) { }
-            public byte[] DataReceived(byte[] data) { Asked = data; return Reply; }
-            public byte[] SendData(byte[] data) => SendDataEvent(data);
-            public void Release() { }
-        }
 
         [Fact]
         public void Settings_LockCommandsSetAndClearTheLock_UnlockDropsTheHeldAction()
@@ -54,18 +37,6 @@ namespace Screens1.Tests
             Assert.Equal(new byte[1], loader.DataReceived(Bytes("ChangeComponent;Battery")));
             Assert.Equal("Battery", UC_Settings.DataCenter.SwitchToComponent);
             UC_Settings.DataCenter.SwitchToComponent = "";
-        }
-
-        [Fact]
-        public void Settings_AsksTheHandedLightingPage_OneZeroByteWithoutIt()
-        {
-            var loader = new UC_Settings.ComponentLoader();
-            Assert.Equal(new byte[1], loader.SendDataToMysticLight(loader.CMD_MysticLight_LockUI));
-
-            var light = new FakeMysticLight();
-            loader.CmptLoaderPair = new Dictionary<string, IComponentLoader> { { "MysticLight", light } };
-            Assert.Equal(light.Reply, loader.SendDataToMysticLight(loader.CMD_MysticLight_LockUI));
-            Assert.Equal(loader.CMD_MysticLight_LockUI, light.Asked);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace UC_Dynamic
         /// <param name="originalResxFileName">The resources file to be replaced.</param>
         /// <param name="newResxFileName">The new resources file.</param>
         /// <param name="ResxFileNameKeyword">Use for in case the original resource file has been removed, to resolve the base URI.</param>
-        public static void ReplaceResourcesFile(string originalResxFileName, string newResxFileName, string ResxFileNameKeyword, System.Windows.FrameworkElement frameworkElement)
+        internal static void ReplaceResourcesFile(string originalResxFileName, string newResxFileName, string ResxFileNameKeyword, System.Windows.FrameworkElement frameworkElement)
         {
             // Works only when the element still holds the English dictionary; after a switch to
             // another language, the name searched for no longer matches and this branch is

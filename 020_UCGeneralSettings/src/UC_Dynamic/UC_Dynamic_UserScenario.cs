@@ -16,8 +16,6 @@ namespace UC_UserScenario
 
 namespace UC_UserScenario.FanCurveControl
 {
-    /// <summary>The fan-curve editor of the User Scenario screens (its namespace is imported; no member is called).</summary>
-    public partial class FanCurveControl : System.Windows.Controls.UserControl
-    {
-    }
+    // The namespace of the User Scenario screens' fan-curve editor, which they import; none of its types is used.
+    internal static class NamespaceMarker { }
 }

@@ -1,17 +1,18 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace UC_Dynamic
+namespace SharedData
 {
-    /// <summary>
-    /// Reads a model's limits from an INI file, as API_UserScenario's own reader does: "key=value"
-    /// lines under "[section]" (a key line before any section throws); ';' lines and blank
-    /// lines are skipped; the last repeated key wins.
-    /// </summary>
+    // Reads a model's INI file (API_UserScenario and the user scenario screens).
     public partial class IniReader
     {
         private Dictionary<string, Dictionary<string, string>> data = new Dictionary<string, Dictionary<string, string>>();
 
+        /// <summary>
+        /// Lines must be "key=value" with exactly one '='. Lines starting with ';' and blank
+        /// lines are skipped. A repeated key keeps the last value, and a repeated section is
+        /// merged.
+        /// </summary>
         public IniReader(string path)
         {
             string currentSection = "";
@@ -25,13 +26,17 @@ namespace UC_Dynamic
                 {
                     currentSection = trimmedLine.Substring(1, trimmedLine.Length - 2);
                     if (!data.ContainsKey(currentSection))
+                    {
                         data[currentSection] = new Dictionary<string, string>();
+                    }
                 }
                 else
                 {
                     string[] keyValue = trimmedLine.Split('=');
                     if (keyValue.Length == 2)
+                    {
                         data[currentSection][keyValue[0].Trim()] = keyValue[1].Trim();
+                    }
                 }
             }
         }
