@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Text;
 using API_ControlMode;
-using API_ControlMode.CalleRenModels;
-using TELBELIO.CalleRen.Core.Models;
 using TELBELIO.CalleRen.Core.Services;
 using Xunit;
 using static API_ControlMode.DataCenter.ControlProfile;
@@ -21,45 +16,23 @@ namespace TELBELIO.Tests
             return Encoding.UTF8.GetString(loader.DataReceived(Encoding.UTF8.GetBytes(command)));
         }
 
-        // MainEntry runs with the pad unplugged, so it makes only the EntryModel: the other view
-        // models (LightsModel among them) name WPF colour types that Mono cannot load. The
-        // EntryModel is unhooked before the pad is plugged back for the same reason. The proxy keeps
-        // the pad it was bound to, so mode commands reach the stand-in meanwhile.
-        private static ComponentLoader StartComponent(Action whileUnplugged = null)
+        private static ComponentLoader StartComponent()
         {
             Pad.Connect();
-            Pad.Disconnect();
             var loader = new ComponentLoader();
-            try
-            {
-                Assert.Equal(0, loader.MainEntry());
-                DataCenter.gamepad.ProfilePath = Path.Combine(Path.GetTempPath(), "TELBELIO.Tests", "ControlProfile.json");
-                whileUnplugged?.Invoke();
-            }
-            finally
-            {
-                AppServices.Instance.IsProfileLoading = false;
-                var field = typeof(BaseModel).GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic);
-                var handlers = ((PropertyChangedEventHandler)field.GetValue(AppServices.Instance))?.GetInvocationList() ?? new Delegate[0];
-                foreach (var handler in handlers.Where(x => x.Target is EntryModel))
-                    AppServices.Instance.PropertyChanged -= (PropertyChangedEventHandler)handler;
-                Pad.Connect();
-            }
+            Assert.Equal(0, loader.MainEntry());
+            DataCenter.gamepad.ProfilePath = Path.Combine(Path.GetTempPath(), "TELBELIO.Tests", "ControlProfile.json");
             return loader;
         }
 
         [Fact]
         public void Commands_after_MainEntry_go_through_DataReceived_to_the_pad()
         {
-            ComponentLoader loader = null;
-            StartComponent(() =>
-            {
-                loader = new ComponentLoader();
-                Assert.Equal("done", Send(loader, "GoToXInputMode"));
-                Assert.Equal("done", Send(loader, "GoToDesktopMode"));
-                Assert.True(Pad.WaitUntil(() => Pad.Device.Mode == 4, 2000));
-                Assert.True(Pad.WaitUntil(() => Send(loader, "GetControlMode") == "Desktop", 2000));
-            });
+            var loader = StartComponent();
+            Assert.Equal("done", Send(loader, "GoToXInputMode"));
+            Assert.Equal("done", Send(loader, "GoToDesktopMode"));
+            Assert.True(Pad.WaitUntil(() => Pad.Device.Mode == 4, 2000));
+            Assert.True(Pad.WaitUntil(() => Send(loader, "GetControlMode") == "Desktop", 2000));
             Assert.Equal("2.05", Send(loader, "GetFirmwareVerion"));
         }
 

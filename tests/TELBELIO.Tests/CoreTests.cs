@@ -30,6 +30,35 @@ namespace TELBELIO.Tests
         }
 
         [Fact]
+        public void A_preview_right_after_the_profile_loads_sends_no_profile_bytes()
+        {
+            Pad.Connect();
+            Pad.Device.Memory[34] += 1; // differs from anything written to the pad before
+            AppServices.Instance.LoadProfile();
+            Assert.True(Pad.WaitUntil(() => !AppServices.Instance.IsProfileLoading, 5000));
+            var writes = Pad.Written(0x21).Length;
+            var syncs = Pad.Written((byte)CommandType.SyncToROM).Length;
+
+            AppServices.Instance.DeviceProxyService.PreviewProfile();
+            AppServices.Instance.DeviceProxyService.SyncToROM(); // queued behind any profile write
+            Assert.True(Pad.WaitUntil(() => Pad.Written((byte)CommandType.SyncToROM).Length > syncs, 5000));
+            Assert.Equal(writes, Pad.Written(0x21).Length);
+        }
+
+        [Fact]
+        public void A_pad_plugged_back_at_the_same_path_after_a_command_sent_while_it_was_out_loads_its_profile()
+        {
+            Pad.Connect();
+            var gone = Pad.Device;
+            Pad.Disconnect();
+            gone.Stream.Dispose(); // the OS closes the handle of a gone device
+            AppServices.Instance.DeviceProxyService.SetFeatureState(true); // the proxy is still bound to it
+
+            Pad.Connect(gone.DevicePath); // waits for the profile load to end
+            Assert.NotEmpty(Pad.Written((byte)CommandType.ReadProfile));
+        }
+
+        [Fact]
         public void A_read_the_pad_never_answers_is_resent_five_times_then_the_pad_is_reset_and_the_load_fails()
         {
             Pad.Connect();

@@ -19,7 +19,7 @@ namespace TELBELIO.Tests
     {
         private static int plugCount;
 
-        /// <summary>The pad plugged in last; each plug is a new device path, as a real replug is.</summary>
+        /// <summary>The pad plugged in last; each plug is a new device path unless one is given.</summary>
         public static Gamepad Device { get; private set; }
 
         static Pad()
@@ -27,11 +27,11 @@ namespace TELBELIO.Tests
             AppServices.Instance.Initialize();
         }
 
-        public static void Connect()
+        public static void Connect(string path = null)
         {
             if (AppServices.Instance.IsConnected)
                 return;
-            Device = new Gamepad("gamepad-stand-in-" + ++plugCount) { ReleaseNumber = 0x0205 };
+            Device = new Gamepad(path ?? "gamepad-stand-in-" + ++plugCount) { ReleaseNumber = 0x0205 };
             Raise("Added", new DeviceInfo(Device, Device.GetReportDescriptor()));
             Assert.True(WaitUntil(() => !AppServices.Instance.IsProfileLoading && AppServices.Instance.CurrentProfile != null, 10000));
         }

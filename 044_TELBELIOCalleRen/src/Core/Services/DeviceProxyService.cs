@@ -176,8 +176,9 @@ namespace TELBELIO.CalleRen.Core.Services
                 if (IsReadProfileComplete(packetInfo))
                 {
                     // The read bytes also become the write baseline, so a preview straight after
-                    // loading sends nothing unless something was edited.
-                    var profileIndex = packetInfo.ProfileIndex;
+                    // loading sends nothing unless something was edited. They are kept under the
+                    // profile number WriteProfileToRAM writes, not the read ack's 0.
+                    var profileIndex = 1;
                     WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, profileIndex, ProfileBytes);
                     var profile = new ProfileInfo(ProfileBytes);
                     DeviceInfo.Profile = profile;

@@ -153,8 +153,10 @@ namespace TELBELIO.CalleRen.Core.Services
             }
 
             // Binding happens before subscribing and listening so incoming data always finds the
-            // proxy already attached to this device.
+            // proxy already attached to this device. A queue entry left at this path (a command sent
+            // while the pad was out) still holds the old pad's stream, so it is dropped first.
             CurrentDevice = device;
+            CommandQueue.Instance?.RemoveDevice(device.DeviceId);
             DeviceProxyService.BindDevice(device);
             device.DataReceived += Device_DataReceived;
             device.Listen();
