@@ -55,7 +55,7 @@ namespace API_Battery
                     string CurrentTheme = "";
                     // An empty registry value or the value "System" means the theme follows the
                     // Windows dark/light setting.
-                    var registry_CustomTheme = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M", "CurrentTheme", "");
+                    var registry_CustomTheme = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M", "CurrentTheme", "");
                     if (string.IsNullOrEmpty(registry_CustomTheme)) // Without Registry Value
                     {
                         try
@@ -190,7 +190,7 @@ namespace API_Battery
                 strMsg = strMsg.Remove(0, 15);
                 // The registry is written before the EC, so it holds the requested mode that the
                 // resync thread reads back.
-                API.SetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Battery", "BatteryLevel", strMsg, RegistryValueKind.String);
+                API.SetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Battery", "BatteryLevel", strMsg, RegistryValueKind.String);
                 RecordECBatteryMode = Convert.ToInt32(strMsg);
                 // While a sync is pending, later requests only update the registry, and the retry
                 // thread applies the newest value.
@@ -276,12 +276,12 @@ namespace API_Battery
                     Thread.Sleep(3000);
                     // The registry is read again each pass, so a mode changed during the retries
                     // is the one that gets applied.
-                    value = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Battery", "BatteryLevel", "false");
+                    value = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Battery", "BatteryLevel", "false");
                     RecordECBatteryMode = Convert.ToInt32(value);
                     ResumeAIBatteryMode();
                     Thread.Sleep(3000);
                     GetBatteryModeInEC();
-                    value = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Battery", "BatteryLevel", "false");
+                    value = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Battery", "BatteryLevel", "false");
                     // The EC read-back (left in RecordECBatteryMode) is compared with the registry
                     // as it stands now.
                     if (Convert.ToInt32(value) == RecordECBatteryMode)
@@ -328,13 +328,13 @@ namespace API_Battery
 
             try
             {
-                string registryLevel = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Battery", "BatteryLevel", "false");
+                string registryLevel = (string)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Battery", "BatteryLevel", "false");
 
                 // "false" is the default returned for a missing value: the mode is seeded as 0
                 // (full charge).
                 if (("false" == registryLevel))
                 {
-                    API.SetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Battery", "BatteryLevel", "0", RegistryValueKind.String);
+                    API.SetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Battery", "BatteryLevel", "0", RegistryValueKind.String);
                     BatteryLevel = "0";
                 }
                 else

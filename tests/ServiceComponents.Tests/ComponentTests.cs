@@ -40,6 +40,19 @@ namespace ServiceComponents.Tests
         }
 
         [Fact]
+        public void Battery_SetBatteryModeReachesTheScreensKey()
+        {
+            // UC_Battery1 reads and writes BatteryLevel under the suite's folder.
+            string screenKey = SharedData.Data.MCM_REG_PATH + @"\Battery";
+            Microsoft.Win32.Registry.SetValue(screenKey, "BatteryLevel", "2");
+            var loader = new API_Battery.ComponentLoader();
+            loader.MainEntry();
+
+            Send(loader, "SetBatteryMode:0");
+            Assert.Equal("0", Microsoft.Win32.Registry.GetValue(screenKey, "BatteryLevel", null));
+        }
+
+        [Fact]
         public void MysticLight_SetsAndReportsTheLightProfile()
         {
             var loader = new API_MysticLight.ComponentLoader();

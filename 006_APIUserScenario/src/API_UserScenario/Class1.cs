@@ -131,7 +131,7 @@ namespace API_UserScenario
             ManagementEventWatcher watcherWolf = new ManagementEventWatcher(
                 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent " +
                     "WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-                    @"AND KeyPath = 'SOFTWARE\\Wow6432Node\\MSI\\MSI Center M\\Component\\User Scenario' " +
+                    @"AND KeyPath = 'SOFTWARE\\Wow6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario' " +
                     "AND ValueName='Mode'")
             );
             watcherWolf.EventArrived += new EventArrivedEventHandler(WatcherWolf_EventArrived);
@@ -141,7 +141,7 @@ namespace API_UserScenario
             ManagementEventWatcher watcherWolfAI = new ManagementEventWatcher(
                 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent " +
                     "WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-                    @"AND KeyPath = 'SOFTWARE\\Wow6432Node\\MSI\\MSI Center M\\Component\\AI Engine' " +
+                    @"AND KeyPath = 'SOFTWARE\\Wow6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\AI Engine' " +
                     "AND ValueName='AIModeM'")
             );
             watcherWolfAI.EventArrived += new EventArrivedEventHandler(WatcherWolfAI_EventArrived);
@@ -229,12 +229,12 @@ namespace API_UserScenario
 
         public static string ComponentName = "UserScenario";
 
-        public static string RegString = @"SOFTWARE\WOW6432Node\MSI\MSI Center M\Component\User Scenario";
-        public static string RegStging_Get = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Component\User Scenario";
-        public static string RegAIString = @"SOFTWARE\WOW6432Node\MSI\MSI Center M\Component\AI Engine";
-        public static string RegStgingAI_Get = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MSI\MSI Center M\Component\AI Engine";
+        public static string RegString = @"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Component\User Scenario";
+        public static string RegStging_Get = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Component\User Scenario";
+        public static string RegAIString = @"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Component\AI Engine";
+        public static string RegStgingAI_Get = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\Component\AI Engine";
 
-        public static string RegStringLightingBrightness = @"SOFTWARE\WOW6432Node\MSI\MSI Center M\OsdEditor";
+        public static string RegStringLightingBrightness = @"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor";
 
         public static bool isNew_EC = false;
     }

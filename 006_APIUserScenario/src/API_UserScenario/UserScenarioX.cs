@@ -216,7 +216,7 @@ namespace API_UserScenario
 
         private const string BaseAddress = "FC0008";
 
-        private const string str_reg_SystemInfo_Path = "HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\MSI\\MSI Center M\\SystemInfo";
+        private const string str_reg_SystemInfo_Path = "HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\SystemInfo";
 
         /// <summary>
         /// Marks the 10-second window after resume during which SetShift leaves the lighting alone.
@@ -379,7 +379,7 @@ namespace API_UserScenario
             }
             ManagementEventWatcher managementEventWatcher = new ManagementEventWatcher(new WqlEventQuery(
 "SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\SystemInfo' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\SystemInfo' " +
 "AND ValueName='Export_context'"));
             managementEventWatcher.EventArrived += WatcherWolf_EventArrived;
             managementEventWatcher.Start();
@@ -393,19 +393,19 @@ namespace API_UserScenario
                 m_FPPT = 20; int.TryParse(getReg("ManualFPPT"), out m_FPPT);
                 ManagementEventWatcher watcherWolfManualSPL = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualSPL'"));
                 watcherWolfManualSPL.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualSPL.Start();
                 ManagementEventWatcher watcherWolfManualSPPT = new ManagementEventWatcher(
     new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-    "AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+    "AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
     "AND ValueName='ManualSPPT'"));
                 watcherWolfManualSPPT.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualSPPT.Start();
                 ManagementEventWatcher watcherWolfManualFPPT = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualFPPT'"));
                 watcherWolfManualFPPT.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualFPPT.Start();
@@ -415,25 +415,25 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
             {
                 ManagementEventWatcher watcherWolfManualPL1AC = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualPL1AC'"));
                 watcherWolfManualPL1AC.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualPL1AC.Start();
                 ManagementEventWatcher watcherWolfManualPL1DC = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualPL1DC'"));
                 watcherWolfManualPL1DC.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualPL1DC.Start();
                 ManagementEventWatcher watcherWolfManualPL2AC = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualPL2AC'"));
                 watcherWolfManualPL2AC.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualPL2AC.Start();
                 ManagementEventWatcher watcherWolfManualPL2DC = new ManagementEventWatcher(
 new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\MSI\\\\MSI Center M\\\\Component\\\\User Scenario' " +
+"AND KeyPath = 'SOFTWARE\\\\Wow6432Node\\\\PELRAVEL\\\\PELRAVEL Center M\\\\Component\\\\User Scenario' " +
 "AND ValueName='ManualPL2DC'"));
                 watcherWolfManualPL2DC.EventArrived += WatcherWolf_EventArrived_UserScenarioUpdate;
                 watcherWolfManualPL2DC.Start();
@@ -529,7 +529,7 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
             {
                 Log("Export_context Get");
                 // 開啟 Registry 路徑
-                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\MSI\\MSI Center M\\SystemInfo"))
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\PELRAVEL\\PELRAVEL Center M\\SystemInfo"))
                 {
                     if (key != null)
                     {
@@ -1175,7 +1175,7 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
         public static string GetDefaultfromIni(string a_Modelname, string key)
         {
             // 获取 INI 文件路径
-            string iniPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\MSI\MSI Center M\UserScenarioConfig.ini";
+            string iniPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\PELRAVEL\PELRAVEL Center M\UserScenarioConfig.ini";
 
             // 检查文件是否存在
             if (!File.Exists(iniPath))
