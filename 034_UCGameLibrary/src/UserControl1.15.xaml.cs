@@ -774,6 +774,11 @@ namespace UC_GameLibrary
 
 		}
 
+		private void Uc_gl_itemcontrols_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+
+		}
+
 		/// <summary>
 		/// Any key on the warning button dismisses the warning. The click handler also returns
 		/// focus to the add-game cancel button while that panel is open.

@@ -189,6 +189,7 @@ namespace UC_GameLibrary
             }
 
             btn_pf_zoomout.GotFocus += Btn_pf_zoomout_GotFocus;
+            uc_gl_itemcontrols.SelectionChanged += Uc_gl_itemcontrols_SelectionChanged;
 
 
             // A missing or unreadable lofst.dat is only logged, and the control still loads

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using Newtonsoft.Json;
 using UC_GameLibrary;
 using Xunit;
 
@@ -25,7 +30,7 @@ namespace GameLibrary.Tests
     {
         // A shell link as Windows writes it: header, LinkInfo with the local path, then the
         // Unicode string data (arguments, icon location).
-        private static string WriteLnk(string localBasePath, string arguments, string icon, ushort hotkey)
+        internal static string WriteLnk(string localBasePath, string arguments, string icon, ushort hotkey)
         {
             const uint HasLinkInfo = 0x02, HasArguments = 0x20, HasIconLocation = 0x40, IsUnicode = 0x80;
             var ms = new MemoryStream();
@@ -88,6 +93,71 @@ namespace GameLibrary.Tests
                 Assert.Throws<InvalidDataException>(() => LnkFileParser.ParseLnkFile(file));
             }
             finally { File.Delete(file); }
+        }
+    }
+
+    public class ScanTests
+    {
+        // The service's scan as the screen asks for it: ScanAll, the flag the screen polls, then
+        // both files read back from the screen's paths with the screen's own deserialisation.
+        [Fact]
+        public void ScanAllListsTheStoreGamesOfBothRegistryViewsAndTheStartMenuShortcuts()
+        {
+            const string native = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+            const string wow = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\";
+            string[] keys = { native + "Steam App 570", wow + "Uplay Install 635", native + "NormeLorTextEditor" };
+            string dir = Path.Combine(Path.GetTempPath(), "scan_" + Guid.NewGuid().ToString("N"));
+            string steamIcon = Path.Combine(dir, "steam", "570.ico"), ubisoftIcon = Path.Combine(dir, "Ubisoft Game Launcher", "0123abcd.ico"), exe = Path.Combine(dir, "game", "game.exe");
+            string data = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\PELRAVEL\\NormeLor\\Game Library\\Data\\";
+            void Entry(string key, string name, string icon)
+            {
+                using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(key))
+                {
+                    entry.SetValue("DisplayName", name);
+                    entry.SetValue("DisplayIcon", icon);
+                }
+            }
+            try
+            {
+                foreach (string file in new[] { steamIcon, ubisoftIcon, exe })
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    File.WriteAllText(file, "icon");
+                }
+                Entry(keys[0], "Dota 2", "\"" + steamIcon + "\",0");
+                Entry(keys[1], "Far Cry 3", ubisoftIcon);
+                Entry(keys[2], "Text Editor", exe);   // not a store game
+                Directory.CreateDirectory(Path.Combine(dir, "Start Menu", "Games"));
+                File.Move(LnkFileParserTests.WriteLnk(exe, "-fullscreen", "", 0), Path.Combine(dir, "Start Menu", "Games", "Game X.lnk"));
+                API_GameLibrary.DataCenter.Path_StartMenu = Path.Combine(dir, "Start Menu");
+
+                var loader = new API_GameLibrary.ComponentLoader();
+                loader.MainEntry();
+                loader.DataReceived(Encoding.UTF8.GetBytes("ScanAll"));
+                object flag = null;
+                for (int i = 0; i < 20 && !"1".Equals(flag); i++)
+                {
+                    Thread.Sleep(500);
+                    flag = Registry.GetValue(SharedData.Data.MCM_REG_PATH + "\\GameLibrary", "ScanAll", null);
+                }
+                Assert.Equal("1", flag);
+
+                var games = JsonConvert.DeserializeObject<List<GameData_Common>>(File.ReadAllText(data + "lofpg.dat", Encoding.UTF8));
+                Assert.Equal(new[] { "Dota 2 64 570 steam://rungameid/570", "Far Cry 3 32  " }, games.Select(g => $"{g.DisplayName} {g.Bit} {g.GameID} {g.LaunchUri}"));
+                Assert.Equal(steamIcon, games[0].DisplayIcon);
+                Assert.EndsWith(@"\Uninstall\Steam App 570", games[0].KeyPath, StringComparison.OrdinalIgnoreCase);   // Mono keeps key names in lower case
+                Assert.All(games, g => Assert.True(File.Exists(g.IconLocation)));
+                var program = Assert.Single(JsonConvert.DeserializeObject<List<StarMenuData_Program>>(File.ReadAllText(data + "lofst.dat", Encoding.UTF8)));
+                Assert.Equal(("Game X", exe + " -fullscreen", Path.GetDirectoryName(exe)), (program.AppName, program.ExecuteFile, program.WorkPath));
+                Assert.True(File.Exists(program.IconLocation));
+                Assert.Equal("true", Encoding.UTF8.GetString(loader.DataReceived(Encoding.UTF8.GetBytes("RenewGameLibrary"))));
+            }
+            finally
+            {
+                foreach (string key in keys)
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
