@@ -47,6 +47,9 @@ namespace ServiceComponents.Tests
             Microsoft.Win32.Registry.SetValue(screenKey, "BatteryLevel", "2");
             var loader = new API_Battery.ComponentLoader();
             loader.MainEntry();
+            // MainEntry's start-up thread sets the log file that DataReceived writes to.
+            for (int i = 0; i < 100 && SharedData.LogWriter.GlobalInstance.GetFilename() == ""; i++)
+                System.Threading.Thread.Sleep(100);
 
             Send(loader, "SetBatteryMode:0");
             Assert.Equal("0", Microsoft.Win32.Registry.GetValue(screenKey, "BatteryLevel", null));
