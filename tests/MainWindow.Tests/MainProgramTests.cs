@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NormeLor;
 using Xunit;
 
@@ -23,7 +24,9 @@ namespace MainWindow.Tests
                 listener.Start();
             }
 
-            Assert.Equal(new[] { "GamePadListener started", "GamePadListener stopped", "GamePadListener started", "GamePadListener stopped" }, messages);
+            // A Stop during the loop's delay may also log the cancellation ("錯誤: ..."), on the loop's thread.
+            lock (messages)
+                Assert.Equal(new[] { "GamePadListener started", "GamePadListener stopped", "GamePadListener started", "GamePadListener stopped" }, messages.Where(m => m.StartsWith("GamePadListener")));
         }
     }
 
