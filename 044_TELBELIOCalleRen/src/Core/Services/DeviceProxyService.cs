@@ -18,6 +18,8 @@ namespace TELBELIO.CalleRen.Core.Services
     public partial class DeviceProxyService
     {
         public const int SINGLE_HID_PACKET_LENGTH = 55;
+        /// <summary>The profile that WriteProfileToRAM writes and keeps its baseline under.</summary>
+        private const int WRITE_PROFILE_NUM = 1;
         public event Action<KeyframeProfile> OnRgbUpdated;
         public event Action<DeviceState> OnGamepadModeUpdated;
         public event Action<CalibrationInfo> OnCalibrationInfoChanged;
@@ -120,7 +122,7 @@ namespace TELBELIO.CalleRen.Core.Services
         {
             Logger.Debug((@override ? "[Override]" : string.Empty) + BitConverter.ToString(bytes.ToArray()));
 
-            var profileNum = 1;
+            var profileNum = WRITE_PROFILE_NUM;
             var lastWrittenBytes = WriteProfileRecord.Instance.Get(DeviceInfo.DeviceId, profileNum);
             Logger.Debug("lastWrittenBytes:" + BitConverter.ToString(lastWrittenBytes));
             if (!@override && bytes.SequenceEqual(lastWrittenBytes))
@@ -178,8 +180,7 @@ namespace TELBELIO.CalleRen.Core.Services
                     // The read bytes also become the write baseline, so a preview straight after
                     // loading sends nothing unless something was edited. They are kept under the
                     // profile number WriteProfileToRAM writes, not the read ack's 0.
-                    var profileIndex = 1;
-                    WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, profileIndex, ProfileBytes);
+                    WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, WRITE_PROFILE_NUM, ProfileBytes);
                     var profile = new ProfileInfo(ProfileBytes);
                     DeviceInfo.Profile = profile;
                     DeviceInfo.IsLoadingProfile = false;
