@@ -86,6 +86,9 @@ namespace API_GameLibrary
                         }
                         else if (game.DisplayIcon.IgnoreCaseContains("ubisoft"))
                         {
+                            // The launcher starts a game by the id its entry is named after ("Uplay Install 635").
+                            game.GameID = name.Substring(name.LastIndexOf(' ') + 1);
+                            game.LaunchUri = "uplay://launch/" + game.GameID + "/0";
                             // The launcher's icon file is named by the hash its cache keeps the
                             // splash picture under; that picture is the tile and the background.
                             game.BgLocation = game.BigLVLocation = UbisoftPerfectrDecoder.GetSplashImageByIconHash(Path.GetFileNameWithoutExtension(game.DisplayIcon));

@@ -98,10 +98,10 @@ namespace GameLibrary.Tests
 
     public class ScanTests
     {
-        // The service's scan as the screen asks for it: ScanAll, the flag the screen polls, then
+        // The service's scan at its start, as ScanAll runs it: the flag the screen polls, then
         // both files read back from the screen's paths with the screen's own deserialisation.
         [Fact]
-        public void ScanAllListsTheStoreGamesOfBothRegistryViewsAndTheStartMenuShortcuts()
+        public void StartUpScanListsTheStoreGamesOfBothRegistryViewsAndTheStartMenuShortcuts()
         {
             const string native = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
             const string wow = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\";
@@ -132,8 +132,7 @@ namespace GameLibrary.Tests
                 API_GameLibrary.DataCenter.Path_StartMenu = Path.Combine(dir, "Start Menu");
 
                 var loader = new API_GameLibrary.ComponentLoader();
-                loader.MainEntry();
-                loader.DataReceived(Encoding.UTF8.GetBytes("ScanAll"));
+                loader.MainEntry();   // scans at start, as ScanAll does
                 object flag = null;
                 for (int i = 0; i < 20 && !"1".Equals(flag); i++)
                 {
@@ -143,7 +142,7 @@ namespace GameLibrary.Tests
                 Assert.Equal("1", flag);
 
                 var games = JsonConvert.DeserializeObject<List<GameData_Common>>(File.ReadAllText(data + "lofpg.dat", Encoding.UTF8));
-                Assert.Equal(new[] { "Dota 2 64 570 steam://rungameid/570", "Far Cry 3 32  " }, games.Select(g => $"{g.DisplayName} {g.Bit} {g.GameID} {g.LaunchUri}"));
+                Assert.Equal(new[] { "Dota 2 64 570 steam://rungameid/570", "Far Cry 3 32 635 uplay://launch/635/0" }, games.Select(g => $"{g.DisplayName} {g.Bit} {g.GameID} {g.LaunchUri}"));
                 Assert.Equal(steamIcon, games[0].DisplayIcon);
                 Assert.EndsWith(@"\Uninstall\Steam App 570", games[0].KeyPath, StringComparison.OrdinalIgnoreCase);   // Mono keeps key names in lower case
                 Assert.All(games, g => Assert.True(File.Exists(g.IconLocation)));
