@@ -83,6 +83,9 @@ namespace Screens2.Tests
             // The screen's delete command, carried to the service component as the host's pipe would.
             var api = new API_MediaGallery.ComponentLoader();
             api.MainEntry();
+            // MainEntry's start-up thread sets the log file that the delete writes to.
+            for (int i = 0; i < 100 && SharedData.LogWriter.GlobalInstance.GetFilename() == ""; i++)
+                System.Threading.Thread.Sleep(100);
             var screen = new UC_MediaGallery.ComponentLoader();
             screen.SendDataEvent += api.DataReceived;
             string a = Path.GetTempFileName(), b = Path.GetTempFileName();

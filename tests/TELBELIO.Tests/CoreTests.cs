@@ -78,7 +78,8 @@ namespace TELBELIO.Tests
 
             Assert.Contains("offset=0", failed);
             Assert.Equal(6, Pad.Written((byte)CommandType.ReadProfile).Length - before);
-            Assert.NotEmpty(Pad.Written((byte)CommandType.ResetDevice));
+            // The failure is reported just before the reset is pushed, on the queue's timer thread.
+            Assert.True(Pad.WaitUntil(() => Pad.Written((byte)CommandType.ResetDevice).Length > 0, 2000));
         }
 
         [Fact]
