@@ -216,6 +216,7 @@ namespace NamedPipeRpc
                         pipeServer.Disconnect();
                     }
                     System.Diagnostics.EventLog.WriteEntry("RPC_Server", "The path of client's exe is not exist.", System.Diagnostics.EventLogEntryType.Warning);
+                    pipeServer.BeginWaitForConnection(OnClientConnected, pipeServer);
                     return;
                 }
                 if (!IsPathValid(exePath))
@@ -226,6 +227,7 @@ namespace NamedPipeRpc
                         pipeServer.Disconnect();
                     }
                     System.Diagnostics.EventLog.WriteEntry("RPC_Server", "The path \"" + exePath + "\" is invalid.", System.Diagnostics.EventLogEntryType.Warning);
+                    pipeServer.BeginWaitForConnection(OnClientConnected, pipeServer);
                     return;
                 }
 
@@ -259,6 +261,16 @@ namespace NamedPipeRpc
             catch (Exception ex)
             {
                 System.Diagnostics.EventLog.WriteEntry("RPC_Server", "OnClientConnected : " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
+                bool rearm;
+                lock (m_pipes)
+                {
+                    rearm = m_running && !m_pipes.ContainsKey(pipeServer);
+                }
+                if (rearm)
+                {
+                    pipeServer.Close();
+                    Create();
+                }
             }
         }
 
