@@ -134,8 +134,8 @@ namespace API_UserScenario
                 {
                     // On the old EC the status byte is the low byte of the little-endian word at
                     // offset 98, and bit 7 (value >= 128) is the boost flag. Read_To_Byte_Array
-                    // returns null when both reads give 0, and this getter has no catch for that.
-                    num = int.Parse((Read_To_Byte_Array("98")[0]).ToString(), NumberFormatInfo.InvariantInfo);
+                    // returns null when both reads give 0, and that is taken as a zero status byte.
+                    num = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
                     if (num >= 128)
                     {
                         isCoolerBoost = true;
@@ -169,7 +169,7 @@ namespace API_UserScenario
                         // The other seven bits are preserved. Example: 0x05 becomes 0x85 when
                         // turning on and stays 0x05 when turning off. The result is written back
                         // as hex without padding, and Write pads it to two digits.
-                        int num = int.Parse((Read_To_Byte_Array("98")[0]).ToString(), NumberFormatInfo.InvariantInfo);
+                        int num = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
                         int num2 = 0;
                         if (isCoolerBoost)
                         {
@@ -990,6 +990,10 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
 
             byte[] array = new byte[4096];
             int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array);
+            if (nRet == 0)
+            {
+                return;
+            }
             array[6] = 0;
             SpinWait.SpinUntil(() => false, 600);
             bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array, nRet);
@@ -1002,6 +1006,10 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
 
             byte[] array = new byte[4096];
             int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array);
+            if (nRet == 0)
+            {
+                return;
+            }
             array[6] = 1;
             SpinWait.SpinUntil(() => false, 600);
             bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array, nRet);
