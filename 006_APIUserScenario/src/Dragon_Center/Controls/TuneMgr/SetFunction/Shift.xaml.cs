@@ -496,7 +496,7 @@ namespace Dragon_Center.Controls.TuneMgr.SetFunction
                 }
 
                 // This point is reached only when no "GUID" token is followed by another token.
-                return this.power_Options_GUID.ToString();
+                return this.power_Options_GUID ?? Guid.Empty.ToString();
             }
             set
             {
