@@ -1290,7 +1290,9 @@ namespace DalveZo
             }
 
             // Theme brushes are created again on every frame. The earlier brushes under the same
-            // keys are replaced in the dictionary without being disposed.
+            // keys are disposed before they are replaced in the dictionary.
+            foreach (var key in new[] { "title", "info", "backcolor_block", "backcolor_bar", "seperator" })
+                _brushes[key].Dispose();
             if (SkinThemeChange.GetSkinTheme() == SkinThemeChange.SkinTheme.Dark)
             {
                 _brushes["title"] = gfx.CreateSolidBrush(255, 255, 255);
@@ -3110,10 +3112,10 @@ namespace DalveZo
             {
                 var appVersion = GetInstalledGameBarAppVersion();
                 var widgetVersion = GetInstalledGameBarWidgetVersion();
-                // Every version part is checked on its own, so for example app 8.10 fails the
-                // Minor >= 224 test even though it is a higher version. A package that is missing
+                // The parts are compared as an ordered version number. A package that is missing
                 // gives a zeroed version, which fails the test.
-                if (appVersion.Major >= 7 && appVersion.Minor >= 224 && widgetVersion.Major >= 1 && widgetVersion.Minor >= 0 && widgetVersion.Build >= 1)
+                if ((appVersion.Major > 7 || (appVersion.Major == 7 && appVersion.Minor >= 224)) &&
+                    (widgetVersion.Major > 1 || (widgetVersion.Major == 1 && (widgetVersion.Minor > 0 || widgetVersion.Build >= 1))))
                 {
                     return true;
                 }
