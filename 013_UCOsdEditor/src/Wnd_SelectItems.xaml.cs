@@ -29,9 +29,10 @@ namespace UC_OsdEditor
         public Wnd_SelectItems()
         {
             InitializeComponent();
-            // This static event keeps a reference to the window after it closes, because the
-            // handler is never removed.
+            // This static event would keep a reference to the window after it closes, so the
+            // handler is removed when the window closes.
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += new Microsoft.Win32.UserPreferenceChangedEventHandler(SystemEvents_UserPreferenceChanged);
+            this.Closed += (s, args) => Microsoft.Win32.SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             this.Deactivated += Wnd_SelectItems_Deactivated;
             this.ResizeMode = ResizeMode.NoResize;
             this.WindowStyle = WindowStyle.None;
