@@ -224,6 +224,7 @@ namespace API_Battery
                     catch (Exception ex)
                     {
                         logtofile.WriteLine("API: DataReceived" + ex.Message);
+                        bReceiveSyncECBatterymode = false;
                         return Encoding.UTF8.GetBytes(bool.FalseString);
                     }
                 }
