@@ -221,8 +221,10 @@ namespace API_ControlMode.CalleRenModels
                             DataCenter.Log("Gamepad has been connected");
                             // Null checks keep existing models, so repeated connect notifications
                             // do not create duplicates.
+                            // This model stays subscribed while disconnected, so it becomes the
+                            // entry again; a new one would initialize the services once more.
                             if (DataCenter.gamepad!.entry == null)
-                                DataCenter.gamepad!.entry = new EntryModel();
+                                DataCenter.gamepad!.entry = this;
 
                             if (DataCenter.gamepad!.mappings == null)
                                 DataCenter.gamepad!.mappings = new MappingsModel();
@@ -289,7 +291,10 @@ namespace API_ControlMode.CalleRenModels
                                 DataCenter.gamepad!.calibration = null;
                             }
                             if (DataCenter.gamepad!.commands != null)
+                            {
+                                DataCenter.gamepad!.commands.Dispose();
                                 DataCenter.gamepad!.commands = null;
+                            }
 
                             if (DataCenter.gamepad!.motion != null)
                                 DataCenter.gamepad!.motion = null;
