@@ -237,7 +237,10 @@ namespace API_ControlMode.CalleRenModels
             // Clamps the selected keyframe so it never points past the active count after a
             // removal.
             if (SettingIndex > ActiveKeyframeCount)
+            {
+                IsBackendChanges = true;
                 SettingIndex = ActiveKeyframeCount;
+            }
 
 
             Proxy.SetLightState(IsPlaying, SettingIndex);
@@ -279,8 +282,10 @@ namespace API_ControlMode.CalleRenModels
 
         private void RemoveFrame()
         {
-            // No lower bound here; the setter only logs a warning when the count drops to zero or
-            // below.
+            // At least one keyframe is kept; the setter only logs a warning when the count drops
+            // to zero or below.
+            if (ActiveKeyframeCount <= 1)
+                return;
             ActiveKeyframeCount--;
             SyncFrameState();
             Logger.Info();
