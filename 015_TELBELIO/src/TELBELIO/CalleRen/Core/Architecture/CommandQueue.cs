@@ -112,21 +112,24 @@ namespace TELBELIO.CalleRen.Core.Architecture
 
             if (deviceMessage.MessageStatus == MessageStatus.Waiting)
             {
+                // Marked Sent before the write, so a reply that comes in before Write returns is not
+                // overwritten. Starts the DeviceMessage.TimeoutMilliseconds window that IsTimeout
+                // measures.
+                deviceMessage.SentTime = DateTime.Now;
+                deviceMessage.MessageStatus = MessageStatus.Sent;
                 try
                 {
                     DeviceInfo[deviceId].Device.Write(deviceMessage.Data);
                 }
                 catch (System.IO.IOException ex)
                 {
-                    // On IOException the status stays Pending, so the same write is tried again on
-                    // the next tick with no count.
+                    // On IOException the status returns to Pending, so the same write is tried
+                    // again on the next tick with no count.
+                    deviceMessage.MessageStatus = MessageStatus.Waiting;
                     Logger.Error(ex);
                     return;
                 }
 
-                deviceMessage.MessageStatus = MessageStatus.Sent;
-                // Starts the DeviceMessage.TimeoutMilliseconds window that IsTimeout measures.
-                deviceMessage.SentTime = DateTime.Now;
                 if (!deviceMessage.NeedAck)
                     deviceMessage.MessageStatus = MessageStatus.Ack;
 
@@ -156,9 +159,16 @@ namespace TELBELIO.CalleRen.Core.Architecture
                     return;
                 }
 
-                // This write has no local catch. An IOException ends the whole pass in
-                // Timer_Elapsed, and SentTime and ResendCount stay unchanged.
-                DeviceInfo[deviceId].Device.Write(deviceMessage.Data);
+                // An IOException here is logged, and the attempt still counts toward the
+                // resend limit, so SentTime and ResendCount are updated either way.
+                try
+                {
+                    DeviceInfo[deviceId].Device.Write(deviceMessage.Data);
+                }
+                catch (System.IO.IOException ex)
+                {
+                    Logger.Error(ex);
+                }
                 deviceMessage.SentTime = DateTime.Now;
                 deviceMessage.ResendCount += 1;
                 Logger.Debug($"Resend({Describe(deviceMessage)}, count={deviceMessage.ResendCount}): {BitConverter.ToString(deviceMessage.Data)}");
