@@ -106,9 +106,9 @@ namespace TELBELIO.CalleRen.Core.Services
                             {
                                 continue;
                             }
-                            // Presence is checked by DeviceId but stored by DevicePath, and
+                            // Presence is checked and stored by DevicePath, and
                             // removal below compares paths.
-                            if (!Devices.ContainsKey(info.DeviceId))
+                            if (!Devices.ContainsKey(device.DevicePath))
                             {
                                 Devices.AddOrUpdate(device.DevicePath, info, (path, oldDeviceInfo) => info);
                                 Added?.Invoke(info);
