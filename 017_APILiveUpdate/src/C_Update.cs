@@ -776,7 +776,7 @@ namespace API_LiveUpdate
                     }
                     Thread_CheckUpdate.Interrupt();
                 }
-                else if (content.Contains("status") && content.IndexOf("status") < 10)
+                else if (content.Contains("status") && content.IndexOf("status") < 10 && content.IndexOf("\"result\": {") < 0)
                 {
                     if(content.IndexOf("\"result\": {") < 0)
                     {
@@ -834,6 +834,15 @@ namespace API_LiveUpdate
                                         return;
                                     }
                                 }
+                                lock (SyncObject)
+                                {
+                                    DataCenter.IsCheckingUpdate = false;
+                                    DataCenter.ResultCode = "Succeed";
+                                    DataCenter.ResultCode_Reason = "";
+                                    DataCenter.IsScanThreadBusy = false;
+                                }
+                                Thread_CheckUpdate.Interrupt();
+                                return;
                             }
                             else if (jObjRes.status.ToLower().Contains(@"error"))//Server update status is still in building
                             {
@@ -881,6 +890,14 @@ namespace API_LiveUpdate
                         catch (Exception e)
                         {
                             Helpers.Log(e.Message);
+                            lock (SyncObject)
+                            {
+                                DataCenter.IsCheckingUpdate = false;
+                                DataCenter.ResultCode = "Failed";
+                                DataCenter.ResultCode_Reason = e.Message;
+                                DataCenter.IsScanThreadBusy = false;
+                            }
+                            Thread_CheckUpdate.Interrupt();
                         }
                     }
                 }
