@@ -177,7 +177,7 @@ namespace UC_AiEngine
         private void WatcherWolf_EventArrived(object sender, EventArrivedEventArgs e)
         {
             string aiRegeditPath = "HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario";
-            string ScearioIndex = Microsoft.Win32.Registry.GetValue(aiRegeditPath, "Mode", "5").ToString();
+            string ScearioIndex = (Microsoft.Win32.Registry.GetValue(aiRegeditPath, "Mode", "5") ?? "5").ToString();
 
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -389,7 +389,7 @@ namespace UC_AiEngine
             {
                 NativeNamedPipeClient.WriteRegistry(NativeNamedPipeClient.RegistryRoot.Local, "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario", "Mode", "5");
             }
-            else if(this.IsVisible && this.uxPerCB.IsChecked == true && Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario", "Mode", "5").ToString() == "5")
+            else if(this.IsVisible && this.uxPerCB.IsChecked == true && (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\Component\\User Scenario", "Mode", "5") ?? "5").ToString() == "5")
             {
                 if (DataCenter.BaseBoardProduct.Contains("1T41"))
                 {
