@@ -613,8 +613,8 @@ namespace UC_GeneralSettings
                 else if (uxEnterSP.Tag is CheckBox)
                 {
                     CheckBox bCheckBox = uxEnterSP.Tag as CheckBox;
-                    // A null (indeterminate) state becomes checked. Only the checkbox state
-                    // changes here; no Click handler runs, so nothing is written to the registry.
+                    // A null (indeterminate) state becomes checked. The new state is then sent
+                    // through the same setter its Click handler uses.
                     if (bCheckBox.IsChecked.HasValue)
                     {
                         if (bCheckBox.IsChecked.Value)
@@ -624,6 +624,13 @@ namespace UC_GeneralSettings
                     }
                     else
                         bCheckBox.IsChecked = true;
+
+                    if (bCheckBox == Chk_AutoRun)
+                        SetUpAutoRunAnswer(Chk_AutoRun.IsChecked.Value);
+                    else if (bCheckBox == Chk_AcceptGDPR)
+                        SetUpGdprAnswer(Chk_AcceptGDPR.IsChecked.Value);
+                    else if (bCheckBox == Chk_OSD_Switch)
+                        SetOSDSwitch(Chk_OSD_Switch.IsChecked.Value);
                 }
 
                 // ComboBox
