@@ -29,6 +29,7 @@ namespace UC_GeneralSettings
             SharedData.Localization.ChangeToSelectedLayout("Resx_Skin_Dark", CurrentLayout, this);
 
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
+            this.Closed += (s, e) => SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             // Losing activation queues a restore to maximized and topmost, so the overlay keeps
             // covering the screen and holding focus.
             this.Deactivated += Wnd_SelectItems_Deactivated;
