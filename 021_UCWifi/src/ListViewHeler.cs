@@ -29,7 +29,7 @@ namespace UC_Wifi
                         if (dp == AutomationProperties.SizeOfSetProperty)
                         {
                             item.SetValue(AutomationProperties.SizeOfSetProperty, listView.Items.Count); //47504
-                            item.SetValue(AutomationProperties.PositionInSetProperty, listView.Items.IndexOf(item));
+                            item.SetValue(AutomationProperties.PositionInSetProperty, listView.ItemContainerGenerator.IndexFromContainer(item) + 1);
                         }
                         else
                         {
