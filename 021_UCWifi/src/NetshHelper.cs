@@ -215,7 +215,7 @@ namespace UC_Wifi
         /// <summary>
         /// Writes the code-page switch, the command and exit to cmd's standard input and returns
         /// every non-null output line, including cmd's own echo. Completes only when the process
-        /// raises Exited; there is no timeout here.
+        /// raises Exited and its output has ended; there is no timeout here.
         /// </summary>
         internal static async Task<string[]> ExecuteNetshAsync(string command)
         {
@@ -225,11 +225,16 @@ namespace UC_Wifi
             {
                 var outputLines = new List<string>();
                 var tcs = new TaskCompletionSource<bool>();
+                var outputDone = new TaskCompletionSource<bool>();
                 DataReceivedEventHandler outputHandler = (sender, e) =>
                 {
                     if (e.Data != null)
                     {
                         outputLines.Add(e.Data);
+                    }
+                    else
+                    {
+                        outputDone.TrySetResult(true);
                     }
                 };
                 EventHandler exitedHandler = (sender, e) =>
@@ -255,7 +260,7 @@ namespace UC_Wifi
                             }
                         }
                     }
-                    await tcs.Task;
+                    await Task.WhenAll(tcs.Task, outputDone.Task);
                     return outputLines.ToArray();
                 }
                 finally
