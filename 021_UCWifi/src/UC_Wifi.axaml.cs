@@ -291,6 +291,11 @@ namespace UC_Wifi
         /// </summary>
         private void AppCapability_wiFiControl_AccessChanged(AppCapability sender, AppCapabilityAccessChangedEventArgs args)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => AppCapability_wiFiControl_AccessChanged(sender, args));
+                return;
+            }
             // ✅ Step 1: 取得目前 WiFi 權限狀態
             appCapability_wiFiControl = AppCapability.Create("wiFiControl");
             AppCapabilityAccessStatus appCapability_wiFiControl_AccessStatus = appCapability_wiFiControl.CheckAccess();
@@ -540,6 +545,11 @@ namespace UC_Wifi
 
         private void RadioWifi_StateChanged(Radio sender, object args)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => RadioWifi_StateChanged(sender, args)));
+                return;
+            }
             Log("RadioWifi_StateChanged");
             // Radio changes are mirrored only while the control is visible, so a hidden panel
             // never fires Checked or Unchecked and never calls WifiCheck or WifiUnCheck.
