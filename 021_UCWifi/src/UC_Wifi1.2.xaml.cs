@@ -69,6 +69,7 @@ namespace UC_Wifi
 					}
 					if (DateTime.Now.Subtract(dt_ResultsListViewItem_TouchDown).TotalMilliseconds > 200.0)
 					{
+						dt_ResultsListViewItem_TouchDown = DateTime.Now;
 						ListViewItem_ClickedAsync();
 					}
 					lock (syncLockObj)
@@ -82,6 +83,7 @@ namespace UC_Wifi
 					Log("點擊的不是 SelectedItem，已切換為點擊項目並執行點擊邏輯。");
 					if (DateTime.Now.Subtract(dt_ResultsListViewItem_TouchDown).TotalMilliseconds > 200.0)
 					{
+						dt_ResultsListViewItem_TouchDown = DateTime.Now;
 						ListViewItem_ClickedAsync();
 					}
 				}
@@ -461,6 +463,15 @@ namespace UC_Wifi
 				if (!File.Exists(path))
 				{
 					File.Create(path).Close();
+				}
+				// Where the file system cannot encrypt, the file is still written.
+				try
+				{
+					File.Encrypt(path);
+				}
+				catch (Exception ex)
+				{
+					Log("Exception on encrypting WiFi config:" + ex.Message);
 				}
 				File.WriteAllLines(path, list.ToArray());
 			}
