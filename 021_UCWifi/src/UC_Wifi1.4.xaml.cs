@@ -131,7 +131,7 @@ namespace UC_Wifi
                         }
                     }
 
-                    Log($"mRadioWifi.State is {mRadioWifi.State.ToString()}");
+                    Log($"mRadioWifi.State is {mRadioWifi?.State.ToString()}");
 
                     if (mRadioWifi != null)
                     {
