@@ -447,10 +447,14 @@ namespace UC_Wifi
                     {
                         WiFiNetworkDisplay networkDisplay = new WiFiNetworkDisplay(network, adapter);
                         networkDisplay.UpdateConnectivityLevel(connProfilesList);
-                        // The first network with an SSID is added directly, without checking
-                        // whether it is saved or comparing its signal.
+                        // The first network with an SSID is added directly, without comparing its
+                        // signal. It starts the saved block when it is a saved network.
                         if (ResultCollection_temp.Count == 0)
+                        {
                             ResultCollection_temp.Add(networkDisplay);
+                            if (wlanProfiles.Any(x => x.ProfileName.Equals(networkDisplay.Ssid)))
+                                latestProfileCount++;
+                        }
                         else
                         {
                             bool inserted = false;
