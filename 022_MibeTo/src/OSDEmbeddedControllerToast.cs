@@ -241,6 +241,8 @@ namespace MibeTo
 
             // Brushes and images are rebuilt on every frame, so a theme change shows up on the
             // next frame.
+            foreach (var pair in _brushes) pair.Value.Dispose();
+            foreach (var pair in _osdItemImages) pair.Value.Dispose();
             setupBrushes(gfx);
             setupImages(gfx);
             // If the drawing surface no longer matches item 0, the layout is rebuilt and the frame
@@ -248,6 +250,8 @@ namespace MibeTo
             // loop below.
             if (gfx.Height != lstOSDItems[0].Height || gfx.Width != lstOSDItems[0].Width)// video mode switch
             {
+                width = gfx.Width;
+                height = gfx.Height;
                 this.GetOSDItems();//reinialize items
                 _window_DrawGraphics(sender, e);
             }
@@ -264,6 +268,7 @@ namespace MibeTo
                         int displayStatusX = (int)(lstOSDItems[0].Width * 0.84f);
                         // This runs on every frame. It picks the font size and also refills
                         // sStatus, using 84% of the panel width (672 for 800) as the wrap width.
+                        _fonts["osd_display_status"].Dispose();
                         _fonts["osd_display_status"] = GetNewFontEmbeddedControllerToastInfo(gfx, displayStatusX, (int)(item.Height*0.5f));
                         // The height of one line is taken from the full message in the current
                         // font.
@@ -379,6 +384,7 @@ namespace MibeTo
                 while ((int)size.X > (int)(2.8f * widthMax) || (int)size.Y * 3.5f >= heightMax)
                 {
                     iRecomFontSize--;
+                    font.Dispose();
                     font = gfx.CreateFont(MibeTo.fontName, iRecomFontSize, true);
                     size = gfx.MeasureString(font, MibeTo.sDisableBuiltInController);
                 }
@@ -433,6 +439,17 @@ namespace MibeTo
                         }
                         sTempSplit = str1[k] + " ";
                         sTempSplit2 = sTempSplit;
+                        if (k == str1.Length - 1)
+                        {
+                            for (int i = 0; i < sStatus.Length; i++)
+                            {
+                                if (sStatus[i] == "")
+                                {
+                                    sStatus[i] = sTempSplit2;
+                                    break;
+                                }
+                            }
+                        }
                     }
                 } 
               
