@@ -265,14 +265,22 @@ namespace MibeTo
         {
             var gfx = e.Graphics;
             gfx.ClearScene(_brushes["background"]);
+            foreach (var pair in _brushes)
+                pair.Value.Dispose();
+            foreach (var pair in _osdItemImages)
+                pair.Value.Dispose();
             setupBrushes(gfx);
             setupImages(gfx);
             // Item 0 carries the full panel size. When it differs from the surface, the layout is
-            // rebuilt from the static size and the frame is drawn again.
+            // rebuilt from the static size, and the frame is drawn again when the rebuilt size matches.
             if (gfx.Height != lstOSDItems[0].Height || gfx.Width != lstOSDItems[0].Width)
             {
                 GetOSDItems();
-                _window_DrawGraphics(sender, e);
+                if (gfx.Height == lstOSDItems[0].Height && gfx.Width == lstOSDItems[0].Width)
+                {
+                    _window_DrawGraphics(sender, e);
+                    return;
+                }
             }
 
             for (int i = 0; i < lstOSDItems.Count; i++)
@@ -290,7 +298,9 @@ namespace MibeTo
 		    int int_DisplayNameLeft = (int)(osdItem.Width * 0.08f);
                     int int_DisplayNameMaxWidth = (int)(osdItem.Width * 0.84f);
                     int int_DisplayNameMaxHeight = (int)(height * 0.08f);            
+                    Font oldDisplayNameFont = _fonts["osd_display_name"];
                     _fonts["osd_display_name"] = GetNewFontDisplayName(gfx, int_DisplayNameMaxWidth, int_DisplayNameMaxHeight);                
+                    oldDisplayNameFont.Dispose();
                     if (MibeTo.iUILCID == 0x0804 || MibeTo.iUILCID == 0x0404)
                         gfx.DrawText(_fonts["osd_display_name"], _brushes["draw_text"], int_DisplayNameLeft, (int)(osdItem.Height / 2.3), osdItem.osdDisplayName);
                     else                
@@ -336,6 +346,7 @@ namespace MibeTo
             while ((int)sizeMeasure.X > widthMax || sizeMeasure.Y > heightMax)
             {
                 iStartFontSize--;
+                newFont.Dispose();
                 newFont = gfx.CreateFont(MibeTo.fontName, iStartFontSize, true);
                 sizeMeasure = gfx.MeasureString(newFont, MibeTo.sEndCurrentTask);
             }
