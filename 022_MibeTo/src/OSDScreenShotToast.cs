@@ -26,6 +26,7 @@ namespace MibeTo
         private List<Action<Graphics, float, float, OSDItemImage, int, int>> _randomFigures;
 
         private bool disposedValue;
+        private bool? _isDarkTheme;
 
         [DllImport("User32.dll", EntryPoint = "PostMessage")]
         public static extern int PostMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
@@ -192,6 +193,7 @@ namespace MibeTo
         private Font GetNewFontDisplayName(Graphics gfx, int widthMax, int height)
         {
             var fontsize = 30;
+            _fonts["osd_display_name"].Dispose();
             var fontDisplayName = gfx.CreateFont(MibeTo.fontName, fontsize, true);
 
             string[] arr = MibeTo.sScreenShotSaved.Split(' ');
@@ -233,12 +235,13 @@ namespace MibeTo
             // even if it is taller than the given height.
             if (size_item_name.X > widthMax)
             {
-                // Shrinks one point at a time until both width and height fit. Each pass creates a
-                // font and never disposes it, and there is no lower bound, so text that never fits
-                // keeps reducing the size below 1.
+                // Shrinks one point at a time until both width and height fit. Each pass disposes
+                // the previous font before creating the next, and there is no lower bound, so text
+                // that never fits keeps reducing the size below 1.
                 while ((int)size_item_name.X > widthMax || (int)size_item_name.Y > height)
                 {
                     fontsize = fontsize - 1;
+                    fontDisplayName.Dispose();
                     fontDisplayName = gfx.CreateFont(MibeTo.fontName, fontsize, true);
                     size_item_name = gfx.MeasureString(fontDisplayName, TempStr);
                 }
@@ -283,8 +286,17 @@ namespace MibeTo
             gfx.DrawGeometry(_gridGeometry, _brushes["grid"]);
 
             // reset brushes...
-            setupBrushes(gfx);
-            setupImages(gfx);
+            bool isDarkTheme = SkinThemeChange.GetSkinTheme() == SkinThemeChange.SkinTheme.Dark;
+            if (_isDarkTheme != isDarkTheme)
+            {
+                foreach (var pair in _brushes)
+                    pair.Value.Dispose();
+                foreach (var pair in _osdItemImages)
+                    pair.Value.Dispose();
+                _isDarkTheme = isDarkTheme;
+                setupBrushes(gfx);
+                setupImages(gfx);
+            }
 
             // func here...
             MibeTo.GetVariables();
