@@ -225,6 +225,7 @@ namespace MibeTo
                 {
                     iSize--;
 
+                    font.Dispose();
                     font = gfx.CreateFont(MibeTo.fontName, iSize, true);
                     pt = gfx.MeasureString(font, MibeTo.sLowBatteryInfo);
                 }
@@ -286,6 +287,18 @@ namespace MibeTo
 
                         sTemp = sWords[index] + " ";
                         sLastLine = sTemp;
+
+                        if (index == sWords.Length - 1)
+                        {
+                            for (int j = 0; j < 3; j++)
+                            {
+                                if (sStatus[j] == "")
+                                {
+                                    sStatus[j] = sLastLine;
+                                    break;
+                                }
+                            }
+                        }
                     }
                 }
 
@@ -342,6 +355,9 @@ namespace MibeTo
             gfx.ClearScene(_brushes["background"]);
             gfx.DrawGeometry(_gridGeometry, _brushes["grid"], 1.0f);
 
+            foreach (var brush in _brushes.Values.Distinct().ToList()) brush.Dispose();
+            foreach (var pair in _osdItemImages) pair.Value.Dispose();
+
             setupBrushes(gfx);
             setupImages(gfx);
 
@@ -358,6 +374,11 @@ namespace MibeTo
                     // The text area is 70% of the item width and half its height. For example,
                     // 400×90 gives 280 and 45.
                     int iFontWidth = (int)(lstOSDItems[0].Width * 0.7f);
+                    Font oldFont;
+                    if (_fonts.TryGetValue("osd_display_status", out oldFont))
+                    {
+                        oldFont.Dispose();
+                    }
                     _fonts["osd_display_status"] = GetNewFontLowBatteryInfo(gfx, iFontWidth, (int)(dic.Height * 0.5f));
                     // Measured on the whole text, this is the height of one line and serves as the
                     // row step.
@@ -405,6 +426,10 @@ namespace MibeTo
                 GetOSDItems();
                 _window.Width = MibeTo.osdWidth;
                 _window.Height = MibeTo.osdHeight;
+                if (MibeTo.IsInstalledGameBarOSD())
+                {
+                    _window.X = MibeTo.screenWidth - _window.Width;
+                }
                 // Redraws the current frame with the new layout, then stops this pass.
                 _window_DrawGraphics(sender, e);
                 return;
