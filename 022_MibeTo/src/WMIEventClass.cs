@@ -47,6 +47,13 @@ namespace MibeTo
         /// </summary>
         public static void SetWMIValue(ControlType CT, bool OnOff, int int_value = 0)
         {
+            SetWMIValue(CT, OnOff, int_value, 0);
+        }
+
+        private const int MaxSetRetries = 5;
+
+        private static void SetWMIValue(ControlType CT, bool OnOff, int int_value, int attempt)
+        {
             try
             {
                 bool ok = false;
@@ -75,10 +82,14 @@ namespace MibeTo
             }
             catch (Exception)
             {
-                // Any exception waits 40 ms and repeats the whole call. There is no retry limit,
-                // so it continues until a call runs without throwing.
+                // Any exception waits 40 ms and repeats the whole call, up to MaxSetRetries times,
+                // after which the call gives up without throwing.
+                if (attempt >= MaxSetRetries)
+                {
+                    return;
+                }
                 Thread.Sleep(40);
-                SetWMIValue(CT, OnOff, int_value);
+                SetWMIValue(CT, OnOff, int_value, attempt + 1);
             }
         }
 
