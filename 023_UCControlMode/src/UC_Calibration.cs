@@ -25,6 +25,7 @@ namespace UC_ControlMode
         private int currIndex;
         private int currFPS;
         private int iTriggrLoop;
+        private bool isRestartPending;
         public bool isRendering;
         public bool isCompleted;
         public eCalibrationStep lastStep;
@@ -342,6 +343,16 @@ namespace UC_ControlMode
         /// </summary>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A new run that started before this worker exited restarts it and keeps its frames.
+            if (isRestartPending)
+            {
+                isRestartPending = false;
+                if (currStep != eCalibrationStep.Ready)
+                {
+                    bw_Rendering.RunWorkerAsync();
+                    return;
+                }
+            }
             if (_BitmapImageList != null)
             {
                 _BitmapImageList.Clear();
@@ -673,8 +684,16 @@ namespace UC_ControlMode
 
                     CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
                     // RunWorkerAsync throws if the worker is still busy. A worker cancelled by an
-                    // earlier Ready may not have exited yet if the user restarts right away.
-                    bw_Rendering.RunWorkerAsync();
+                    // earlier Ready may not have exited yet if the user restarts right away, so
+                    // in that case the worker is started again when it completes.
+                    if (bw_Rendering.IsBusy)
+                    {
+                        isRestartPending = true;
+                    }
+                    else
+                    {
+                        bw_Rendering.RunWorkerAsync();
+                    }
 
                     break;
                 // The stick step shows static images and detaches the render handler. The worker
