@@ -103,9 +103,8 @@ namespace UC_ControlMode
             }
 
             // When the profile has no motion section, the sliders and button captions keep their
-            // XAML defaults (50, 10, Always, On, None). A null controlProfile is not checked here,
-            // even though the inner expressions test for it.
-            if (DataCenter.controlProfile.gamepadMotion != null)
+            // XAML defaults (50, 10, Always, On, None). So do they when there is no profile at all.
+            if (DataCenter.controlProfile != null && DataCenter.controlProfile.gamepadMotion != null)
             {
                 // This guard must be set before the slider values are assigned, because each
                 // assignment raises ValueChanged synchronously.
@@ -634,7 +633,7 @@ namespace UC_ControlMode
             }
 
             // Opens the output type menu
-            if (!BehaviorOptionIsOpen && DataCenter.controlProfile.gamepadMotion != null)
+            if (!BehaviorOptionIsOpen && DataCenter.controlProfile?.gamepadMotion != null)
             {
                 BehaviorOptionIsOpen = true;
                 Br_Gyro_Behavior_Option.Visibility = Visibility.Visible;
@@ -718,7 +717,7 @@ namespace UC_ControlMode
                 // The chosen button's content is copied, so the caption follows the same localized
                 // resource as the menu entry.
                 Btn_Gyro_Behavior.Content = buttonSender.Content;
-                if (DataCenter.controlProfile.gamepadMotion != null)
+                if (DataCenter.controlProfile?.gamepadMotion != null)
                 {
                     // A Tag that matches no case still updates the caption but leaves the profile
                     // unchanged.
@@ -781,7 +780,7 @@ namespace UC_ControlMode
                         // The Tag is compared directly with ActiveButton. Tags must therefore stay
                         // identical to the strings stored in the profile and to the cases in
                         // Loaded.
-                        if (DataCenter.controlProfile.gamepadMotion != null && button.Tag.ToString() == DataCenter.controlProfile.gamepadMotion.ActiveButton)
+                        if (DataCenter.controlProfile?.gamepadMotion != null && button.Tag.ToString() == DataCenter.controlProfile.gamepadMotion.ActiveButton)
                         {
                             button.Focus();
                             if (border != null)
@@ -836,7 +835,7 @@ namespace UC_ControlMode
                 EnableButtonOptionIsOpen = false;
             }
 
-            if (!EnableButtonBehaviorOptionIsOpen && DataCenter.controlProfile.gamepadMotion != null)
+            if (!EnableButtonBehaviorOptionIsOpen && DataCenter.controlProfile?.gamepadMotion != null)
             {
                 EnableButtonBehaviorOptionIsOpen = true;
                 Br_Gyro_EnableButtonBehavior_Option.Visibility = Visibility.Visible;
@@ -956,8 +955,12 @@ namespace UC_ControlMode
 
                 // An empty Tag keeps the previous ActiveButton while the caption still changes. A
                 // missing Tag would throw here before that check could apply.
-                if (!string.IsNullOrEmpty(buttonSender.Tag.ToString()) && DataCenter.controlProfile.gamepadMotion != null)
+                if (!string.IsNullOrEmpty(buttonSender.Tag.ToString()))
                 {
+                    if (DataCenter.controlProfile == null)
+                        DataCenter.controlProfile = new ControlProfile();
+                    if (DataCenter.controlProfile.gamepadMotion == null)
+                        DataCenter.controlProfile.gamepadMotion = new ControlProfile.MotionProfile();
                     DataCenter.controlProfile.gamepadMotion.ActiveButton = buttonSender.Tag.ToString();
                 }
 
@@ -1005,7 +1008,7 @@ namespace UC_ControlMode
                 Button buttonSender = sender as Button;
                 Btn_Gyro_EnableButtonBehavior.Content = buttonSender.Content;
 
-                if (DataCenter.controlProfile.gamepadMotion != null)
+                if (DataCenter.controlProfile?.gamepadMotion != null)
                 {
                     switch (buttonSender.Tag.ToString())
                     {
