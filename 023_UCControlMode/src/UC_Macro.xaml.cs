@@ -16,6 +16,7 @@ namespace UC_ControlMode
 
         private string registryPath_OsdEditor = @"SOFTWARE\PELRAVEL\PELRAVEL Center M\OsdEditor";
         private string registryValue_MKeysFunctionUserSet = "MKeysFunctionUserSet";
+        private double listBaseHeight;
 
         /// <summary>
         /// Code-behind for the M-key macro page. Each saved macro becomes one UC_MacroProfile row,
@@ -24,6 +25,7 @@ namespace UC_ControlMode
         public UC_Macro()
         {
             InitializeComponent();
+            listBaseHeight = Stack_MacroProfile_Content.Height;
         }
 
         private void Bt_Create_Click(object sender, RoutedEventArgs e)
@@ -93,6 +95,7 @@ namespace UC_ControlMode
                 // Loaded can run again each time the page is shown, so the rows are cleared first
                 // to avoid listing every macro twice.
                 Stack_MacroProfile_Content.Children.Clear();
+                Stack_MacroProfile_Content.Height = listBaseHeight;
                 if (DataCenter.controlProfile.List_MacroProfile.Count > 0)
                 {
                     for (int i = 0; i < DataCenter.controlProfile.List_MacroProfile.Count; i++)
@@ -181,8 +184,8 @@ namespace UC_ControlMode
                             }
                         }
 
-                        // The list height keeps growing on each reload, because this line adds to
-                        // the current value and never resets it.
+                        // The list height grows with each row, starting from the base height
+                        // restored above.
                         Stack_MacroProfile_Content.Height += (int)uc_MP.Stack_MacroStep_Content.Height;
                         Stack_MacroProfile_Content.Children.Add(uc_MP);
                     }
@@ -245,16 +248,17 @@ namespace UC_ControlMode
 
         /// <summary>
         /// Rebuilds the rows from the current profile, using the same layout rules as the Loaded
-        /// handler. It assumes controlProfile is not null, because only the macro list is checked.
+        /// handler. With no profile or no macro list, only the Create view is shown.
         /// </summary>
         public void RefreshDisplay()
         {
             if (DataCenter._UC_Macro != null && DataCenter._UC_Macro.Stack_MacroProfile_Content != null && DataCenter._UC_Macro.Stack_MacroProfile_Content.Children.Count > 0)
             {
                 DataCenter._UC_Macro.Stack_MacroProfile_Content.Children.Clear();
+                DataCenter._UC_Macro.Stack_MacroProfile_Content.Height = DataCenter._UC_Macro.listBaseHeight;
             }
 
-            if (DataCenter.controlProfile.List_MacroProfile != null && DataCenter.controlProfile.List_MacroProfile.Count > 0)
+            if (DataCenter.controlProfile != null && DataCenter.controlProfile.List_MacroProfile != null && DataCenter.controlProfile.List_MacroProfile.Count > 0)
             {
                 for (int i = 0; i < DataCenter.controlProfile.List_MacroProfile.Count; i++)
                 {
