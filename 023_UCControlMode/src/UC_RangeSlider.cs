@@ -11,16 +11,16 @@ namespace UC_ControlMode
     public partial class UC_RangeSlider : System.Windows.Controls.UserControl
     {
         // Defines the Minimum dependency property.
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(UserControl1), new UIPropertyMetadata(0.0));
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(UC_RangeSlider), new UIPropertyMetadata(0.0));
 
         // Defines the LowerValue dependency property.
-        public static readonly DependencyProperty LowerValueProperty = DependencyProperty.Register("LowerValue", typeof(double), typeof(UserControl1), new UIPropertyMetadata(0.0));
+        public static readonly DependencyProperty LowerValueProperty = DependencyProperty.Register("LowerValue", typeof(double), typeof(UC_RangeSlider), new UIPropertyMetadata(0.0));
 
         // Defines the UpperValue dependency property.
-        public static readonly DependencyProperty UpperValueProperty = DependencyProperty.Register("UpperValue", typeof(double), typeof(UserControl1), new UIPropertyMetadata(0.0));
+        public static readonly DependencyProperty UpperValueProperty = DependencyProperty.Register("UpperValue", typeof(double), typeof(UC_RangeSlider), new UIPropertyMetadata(0.0));
 
         // Defines the Maximum dependency property.
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(UserControl1), new UIPropertyMetadata(1.0));
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(UC_RangeSlider), new UIPropertyMetadata(1.0));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="UC_RangeSlider"/> class.
