@@ -562,10 +562,11 @@ namespace UC_ControlMode
             // CheckBox_Swap_Checked before the code below runs.
             if (CheckBox_Swap != null) CheckBox_Swap.IsChecked = false;
 
+            if (DataCenter.controlProfile == null) DataCenter.controlProfile = new ControlProfile();
+
             if (DataCenter.controlMode.currMode == eControlMode.GamePad)
             {
-                // Here controlProfile itself is dereferenced without being created first, unlike
-                // in SyncToDevice.
+                // controlProfile is created above if missing, as in SyncToDevice.
                 if (DataCenter.controlProfile.gamepadSticks == null)
                 {
                     DataCenter.controlProfile.gamepadSticks = new ControlProfile.SticksProfile();
