@@ -142,14 +142,17 @@ namespace UC_ControlMode
             _isInitializing = true;
             try
             {
-                // Upper is set before lower. Assigning the lower value first could make it meet or
-                // pass the current upper value, and Left_LowerSlider_ValueChanged would then
-                // revert it to the old value.
+                // The lower thumb is first moved to its minimum, then upper is set before lower.
+                // Otherwise the new upper value could meet the current lower value, or the new
+                // lower value could meet the current upper value, and the ValueChanged handlers
+                // would then revert it to the old value.
+                LeftStick_Slider.LowerSlider.Value = LeftStick_Slider.LowerSlider.Minimum;
                 LeftStick_Slider.UpperSlider.Value = DataCenter.controlProfile?.gamepadTriggers?.LeftTriggerEdgeDeadzone ?? 0;
                 // The ?? fallbacks give upper 0 and lower 100 when no profile exists. The
                 // ValueChanged handlers compare these against the other thumb, so they may revert
                 // rather than store the fallback.
                 LeftStick_Slider.LowerSlider.Value = DataCenter.controlProfile?.gamepadTriggers?.LeftTriggerDeadZone ?? 100;
+                RightStick_Slider.LowerSlider.Value = RightStick_Slider.LowerSlider.Minimum;
                 RightStick_Slider.UpperSlider.Value = DataCenter.controlProfile?.gamepadTriggers?.RightTriggerEdgeDeadzone ?? 0;
                 RightStick_Slider.LowerSlider.Value = DataCenter.controlProfile?.gamepadTriggers?.RightTriggerDeadZone ?? 100;
             }
