@@ -444,7 +444,10 @@ namespace UC_ControlMode
             {
 
 
-                FireWithGoToTestMode(controller, (DataCenter.controlProfile.gamepadMotors.LeftMotorValue * 255), (DataCenter.controlProfile.gamepadMotors.RightMotorValue * 255), 1000);
+                var motors = DataCenter.controlProfile?.gamepadMotors;
+                double leftValue = motors == null ? 50 : motors.LeftMotorValue;
+                double rightValue = motors == null ? 50 : motors.RightMotorValue;
+                FireWithGoToTestMode(controller, (leftValue * 255 / 100), (rightValue * 255 / 100), 1000);
             }
         }
 
