@@ -554,7 +554,7 @@ namespace UC_ControlMode
                     {
                         if (value.StartsWith("KB_"))
                         {
-                            if (!str_SelectKeyContent.Contains(value))
+                            if (!str_SelectKeyContent.Split(',').Contains(value))
                             {
                                 if (str_SelectKeyContent.Contains("KB_"))
                                 {
@@ -635,7 +635,7 @@ namespace UC_ControlMode
                     // starts a new selection, so keys of different kinds are not mixed.
                     if (value.StartsWith("KB_"))
                     {
-                        if (!str_SelectKeyContent.Contains(value))
+                        if (!str_SelectKeyContent.Split(',').Contains(value))
                         {
                             if (str_SelectKeyContent.Contains("KB_"))
                             {
