@@ -293,7 +293,7 @@ namespace UC_ControlMode
                     editingButton.ApplyTemplate();
                     var tb_KeyStatus = FindVisualChild<TextBlock>(editingButton, "tb_KeyStatus");
 
-                    if (tb_KeyStatus != null)
+                    if (tb_KeyStatus != null && DataCenter.controlProfile.List_MappingsProfile != null)
                     {
                         if (editingButton.Name.Equals("Btn_GamePad_M1"))
                         {
