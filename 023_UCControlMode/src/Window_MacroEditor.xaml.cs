@@ -400,7 +400,7 @@ namespace UC_ControlMode
                                 }
                                 else
                                 {
-                                    if (macroKeySteps.Count < 32)
+                                    if (macroKeySteps.Count <= 32)
                                     {
                                         // Delay is the gap between this step's press and the
                                         // previous step's press, clamped to 0 if negative.
@@ -483,7 +483,7 @@ namespace UC_ControlMode
                                 }
                                 else
                                 {
-                                    if (macroKeySteps.Count < 32)
+                                    if (macroKeySteps.Count <= 32)
                                     {
                                         long DelayInMs = macroKeySteps[target].PressedTimestamp - macroKeySteps[target - 1].PressedTimestamp;
                                         if (macroKeySteps[target - 1].HoldDurationInMs == -1)
@@ -557,7 +557,7 @@ namespace UC_ControlMode
                                 }
                                 else
                                 {
-                                    if (macroKeySteps.Count < 32)
+                                    if (macroKeySteps.Count <= 32)
                                     {
                                         long DelayInMs = macroKeySteps[target].PressedTimestamp - macroKeySteps[target - 1].PressedTimestamp;
                                         if (macroKeySteps[target - 1].HoldDurationInMs == -1)
@@ -629,7 +629,7 @@ namespace UC_ControlMode
                                 }
                                 else
                                 {
-                                    if (macroKeySteps.Count < 32)
+                                    if (macroKeySteps.Count <= 32)
                                     {
                                         long DelayInMs = macroKeySteps[target].PressedTimestamp - macroKeySteps[target - 1].PressedTimestamp;
                                         if (macroKeySteps[target - 1].HoldDurationInMs == -1)
@@ -704,7 +704,7 @@ namespace UC_ControlMode
                                     }
                                     else
                                     {
-                                        if (macroKeySteps.Count < 32)
+                                        if (macroKeySteps.Count <= 32)
                                         {
                                             long DelayInMs = macroKeySteps[target].PressedTimestamp - macroKeySteps[target - 1].PressedTimestamp;
                                             if (macroKeySteps[target - 1].HoldDurationInMs == -1)
@@ -1407,7 +1407,7 @@ namespace UC_ControlMode
                 var item = Stack_MacroStep_Content.Children[stepIndex] as UC_MacroStep;
                 if (item.Delay_Thickness.Visibility == Visibility.Visible)
                 {
-                    if (item.Delay_Button.Content.ToString().Length == 1)
+                    if (item.Delay_Button.Content.ToString().Length <= 1)
                     {
                         item.Delay_Button.Content = "0";
                     }
@@ -1423,7 +1423,7 @@ namespace UC_ControlMode
                 }
                 else if (item.Hold_Thickness.Visibility == Visibility.Visible)
                 {
-                    if (item.Hold_Button.Content.ToString().Length == 1)
+                    if (item.Hold_Button.Content.ToString().Length <= 1)
                     {
                         item.Hold_Button.Content = "0";
                     }
