@@ -416,7 +416,7 @@ namespace UC_ControlMode
                             {
                             if (btn.Name.Equals("Btn_GamePad_M1"))
                             {
-                                var kvp = DataCenter.controlProfile.List_MappingsProfile.FirstOrDefault(m => m.KeyValueEntrys.Key == "M1");
+                                var kvp = DataCenter.controlProfile.List_MappingsProfile?.FirstOrDefault(m => m.KeyValueEntrys.Key == "M1");
                                 
                                 if (kvp != null)
                                 {
@@ -434,7 +434,7 @@ namespace UC_ControlMode
                             }
                             else if (btn.Name.Equals("Btn_GamePad_M2"))
                             {
-                                var kvp = DataCenter.controlProfile.List_MappingsProfile.FirstOrDefault(m => m.KeyValueEntrys.Key == "M2");
+                                var kvp = DataCenter.controlProfile.List_MappingsProfile?.FirstOrDefault(m => m.KeyValueEntrys.Key == "M2");
                            
                                 if (kvp != null)
                                 {
