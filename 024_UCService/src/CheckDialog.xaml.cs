@@ -33,6 +33,8 @@ namespace UC_Service
         /// without throwing. ExecuteRecovery waits on it for up to 5 seconds.
         /// </summary>
         private TaskCompletionSource<bool> usbReadyTcs;
+        private ManagementEventWatcher deviceInsertedWatcher;
+        private ManagementEventWatcher deviceRemovedWatcher;
 
         /// <summary>
         /// A single row of the drive picker. IsSelected is bound two-way to the row's RadioButton.
@@ -134,8 +136,8 @@ namespace UC_Service
             BorderGrid3.Visibility = Visibility.Hidden;
             BorderGrid4.Visibility = Visibility.Hidden;
             Btn_Next1.Focus();
-            // Subscribes to a static event so the dialog re-sizes after display changes. The shown
-            // code never unsubscribes.
+            // Subscribes to a static event so the dialog re-sizes after display changes. OnClosed
+            // removes the handler again.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
             // Called once directly so the first layout also uses the current screen metrics.
             SystemEvents_DisplaySettingsChanged(null, null);
@@ -175,8 +177,8 @@ namespace UC_Service
         }
 
         /// <summary>
-        /// Drives are listed before the insert/remove watchers start. Each click on Next registers
-        /// a new pair of watchers.
+        /// Drives are listed before the insert/remove watchers start. Each click on Next replaces
+        /// the previous pair of watchers with a new pair.
         /// </summary>
         private async void SwitchToGrid2(object sender, RoutedEventArgs e)
         {
@@ -283,14 +285,32 @@ namespace UC_Service
             // WMI threads, not the dispatcher.
             await Task.Run(() =>
             {
-                ManagementEventWatcher deviceInsertedEvent = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2"));
-                deviceInsertedEvent.EventArrived += new EventArrivedEventHandler(DeviceInsertedEvent);
-                deviceInsertedEvent.Start();
+                StopUSBWatchers();
+                deviceInsertedWatcher = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2"));
+                deviceInsertedWatcher.EventArrived += new EventArrivedEventHandler(DeviceInsertedEvent);
+                deviceInsertedWatcher.Start();
 
-                ManagementEventWatcher deviceRemovedEvent = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 3"));
-                deviceRemovedEvent.EventArrived += new EventArrivedEventHandler(DeviceRemovedEvent);
-                deviceRemovedEvent.Start();
+                deviceRemovedWatcher = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 3"));
+                deviceRemovedWatcher.EventArrived += new EventArrivedEventHandler(DeviceRemovedEvent);
+                deviceRemovedWatcher.Start();
             });
+        }
+
+        private void StopUSBWatchers()
+        {
+            deviceInsertedWatcher?.Stop();
+            deviceInsertedWatcher?.Dispose();
+            deviceInsertedWatcher = null;
+            deviceRemovedWatcher?.Stop();
+            deviceRemovedWatcher?.Dispose();
+            deviceRemovedWatcher = null;
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            StopUSBWatchers();
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+            base.OnClosed(e);
         }
 
         /// <summary>
