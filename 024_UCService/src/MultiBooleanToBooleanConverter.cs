@@ -14,7 +14,7 @@ namespace UC_Service
 
             // 如果沒有指定 mode，預設為 all + value=true
             if (parameter == null)
-                return values.All(v => v != null && (bool)v);
+                return values.All(v => v is bool b && b);
 
             string mode = ((string)parameter).ToLowerInvariant();
             switch (mode)
@@ -23,7 +23,7 @@ namespace UC_Service
                     // The "any" mode ignores non-bool values instead of throwing.
                     return values.Any(v => v != null && v is bool b && b );
                 case "all":
-                    return values.All(v => v != null && (bool)v );
+                    return values.All(v => v is bool b && b );
                 // Any unknown mode yields false.
                 default:
                     return false;
