@@ -33,9 +33,12 @@ namespace UC_NoiseCancellation
             {
                 case "ResetToDefault":
                     // A reset can arrive before the panel was ever shown, so the control is
-                    // created here without starting the registry watcher.
+                    // created here and the registry watcher is started with it.
                     if (DataCenter._UC_Main == null)
+                    {
                         DataCenter._UC_Main = new UC_Main();
+                        C_Watcher.StartWatcher(DataCenter._UC_Main.SoundDeviceChangedEventWatcher_EventArrived);
+                    }
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         DataCenter._UC_Main.SendCMD_NoResponse("DisabledDL");
