@@ -97,6 +97,10 @@ namespace API_Service
                         {
                             // Polled while the build runs: 1 success, 2 in progress, 3 not
                             // started, 0 for any other status.
+                            if (_winpe == null)
+                            {
+                                return new byte[] { 3 };
+                            }
                             switch (_winpe._MakeUFDStatus)
                             {
                                 case SOLLANO.SollaNo.MakeUFDStatus.SUCCESS:
