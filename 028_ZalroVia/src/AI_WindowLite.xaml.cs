@@ -152,9 +152,11 @@ namespace ZalroVia
         public void runMode(int index)
         {
             bool isSteady = false;
-            // Opens the BIOS key writable. A missing key or value throws here before any text is
+            // Opens the BIOS key read-only. A missing key or value throws here before any text is
             // set.
-            string ModelName = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true).GetValue("BaseBoardProduct").ToString();
+            string ModelName;
+            using (var biosKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", false))
+                ModelName = biosKey.GetValue("BaseBoardProduct").ToString();
 
             string readMlsp = NamedPipeClientLib.NativeNamedPipeClient.ReadRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE, @"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center S\Component\AI Engine", "MLSP", out bool mlspSuccess);
             // MLSP "1" changes which lighting text is shown: Steady in scenarios 1 to 3, Color
@@ -554,6 +556,7 @@ namespace ZalroVia
 
         private void UxMeetingSP_Completed(object sender, EventArgs e)
         {
+            AI_bw.CancelAsync();
             this.Close();
         }
 
@@ -580,8 +583,8 @@ namespace ZalroVia
             Height = windowsHeight;
 
             // The taskbar position blob. If the value is absent, the default is the string "0",
-            // the cast to byte[] throws, and that throw happens outside the try.
-            byte[] SettingByte = (byte[])Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\StuckRects3", "Settings", "0");
+            // the conversion yields null, and indexing it inside the try falls to the fallback.
+            byte[] SettingByte = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\StuckRects3", "Settings", "0") as byte[];
             try
             {
                 // This byte is read as the taskbar height in physical pixels and divided by scale
@@ -606,9 +609,11 @@ namespace ZalroVia
 
         private void AI_bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The last frame is shown. The worker then restarts, so the frames keep looping until
-            // the storyboard closes the window.
+            // The last frame is shown. The worker then restarts unless cancelled, so the frames
+            // keep looping until the window closes.
             uxOSD_imag.Source = AI_bmList[178];
+            if (e.Cancelled || AI_bw.CancellationPending)
+                return;
             AI_bw.RunWorkerAsync();
         }
 
