@@ -180,6 +180,10 @@ namespace UC_Settings
             // checked before it is recorded below, which lets a handler on r pass its guard and
             // load the page. If r is already checked, WPF raises no Checked event for the
             // unchanged value.
+            if (r.IsChecked == true && Grid_Component.Children.Count == 0)
+            {
+                ChangeComponent(mCmptRbtnPair.First(p => p.Value == r).Key);
+            }
             r.IsChecked = true;
             _oldFocusedCmpt = r;
             
@@ -259,6 +263,7 @@ namespace UC_Settings
                         {
                             DataCenter.componentLoader.mFlag_LockUI = false;
                         }
+                        ChangeComponent(cmptName);
                     }
                     else
                     {
