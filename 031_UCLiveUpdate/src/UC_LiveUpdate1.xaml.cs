@@ -1344,14 +1344,17 @@ namespace UC_LiveUpdate
         /// </summary>
         private void Btn_Scan_Click(object sender, RoutedEventArgs e)
         {
+            if (Thread_Scan != null && Thread_Scan.IsAlive)
+                return;
+
             tblk_netErrorMsg.Text = "";
             isUpdatingBIOS = false;
             isUpdatingGraphicsDriver = false;
             isUpdatingFirmware = false;
 
             // A new Thread object is created on every call, so the IsAlive check below is always
-            // true for that new object. A scan already in progress on the old thread is not joined
-            // or stopped.
+            // true for that new object. A call made while an earlier scan thread is still alive
+            // returns at the top of this method.
             Thread_Scan = new Thread(ScanUpdate);
             IsScanning = true;
             if (Thread_Scan != null && !Thread_Scan.IsAlive && Thread_Scan.ThreadState != System.Threading.ThreadState.Running)
@@ -1443,13 +1446,12 @@ namespace UC_LiveUpdate
                     // The culture-tagged command is tried first, for example "Scan;en-US". An
                     // empty reply falls back to the plain "Scan" command.
                     ByteBuffer_Scan = SendData($"Scan;{System.Globalization.CultureInfo.CurrentCulture.Name}");
-                    // A null reply from SendData would throw here and end the thread. The
-                    // IsScanning reset at the end would then never run.
-                    if (ByteBuffer_Scan.Length == 0)
+                    // A null reply from SendData is treated like an empty one.
+                    if (ByteBuffer_Scan == null || ByteBuffer_Scan.Length == 0)
                     {
                         ByteBuffer_Scan = SendData("Scan");
                     }
-                    if (ByteBuffer_Scan.Length > 0)
+                    if (ByteBuffer_Scan != null && ByteBuffer_Scan.Length > 0)
                     {
                         string scanResult = "";
                         try
@@ -1646,7 +1648,7 @@ namespace UC_LiveUpdate
 
             // This check comes after the temp-folder step, so a repeated press still refreshes
             // that record before it is ignored.
-            if (IsBtnInstallClicked)
+            if (IsBtnInstallClicked || IsInstalling || (Thread_Install != null && Thread_Install.IsAlive))
             {
                 Helpers.Log($"Processing another installation action.");
                 return;
@@ -2073,8 +2075,8 @@ namespace UC_LiveUpdate
             if (DataCenter.Running == true)
             {
                 ByteBuffer_Install = SendData("Install");
-                // A null reply would throw here and end the thread without resetting the UI.
-                if (ByteBuffer_Install.Length > 0)
+                // A null or empty reply ends the session and resets the UI.
+                if (ByteBuffer_Install != null && ByteBuffer_Install.Length > 0)
                 {
                     string installResult = Encoding.UTF8.GetString(ByteBuffer_Install);
 
@@ -2093,6 +2095,10 @@ namespace UC_LiveUpdate
                             UpdateUI_StopInstalling();
                             break;
                     }
+                }
+                else
+                {
+                    UpdateUI_StopInstalling();
                 }
             }
         }
