@@ -285,6 +285,11 @@ namespace UC_Bluetooth
         }
         private void BluetoothRadio_StateChanged(Windows.Devices.Radios.Radio sender, object args)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => BluetoothRadio_StateChanged(sender, args)));
+                return;
+            }
             if (IsVisible)
             {
                 SyncCheckBoxWithRadioState(sender);
@@ -1205,7 +1210,7 @@ namespace UC_Bluetooth
 
                     // Mouse clicks within 200 ms after dt_ResultsListViewItem_TouchDown are
                     // ignored, so a tap that also produces a promoted mouse event only pairs once.
-                    // That timestamp is set only when the control is created.
+                    // That timestamp is set when a touch on a list item starts pairing.
                     if (DateTime.Now.Subtract(dt_ResultsListViewItem_TouchDown).TotalMilliseconds > 200)
                     {
                         ListViewItem_Clicked();
@@ -1237,6 +1242,7 @@ namespace UC_Bluetooth
 
                     if (DateTime.Now.Subtract(dt_ResultsListViewItem_TouchDown).TotalMilliseconds>200)
                     {
+                        dt_ResultsListViewItem_TouchDown = DateTime.Now;
                         ListViewItem_Clicked();
                     }
                 }
