@@ -58,10 +58,11 @@ public partial class GamebarOSDLib : Window
             var gameBarWidgetVer = GetInstalledGameBarWidgetVersion();
 
             // A package that was not found yields the default version with every part zero, so
-            // this check then returns false. Each part is compared on its own, not as an ordered
-            // version number.
-            if (gameBarAppVer.Major >= 7 && gameBarAppVer.Minor >= 224 && gameBarWidgetVer.Major >= 1 &&
-                gameBarWidgetVer.Minor >= 0 && gameBarWidgetVer.Build >= 1)
+            // this check then returns false. The parts are compared as an ordered version
+            // number.
+            if ((gameBarAppVer.Major > 7 || (gameBarAppVer.Major == 7 && gameBarAppVer.Minor >= 224)) &&
+                (gameBarWidgetVer.Major > 1 || (gameBarWidgetVer.Major == 1 &&
+                    (gameBarWidgetVer.Minor > 0 || gameBarWidgetVer.Build >= 1))))
                 return true;
 
             return false;
