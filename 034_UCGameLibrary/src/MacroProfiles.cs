@@ -37,6 +37,7 @@ namespace UC_GameLibrary
         /// <remarks>The <see cref="MacroStepInfo"/> class is used to define individual steps within a
         /// macro profile. Each step specifies a key to be pressed, the duration to hold the key, and any delay before
         /// the next step.</remarks>
+        [DataContract]
         public class MacroStepInfo
         {
             /// <summary>
