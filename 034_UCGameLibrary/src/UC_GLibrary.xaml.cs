@@ -498,9 +498,8 @@ namespace UC_GameLibrary
 
                                             // The emulator build is picked by region: the cn
                                             // install is used only when the country code is "cn",
-                                            // and the other build only when it is not; with
-                                            // neither present the entry is run as a plain command
-                                            // line.
+                                            // and the other build otherwise; with no usable build
+                                            // the entry is run as a plain command line.
                                             if (newPath_cn != "" && windowsCountryCode.ToLower() == "cn")
                                             {
                                                 gameproc.StartInfo.FileName = newPath_cn;
@@ -513,7 +512,7 @@ namespace UC_GameLibrary
                                                 // console-mode package in the same Pie64 instance.
                                                 Process.Start(newPath_cn, "--instance Pie64 --cmd launchApp --package \"com.bluestacks.consolemode\"");
                                             }
-                                            else if (newPath != "" && windowsCountryCode.ToLower() != "cn")
+                                            else if (newPath != "")
                                             {
                                                 gameproc.StartInfo.FileName = newPath;
                                                 gameproc.StartInfo.Arguments = item.FileExePath;
@@ -613,10 +612,10 @@ namespace UC_GameLibrary
                         catch (Exception ex)
                         {
                             LoggerToFile.WriteAsync($"Exception: " + ex.Message);
+                            break;
                         }
 
-                        // The launch time is recorded in en-US format even when the start failed,
-                        // because the catch above only logs the error.
+                        // The launch time is recorded in en-US format; a failed start skips it.
                         item.LastExecuteDate = DateTime.Now.ToString(new System.Globalization.CultureInfo("en-US"));
                         LoggerToFile.WriteAsync($"LastExecuteDate: " + item.LastExecuteDate);
 
@@ -741,14 +740,20 @@ namespace UC_GameLibrary
         private void Uc_gl_btn_addgame_apply_Click(object sender, RoutedEventArgs e)
         {
             bool dataexist = false;
+            bool anyexist = false;
             ObservableCollection<Item> templist = new ObservableCollection<Item>();
             List<Item> titlelist = new List<Item>();
             int index = 0;
             foreach (var curitem in listbox_addgame.Items)
             {
                 // ContainerFromItem returns null for rows whose container has not been generated
-                // yet, so this loop relies on every row having been realized.
+                // yet, so such rows are skipped.
                 var itemcontainer = (ListBoxItem)listbox_addgame.ItemContainerGenerator.ContainerFromItem(curitem);
+                if (itemcontainer == null)
+                {
+                    index++;
+                    continue;
+                }
                 var chkBx = itemcontainer.Template.FindName("uc_gl_addgame_ckbx", itemcontainer) as CheckBox;
                 if (chkBx.IsChecked == true)
                 {
@@ -872,6 +877,7 @@ namespace UC_GameLibrary
                         }
 
 
+                        dataexist = false;
                         // check already has same data.
                         foreach (var curdata in glItems)
                         {
@@ -882,16 +888,15 @@ namespace UC_GameLibrary
                             }
                         }
 
-                        // dataexist is never reset, so once a duplicate is found the whole apply
-                        // stops at that item; items added before it stay in glItems but the
-                        // deleted list, item source and main GL sync below are skipped.
+                        // A duplicate item is skipped and the warning is shown; the other ticked
+                        // items are still added and synced, and the add-game panel stays open.
                         if (dataexist == true)
                         {
                             uc_gl_grid_addgame_warning_message.Visibility = Visibility.Visible;
 
                             uc_gl_grid_addgame_warning_tb.Text = (string)TryFindResource("String_uc_gl_addgame_warning_des");
                             uc_gl_grid_addgame_warning_btn.Focus();
-                            return;
+                            anyexist = true;
                         }
                         else
                         {
@@ -1012,6 +1017,10 @@ namespace UC_GameLibrary
             uc_gl_itemcontrols.ItemsSource = glItems;
             // The main GL view is sent only the items added in this apply.
             SynctheAddOrDeleteGameManualSourceToMainGL(templist, "add");
+            if (anyexist)
+            {
+                return;
+            }
 
             API.SendDataToMainUI(Encoding.UTF8.GetBytes("ShowHeader"));
             uc_gl_grid_addgame.Visibility = Visibility.Collapsed;
