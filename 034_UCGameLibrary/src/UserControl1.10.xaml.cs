@@ -165,7 +165,7 @@ namespace UC_GameLibrary
                     }
                     else
                     {
-                        ((ListViewItem)listView_GL.ItemContainerGenerator.ContainerFromIndex(lv_gl_default_focus_index)).Focus();
+                        (listView_GL.ItemContainerGenerator.ContainerFromIndex(lv_gl_default_focus_index) as ListViewItem)?.Focus();
                     }
 
                 }, DispatcherPriority.ContextIdle);
@@ -390,8 +390,8 @@ namespace UC_GameLibrary
                         {
                         }
 
-                        // *** keep the second background item
-                        dbg_keep = gl_dynamicBG_Iitems[1];
+                        // *** keep the selected background item
+                        dbg_keep = gl_dynamicBG_Iitems[idx_invisible > 0 ? 1 : 0];
 
                         break;
                     }
