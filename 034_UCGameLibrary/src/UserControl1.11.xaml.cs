@@ -221,9 +221,9 @@ namespace UC_GameLibrary
                 }
 
 
-                // A direct .exe path. The check is case-sensitive, so ".EXE" falls through to the
-                // .lnk test. If the name ends in neither, nothing is added.
-                if (uc_gl_filename.EndsWith(".exe") == true)
+                // A direct .exe path, matched in any case. If the name ends in neither .exe nor
+                // .lnk, nothing is added.
+                if (uc_gl_filename.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) == true)
                 {
                     //GetIconPath
                     string iconPath = System.Boolean.FalseString;
@@ -258,8 +258,8 @@ namespace UC_GameLibrary
                         repeatcount_0++;
                     }
 
-                    // A missing icon file makes FileInfo.Length throw. That is only logged, and
-                    // the handler returns with no warning shown.
+                    // A missing icon file makes FileInfo.Length throw. That is logged, the warning
+                    // is shown, and the handler returns.
                     try
                     {
                         System.IO.FileInfo fi = new System.IO.FileInfo(iconPath);
@@ -278,6 +278,9 @@ namespace UC_GameLibrary
                     catch (System.Exception exc)
                     {
                         LoggerToFile.WriteAsync("Add Game get file length failed: " + exc.Message + ", iconpath = " + iconPath);
+                        uc_gl_grid_addgame_warning_message.Visibility = System.Windows.Visibility.Visible;
+                        uc_gl_grid_addgame_warning_tb.Text = (string)TryFindResource("String_uc_gl_addgame_warning_des_failed");
+                        uc_gl_grid_addgame_warning_btn.Focus();
                         return;
                     }
 
@@ -416,7 +419,7 @@ namespace UC_GameLibrary
                     // This returns so the .lnk branch is not evaluated.
                     return;
                 }
-                else if (uc_gl_filename.EndsWith(".lnk") == true)
+                else if (uc_gl_filename.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) == true)
                 {
                     try
                     {
@@ -481,7 +484,7 @@ namespace UC_GameLibrary
                                 string[] array0 = lnk_icon_location.Split(new string[] { "," }, StringSplitOptions.None);
                                 // This uses the shortcut's file name, so Name matches
                                 // uc_gl_addgame_name, which the update lookup depends on.
-                                AddGameItem additem = new AddGameItem { Name = System.IO.Path.GetFileNameWithoutExtension(test_lnk_filename), NameWithExtension = System.IO.Path.GetFileName(test_lnk_filename), FileExecutionPath = test_lnk_target_exe };
+                                AddGameItem additem = new AddGameItem { Name = test_lnk_filename, NameWithExtension = System.IO.Path.GetFileName(uc_gl_filename), FileExecutionPath = test_lnk_target_exe };
 
                                 try
                                 {
@@ -497,11 +500,11 @@ namespace UC_GameLibrary
 
                                 try
                                 {
-                                    // If the file exists, or the name merely ends in "ico", the
-                                    // image is loaded directly. Otherwise the icon is extracted
-                                    // from the target .exe, and failing that, the warning is
-                                    // shown.
-                                    if (System.IO.File.Exists(array0[0]) || array0[0].EndsWith("ico"))
+                                    // If a file other than an .exe exists, or the name merely
+                                    // ends in "ico", the image is loaded directly. Otherwise the
+                                    // icon is extracted from the target .exe, and failing that,
+                                    // the warning is shown.
+                                    if ((System.IO.File.Exists(array0[0]) && !array0[0].EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) || array0[0].EndsWith("ico"))
                                     {
                                         additem.GameIconImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(array0[0]));
                                         // A constructor never returns null, so this check cannot
@@ -553,6 +556,8 @@ namespace UC_GameLibrary
                                     {
                                         //GetIconPath
                                         string iconPath = System.Boolean.FalseString;
+                                        NamedPipeClientLib.NativeNamedPipeClient.WriteRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE, "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\GameLibrary", "GetIconResult", "0");
+                                        NamedPipeClientLib.NativeNamedPipeClient.WriteRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE, "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\GameLibrary", "IconPath", "");
                                         byte[] response_0 = DataCenter.componentLoader.SendData(System.Text.Encoding.UTF8.GetBytes("GetIconPath :" + test_lnk_target_exe));
                                         int repeatcount_0 = 0;
                                         while (true)
@@ -692,7 +697,7 @@ namespace UC_GameLibrary
                             /*not icon*/
                             else
                             {
-                                AddGameItem additem = new AddGameItem { Name = System.IO.Path.GetFileNameWithoutExtension(test_lnk_filename), NameWithExtension = System.IO.Path.GetFileName(test_lnk_filename), FileExecutionPath = test_lnk_target_exe };
+                                AddGameItem additem = new AddGameItem { Name = test_lnk_filename, NameWithExtension = System.IO.Path.GetFileName(uc_gl_filename), FileExecutionPath = test_lnk_target_exe };
 
                                 try
                                 {
@@ -730,9 +735,10 @@ namespace UC_GameLibrary
                                         {
                                             //GetIconPath
                                             string getIconPathOk = System.Boolean.FalseString;
-                                            // This polls for up to 9 checks without clearing the
-                                            // registry result first, the same as the icon-file
-                                            // branch.
+                                            // The registry result is cleared first, then this
+                                            // polls for up to 9 checks.
+                                            NamedPipeClientLib.NativeNamedPipeClient.WriteRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE, "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\GameLibrary", "GetIconResult", "0");
+                                            NamedPipeClientLib.NativeNamedPipeClient.WriteRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.HKEY_LOCAL_MACHINE, "SOFTWARE\\WOW6432Node\\PELRAVEL\\PELRAVEL Center M\\GameLibrary", "IconPath", "");
                                             byte[] response = DataCenter.componentLoader.SendData(System.Text.Encoding.UTF8.GetBytes("GetIconPath :" + iconPath));
                                             int repeatcount = 0;
                                             while (true)
