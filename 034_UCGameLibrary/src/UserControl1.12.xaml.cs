@@ -214,7 +214,7 @@ namespace UC_GameLibrary
                         DataCenter.componentLoader.SendData(System.Text.Encoding.UTF8.GetBytes("SetRunTimeDeleteData:" + jsonAppend));
 
                         //save full delete list
-                        List<ItemSave> unionItems = JsonConvert.DeserializeObject<List<ItemSave>>(File.ReadAllText(pathOfRTDeleteFile, Encoding.UTF8));
+                        List<ItemSave> unionItems = JsonConvert.DeserializeObject<List<ItemSave>>(jsonAppend);
 
                         existingData = existingData.Concat(unionItems).Distinct().ToList();
 
@@ -660,7 +660,7 @@ namespace UC_GameLibrary
                     DataCenter.componentLoader.SendData(System.Text.Encoding.UTF8.GetBytes("SetRunTimeDeleteData:" + jsonAppend));
 
                     //save full delete list
-                    List<ItemSave> unionItems = JsonConvert.DeserializeObject<List<ItemSave>>(File.ReadAllText(pathOfRTDeleteFile, Encoding.UTF8));
+                    List<ItemSave> unionItems = JsonConvert.DeserializeObject<List<ItemSave>>(jsonAppend);
                     oriItems = oriItems.Concat(unionItems).Distinct().ToList();
 
                     //save delete list
