@@ -251,17 +251,20 @@ namespace UC_GameLibrary
                             itemcontrol_m1.SelectedIndex = itemcontrol_m1.Items.Count - 1;
                         }
                         else if (itemcontrol_m1.Items.Count == 0)
+                        {
                             itemcontrol_m1.SelectedIndex = 0;
+                            return;
+                        }
                     }
                     // This needs at least one item in the list. SelectedIndex is the only value
                     // read here.
                     itemcontrol_m1.SelectedItem = itemcontrol_m1.Items[itemcontrol_m1.SelectedIndex];
+                    // Scroll so the focused macro is on screen.
+                    itemcontrol_m1.ScrollIntoView(itemcontrol_m1.SelectedItem);
                     // UpdateLayout makes the list create the item container, so the container
                     // lookup below does not return before generation.
                     itemcontrol_m1.UpdateLayout();
                     ((ListBoxItem)itemcontrol_m1.ItemContainerGenerator.ContainerFromItem(itemcontrol_m1.SelectedItem)).Focus();
-                    // Scroll so the focused macro is on screen.
-                    itemcontrol_m1.ScrollIntoView(itemcontrol_m1.SelectedItem);
                 }
             }
             else if (checkBoxm2.IsFocused)
@@ -277,12 +280,15 @@ namespace UC_GameLibrary
                             itemcontrol_m2.SelectedIndex = itemcontrol_m2.Items.Count - 1;
                         }
                         else if (itemcontrol_m2.Items.Count == 0)
+                        {
                             itemcontrol_m2.SelectedIndex = 0;
+                            return;
+                        }
                     }
                     itemcontrol_m2.SelectedItem = itemcontrol_m2.Items[itemcontrol_m2.SelectedIndex];
+                    itemcontrol_m2.ScrollIntoView(itemcontrol_m2.SelectedItem);
                     itemcontrol_m2.UpdateLayout();
                     ((ListBoxItem)itemcontrol_m2.ItemContainerGenerator.ContainerFromItem(itemcontrol_m2.SelectedItem)).Focus();
-                    itemcontrol_m2.ScrollIntoView(itemcontrol_m2.SelectedItem);
                 }
             }
             else if (checkBoxm1.IsChecked == true)
@@ -379,12 +385,15 @@ namespace UC_GameLibrary
                             itemcontrol_m1.SelectedIndex = itemcontrol_m1.Items.Count - 1;
                         }
                         else if (itemcontrol_m1.Items.Count == 0)
+                        {
                             itemcontrol_m1.SelectedIndex = 0;
+                            return;
+                        }
                     }
                     itemcontrol_m1.SelectedItem = itemcontrol_m1.Items[itemcontrol_m1.SelectedIndex];
+                    itemcontrol_m1.ScrollIntoView(itemcontrol_m1.SelectedItem);
                     itemcontrol_m1.UpdateLayout();
                     ((ListBoxItem)itemcontrol_m1.ItemContainerGenerator.ContainerFromItem(itemcontrol_m1.SelectedItem)).Focus();
-                    itemcontrol_m1.ScrollIntoView(itemcontrol_m1.SelectedItem);
                 }
             }
             else if (checkBoxm2.IsFocused)
@@ -400,12 +409,15 @@ namespace UC_GameLibrary
                             itemcontrol_m2.SelectedIndex = itemcontrol_m2.Items.Count - 1;
                         }
                         else if (itemcontrol_m2.Items.Count == 0)
+                        {
                             itemcontrol_m2.SelectedIndex = 0;
+                            return;
+                        }
                     }
                     itemcontrol_m2.SelectedItem = itemcontrol_m2.Items[itemcontrol_m2.SelectedIndex];
+                    itemcontrol_m2.ScrollIntoView(itemcontrol_m2.SelectedItem);
                     itemcontrol_m2.UpdateLayout();
                     ((ListBoxItem)itemcontrol_m2.ItemContainerGenerator.ContainerFromItem(itemcontrol_m2.SelectedItem)).Focus();
-                    itemcontrol_m2.ScrollIntoView(itemcontrol_m2.SelectedItem);
                 }
             }
             else if (checkBoxm1.IsChecked == true)
