@@ -200,10 +200,10 @@ namespace UC_GameLibrary
                                                 string _bsPath_CN = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\BlueStacks_pelravel5_cn\HD-Player.exe";
 
                                                 // The Windows country code picks the build. "cn"
-                                                // uses the China build only when it is installed,
-                                                // and any other code uses the global build only when
-                                                // it is installed. Every other case falls through to
-                                                // the generic split below.
+                                                // uses the China build when it is installed, and
+                                                // otherwise the global build when it is installed.
+                                                // Every other case falls through to the generic
+                                                // split below.
                                                 string get_country_code = GetWindowsCountryCode();
 
                                                 if (File.Exists(_BlueStacksPath))
@@ -241,7 +241,7 @@ namespace UC_GameLibrary
                                                     Process.Start(BlueStacksPath_CN, "--instance Pie64 --cmd launchApp --package \"com.bluestacks.consolemode\"");
 
                                                 }
-                                                else if (BlueStacksPath != "" && get_country_code.ToLower() != "cn")
+                                                else if (BlueStacksPath != "")
                                                 {
                                                     p.StartInfo.FileName = BlueStacksPath;
 
@@ -357,10 +357,10 @@ namespace UC_GameLibrary
                                 catch (Exception ex)
                                 {
                                     LoggerToFile.WriteAsync("Exception: " + ex.Message);
+                                    break;
                                 }
 
-                                // This runs even when the launch threw, so a failed launch still
-                                // updates the date. The en-US format is fixed because the
+                                // A failed launch skips this. The en-US format is fixed because the
                                 // recent-play sort parses it back with the same culture.
                                 item.LastExecuteDate = DateTime.Now.ToString(new CultureInfo("en-US"));
                                 LoggerToFile.WriteAsync("LastExecuteDate: " + item.LastExecuteDate);
@@ -850,14 +850,17 @@ namespace UC_GameLibrary
                             var split_c_d = item.CreateDate.Split('.');
                             if (split_c_d.Length >= 3)
                             {
-                                item.CreateDate = split_c_d[0] + '/' + split_c_d[1] + '/' + split_c_d[2];
-                                // The text is read as day/month/year. Example: "05.03.2021"
-                                // becomes "05/03/2021", which is 5 March. If parsing fails,
-                                // outDate is DateTime.MinValue and that value is stored.
-                                DateTime.TryParseExact(item.CreateDate, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime outDate);
-                                // Convert.ToString uses the current culture. The sort below parses
-                                // with en-US, so the two cultures can disagree.
-                                item.CreateDate = Convert.ToString(outDate);
+                                string createDate = split_c_d[0] + '/' + split_c_d[1] + '/' + split_c_d[2];
+                                // The text is read as day/month/year, with or without the time
+                                // that earlier versions appended. Example: "05.03.2021" becomes
+                                // "05/03/2021", which is 5 March. If parsing fails, the stored
+                                // text is kept.
+                                if (DateTime.TryParseExact(createDate, new[] { "dd/MM/yyyy", "dd/MM/yyyy H:mm:ss" }, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime outDate))
+                                {
+                                    // The date is written with en-US, the same culture the sort
+                                    // below parses with.
+                                    item.CreateDate = outDate.ToString(cultureInfo);
+                                }
                             }
                         }
                         index++;
