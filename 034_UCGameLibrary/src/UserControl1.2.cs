@@ -536,7 +536,9 @@ namespace UC_GameLibrary
                     photoManager.Children.Remove(wrappedImage);
                     add_photo_btn.Focus();
 
-                    List<CustomBGItem> imageList = JsonConvert.DeserializeObject<List<CustomBGItem>>(File.ReadAllText(pathOfDynamicBGLoopPlayFile, Encoding.UTF8));
+                    List<CustomBGItem> imageList = File.Exists(pathOfDynamicBGLoopPlayFile) ? JsonConvert.DeserializeObject<List<CustomBGItem>>(File.ReadAllText(pathOfDynamicBGLoopPlayFile, Encoding.UTF8)) : null;
+                    if (imageList == null)
+                        imageList = new List<CustomBGItem>();
                     try
                     {
                         // A failed removal is only written to the console. The file is then
@@ -685,6 +687,7 @@ namespace UC_GameLibrary
                     List<CustomBGItem> existingList = JsonConvert.DeserializeObject<List<CustomBGItem>>(File.ReadAllText(pathOfDynamicBGLoopPlayFile, Encoding.UTF8));
                     if (existingList != null)
                     {
+                        newList = existingList;
                         foreach (var item in existingList)
                         {
                             if (item.CustomBGAutoPlayImageSource == filename)
@@ -735,8 +738,8 @@ namespace UC_GameLibrary
                     }
                 }
 
-                // A duplicate leaves newList empty, so the slideshow list is emptied until another
-                // list reload.
+                // A duplicate leaves newList as the saved list, so the slideshow list keeps its
+                // pictures.
                 _customBgPaths = newList.ToList();
                 bg_reverse = false;
             }
