@@ -136,7 +136,7 @@ namespace UC_GameLibrary
             int _index = 0;
 
             int index = 0;
-            int _index_manipulate = 0;
+            int _index_manipulate = -1;
 
             LinearGradientBrush aa = null;
             #region 更新圖片預設背景
@@ -273,9 +273,12 @@ namespace UC_GameLibrary
                     {
                         // Remove, insert and then assign makes the collection raise a replace at
                         // that index. Only this entry's container is regenerated.
-                        Manipulate_GL_Items.RemoveAt(_index_manipulate);
-                        Manipulate_GL_Items.Insert(_index_manipulate, item1);
-                        Manipulate_GL_Items[_index_manipulate] = GL_Items[_index];//更新資料
+                        if (_index_manipulate >= 0)
+                        {
+                            Manipulate_GL_Items.RemoveAt(_index_manipulate);
+                            Manipulate_GL_Items.Insert(_index_manipulate, item1);
+                            Manipulate_GL_Items[_index_manipulate] = GL_Items[_index];//更新資料
+                        }
 
                         // The container is fetched now but used later in the lambda. It can be
                         // null if the selected item has no generated container, and the lambda
@@ -587,7 +590,7 @@ namespace UC_GameLibrary
                     int abd = 0;
 
                     int b = 0;
-                    int index_manip = 0;
+                    int index_manip = -1;
 
                     int l = 0;
                     //Game Library Items
@@ -615,7 +618,7 @@ namespace UC_GameLibrary
                                             item3.GameCover = true;
                                             item3.ImageSource = imageSource;
                                             // b keeps counting across the match, so index_manip is
-                                            // the game's slot in the carousel. It stays 0 if the
+                                            // the game's slot in the carousel. It stays -1 if the
                                             // game is not there.
                                             index_manip = b;
                                             break;
@@ -688,9 +691,12 @@ namespace UC_GameLibrary
                         {
                             // A replace is raised at the game's slot so that only its carousel
                             // container is rebuilt.
-                            Manipulate_GL_Items.RemoveAt(index_manip);
-                            Manipulate_GL_Items.Insert(index_manip, item1);
-                            Manipulate_GL_Items[index_manip] = GL_Items[abd];//更新資料
+                            if (index_manip >= 0)
+                            {
+                                Manipulate_GL_Items.RemoveAt(index_manip);
+                                Manipulate_GL_Items.Insert(index_manip, item1);
+                                Manipulate_GL_Items[index_manip] = GL_Items[abd];//更新資料
+                            }
 
                             ListViewItem myListViewItem = (ListViewItem)(listView_GL.ItemContainerGenerator.ContainerFromIndex(index_selected));
                             #region 取消上次動畫
