@@ -696,8 +696,8 @@ namespace UC_GameLibrary
 
             #region Init (1): Init Game Library from input config
             // With one item or fewer, the first index is selected. Otherwise
-            // lv_gl_default_focus_index is used, and its container is taken to already exist
-            // because it is used without a null check.
+            // lv_gl_default_focus_index is used, and focus moves only when its container already
+            // exists.
             if (GL_Items.Count <= 1 && this.listView_GL != null)
             {
                 listView_GL.SelectedIndex = 0;
@@ -714,7 +714,10 @@ namespace UC_GameLibrary
             {
                 ListViewItem myListViewItem = (ListViewItem)(listView_GL.ItemContainerGenerator.ContainerFromIndex(lv_gl_default_focus_index));
                 listView_GL.SelectedIndex = lv_gl_default_focus_index;
-                myListViewItem.Focus();
+                if (myListViewItem != null)
+                {
+                    myListViewItem.Focus();
+                }
             }
 
             InitialSelectedIndexLVItem();
