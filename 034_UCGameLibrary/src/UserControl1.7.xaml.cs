@@ -205,8 +205,8 @@ namespace UC_GameLibrary
                                     else if (!selectedItem.FileExePath.EndsWith(".exe"))
                                     {
                                         // This branch does not check for null. A null Publisher
-                                        // throws, and the outer catch turns that into a log entry;
-                                        // the bookkeeping after the try still runs.
+                                        // throws, and the outer catch turns that into a log entry
+                                        // and skips the bookkeeping after the try.
                                         if (selectedItem.Publisher.Contains("XBox"))
                                         {
                                             this.LaunchUWPGameByPackageName(selectedItem.FileExePath);
@@ -298,8 +298,9 @@ namespace UC_GameLibrary
                                                 }
                                                 // The "_cn" player is only chosen when it exists and
                                                 // the Windows country code is "cn". Any other region
-                                                // uses the regular player. When the matching player
-                                                // is missing, the code falls back to treating the
+                                                // uses the regular player, which the "cn" region also
+                                                // uses when the "_cn" player is missing. With no
+                                                // usable player, the code falls back to treating the
                                                 // string as an exe path.
                                                 if (text4 != "" && text7.ToLower() == "cn")
                                                 {
@@ -315,7 +316,7 @@ namespace UC_GameLibrary
                                                     // the first call to finish.
                                                     Process.Start(text4, "--instance Pie64 --cmd launchApp --package \"com.bluestacks.consolemode\"");
                                                 }
-                                                else if (text != "" && text7.ToLower() != "cn")
+                                                else if (text != "")
                                                 {
                                                     process.StartInfo.FileName = text;
                                                     process.StartInfo.Arguments = selectedItem.FileExePath;
@@ -438,6 +439,7 @@ namespace UC_GameLibrary
                                 catch (Exception ex2)
                                 {
                                     LoggerToFile.WriteAsync("Exception: " + ex2.Message);
+                                    break;
                                 }
                                 // The launch time is stored in en-US format, so that parsing it
                                 // later does not depend on the user's culture. It is set on the
