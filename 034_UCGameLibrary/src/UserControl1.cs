@@ -404,11 +404,15 @@ namespace UC_GameLibrary
 
             if (e.Key == Key.Return)
             {
-                // Every item must have a realized container for this loop; a null container or
-                // template lookup throws here, and it is not caught.
+                // Rows without a realized container are skipped; a failed template lookup throws
+                // here, and it is not caught.
                 foreach (var lbi in listbox_addgame.Items)
                 {
                     ListBoxItem listBoxItem = (ListBoxItem)listbox_addgame.ItemContainerGenerator.ContainerFromItem(lbi);
+                    if (listBoxItem == null)
+                    {
+                        continue;
+                    }
                     CheckBox childCheckbox = listBoxItem.Template.FindName("uc_gl_addgame_ckbx", listBoxItem) as CheckBox;
 
                     if (listBoxItem.IsFocused)
