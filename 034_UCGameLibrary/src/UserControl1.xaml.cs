@@ -300,8 +300,10 @@ namespace UC_GameLibrary
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _ = LoggerToFile.WriteAsync($"Loaded event failed: {ex.Message}");
+                    bLoadedDone = true;
                 }
             };
         }
@@ -605,7 +607,7 @@ namespace UC_GameLibrary
             }
             else
             {
-                (listView_GL.ItemContainerGenerator.ContainerFromIndex(lv_gl_default_focus_index) as System.Windows.Controls.ListViewItem).Focus();
+                (listView_GL.ItemContainerGenerator.ContainerFromIndex(lv_gl_default_focus_index) as System.Windows.Controls.ListViewItem)?.Focus();
             }
 
             _ = LoggerToFile.WriteAsync($"InitialSelectedIndexLVItem() done");
