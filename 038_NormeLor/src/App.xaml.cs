@@ -117,6 +117,13 @@ namespace NormeLor
             // 提升進程優先級
             BoostProcessPriority();
 
+            // The Startup handler shows windows inside base.OnStartup, so the render mode is set
+            // first.
+            if (e.Args.Any(a => a.Replace("pelravel-mcm:", "").IgnoreCaseEquals("/RenderModeSoftwareOnly")))
+            {
+                RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
+            }
+
             base.OnStartup(e);
 
             bool flag_RenderMode = false;
@@ -152,8 +159,8 @@ namespace NormeLor
 
             if (flag_RenderMode)
             {
-                // Set process-wide before any window is shown, so every window renders in
-                // software.
+                // Set process-wide (already applied before base.OnStartup), so every window
+                // renders in software.
                 RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             }
         }
@@ -295,6 +302,10 @@ namespace NormeLor
                         }
                     }
 
+                }
+                else if (e.Args[i].Replace("pelravel-mcm:", "").IgnoreCaseEquals("/RenderModeSoftwareOnly"))
+                {
+                    // Handled in OnStartup.
                 }
                 else if (e.Args[i].IgnoreCaseEquals(Argu_AutoRun) || e.Args[i].Replace("pelravel-mcm:", "").IgnoreCaseEquals(Argu_AutoRun))
                 {
