@@ -150,6 +150,11 @@ namespace NormeLor
 
         private void OnGamepadAdded(object sender, Gamepad e)
         {
+            if (!_timer.Dispatcher.CheckAccess())
+            {
+                _timer.Dispatcher.BeginInvoke(new Action(() => OnGamepadAdded(sender, e)));
+                return;
+            }
             AddGamepad(e);
             _logToFile.WriteLine($"GamePadListener : OnGamepadAdded : GamePads.Count={_gamepads.Count}");
             for (int i = 0; i < _gamepads.Count; i++)
@@ -160,6 +165,11 @@ namespace NormeLor
 
         private void OnGamepadRemoved(object sender, Gamepad e)
         {
+            if (!_timer.Dispatcher.CheckAccess())
+            {
+                _timer.Dispatcher.BeginInvoke(new Action(() => OnGamepadRemoved(sender, e)));
+                return;
+            }
             _logToFile.WriteLine($"GamePadListener : OnGamepadRemoved({e})");
             // Matches on the Gamepad reference the event hands over. An entry is removed only if
             // it is the same object that was added.
