@@ -284,7 +284,7 @@ namespace NormeLor
                             // A cached value below the required minor/build is not trusted as the
                             // answer; control falls through to the package query so a newer
                             // install is still detected.
-                            if (ver3Sets.Minor > GameBarAppVer_Minor || (ver3Sets.Minor == GameBarAppVer_Minor && ver3Sets.Build >= GameBarAppVer_Build))
+                            if (ver3Sets.Major > 7 || ver3Sets.Minor > GameBarAppVer_Minor || (ver3Sets.Minor == GameBarAppVer_Minor && ver3Sets.Build >= GameBarAppVer_Build))
                             {
                                 Windows.ApplicationModel.PackageVersion packageVersion = new Windows.ApplicationModel.PackageVersion()
                                 {
@@ -361,7 +361,7 @@ namespace NormeLor
                 {
                     System.Version ver3Sets = new System.Version(regVer);
                     //GameBar worked on 1.0.2 seems not stable, worked 1.0.15 stable
-                    if (ver3Sets.Major >= 1 && ver3Sets.Minor >= 0 && ver3Sets.Build >= 15)
+                    if (ver3Sets >= new System.Version(1, 0, 15))
                     {
                         Windows.ApplicationModel.PackageVersion packageVersion = new Windows.ApplicationModel.PackageVersion()
                         {
@@ -418,11 +418,11 @@ namespace NormeLor
         private bool IsGameBarAppVersionUpToDate()
         {
             Windows.ApplicationModel.PackageVersion ver = GetInstalledGameBarAppVersion(true);
-            // Same rule as the registry shortcut in GetInstalledGameBarAppVersion: major 7 or
-            // higher, then minor above GameBarAppVer_Minor, or equal minor with build at least
+            // Same rule as the registry shortcut in GetInstalledGameBarAppVersion: major above 7,
+            // or major 7 with minor above GameBarAppVer_Minor, or equal minor with build at least
             // GameBarAppVer_Build. Keep both copies in step or the cached value and the live value
             // will disagree.
-            return (ver.Major >= 7) && (ver.Minor > GameBarAppVer_Minor || (ver.Minor == GameBarAppVer_Minor && ver.Build >= GameBarAppVer_Build));
+            return (ver.Major > 7) || (ver.Major == 7 && (ver.Minor > GameBarAppVer_Minor || (ver.Minor == GameBarAppVer_Minor && ver.Build >= GameBarAppVer_Build)));
         }
 
         private bool IsGameBarWidgetVersionUpToDate()
@@ -431,8 +431,8 @@ namespace NormeLor
             // A widget in [1.0.1, 1.0.15) is accepted when the bundled SDK installer reports an
             // update is needed, or when looking it up throws. For example, 1.0.9 with a throwing
             // lookup returns true.
-            bool ver_is_ge_1_0_1 = ver.Major >= 1 && ver.Minor >= 0 && ver.Build >= 1;
-            bool ver_is_ge_1_0_15 = ver.Major >= 1 && ver.Minor >= 0 && ver.Build >= 15;
+            bool ver_is_ge_1_0_1 = new System.Version(ver.Major, ver.Minor, ver.Build) >= new System.Version(1, 0, 1);
+            bool ver_is_ge_1_0_15 = new System.Version(ver.Major, ver.Minor, ver.Build) >= new System.Version(1, 0, 15);
             if (ver_is_ge_1_0_1 && !ver_is_ge_1_0_15) //Version of PELRAVELQuickSettings >= 1.0.1 but < 1.0.15
             {
                 try
@@ -615,11 +615,8 @@ namespace NormeLor
                 {
                     Thread_updatingGameBarApp.Start();
                 }
-                else
+                else if (Thread_updatingGameBarApp.ThreadState == System.Threading.ThreadState.Unstarted)
                 {
-                    // Start on a thread that is already running throws too and lands in the catch,
-                    // which starts a second thread alongside the first.
-                    Thread_updatingGameBarApp.Interrupt();
                     Thread_updatingGameBarApp.Start();
                 }
             }
@@ -643,9 +640,8 @@ namespace NormeLor
                 {
                     Thread_updatingGameBarWidget.Start();
                 }
-                else
+                else if (Thread_updatingGameBarWidget.ThreadState == System.Threading.ThreadState.Unstarted)
                 {
-                    Thread_updatingGameBarWidget.Interrupt();
                     Thread_updatingGameBarWidget.Start();
                 }
             }
