@@ -479,7 +479,7 @@ namespace NormeLor
                                 if (GamingExperience.IsFseActive())
                                 {
                                     if (!mFlag_Processing_Show_MainWindow) break;
-                                    ForceForegroundWithAltTrick("Show_MainWindow");
+                                    Dispatcher.BeginInvoke(new Action(() => ForceForegroundWithAltTrick("Show_MainWindow")), DispatcherPriority.Input);
                                 }
 
                                 Dispatcher.BeginInvoke(new Action(() =>
@@ -507,11 +507,15 @@ namespace NormeLor
                         {
                             Log("Exception on Show_MainWindow thread 2 : " + ex.Message, false);
                         }
+                        mFlag_Processing_Show_MainWindow = false;
                     })).Start();
+                }
+                else
+                {
+                    mFlag_Processing_Show_MainWindow = false;
                 }
 
                 Log("Show_MainWindow from " + caller + " : Finished", false);
-                mFlag_Processing_Show_MainWindow = false;
             }
             catch(Exception ex)
             {
