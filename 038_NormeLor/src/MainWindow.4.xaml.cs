@@ -527,6 +527,7 @@ namespace NormeLor
                 // Skip itself
                 if (currentHwnd == hWnd)
                 {
+                    currentHwnd = SharedData.NativeMethods.GetWindow(currentHwnd, SharedData.NativeMethods.GW.HWNDNEXT);
                     continue;
                 }
 
