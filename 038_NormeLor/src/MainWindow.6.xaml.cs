@@ -54,6 +54,7 @@ namespace NormeLor
                 else if (Grid_Component.Children.Count > 0 && cmptName.IgnoreCaseEquals(mCurrentComponentName) == false)
                 {
                     var uiElm = Grid_Component.Children[Grid_Component.Children.Count - 1];
+                    var uiElmName = mCurrentComponentName;
                     Grid_Component.Children.Clear();
                     mCurrentComponentName = "";
                     // Both branches push the same way, so an element already on the stack is
@@ -62,15 +63,15 @@ namespace NormeLor
                     if (PreviousComponents.Contains(uiElm))
                     {
                         PreviousComponents.Add(uiElm);
-                        // The name pushed is cmptName, the target page, not the name of the page
-                        // being pushed. BackToPreviousComponent reads this list back as the name
+                        // The name pushed is the name of the page being pushed, not the target
+                        // page. BackToPreviousComponent reads this list back as the name
                         // of the restored page.
-                        PreviousComponentsName.Add(cmptName);
+                        PreviousComponentsName.Add(uiElmName);
                     }
                     else
                     {
                         PreviousComponents.Add(uiElm);
-                        PreviousComponentsName.Add(cmptName);
+                        PreviousComponentsName.Add(uiElmName);
                     }
                 }
 
