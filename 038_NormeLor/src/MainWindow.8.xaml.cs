@@ -118,7 +118,10 @@ namespace NormeLor
                 }
                 else
                 {
-                    CurrentWifiVisibility = Visibility.Visible;
+                    this.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        CurrentWifiVisibility = Visibility.Visible;
+                    }));
                     return;
                 }
             }
