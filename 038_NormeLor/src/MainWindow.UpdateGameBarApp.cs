@@ -47,6 +47,7 @@ namespace NormeLor
 
             try
             {
+                appInstallStatus = null;
                 appInstallManager = new AppInstallManager();
                 appInstallManager.ItemCompleted += AppInstallManager_ItemCompleted;
                 appInstallManager.ItemStatusChanged += AppInstallManager_ItemStatusChanged;
@@ -206,7 +207,7 @@ namespace NormeLor
             try
             {
                 // set appInstallStatus
-                if (appInstallStatus == null && args.Item.PackageFamilyName.Equals(GameBarApp_PackageFamilyName))
+                if (args.Item.PackageFamilyName.Equals(GameBarApp_PackageFamilyName))
                 {
                     appInstallStatus = args.Item.GetCurrentStatus();
                     Log($"AppInstMgr_ItemStatusChanged: Assigned AppInstallStatus for " + args.Item.PackageFamilyName);
