@@ -650,13 +650,28 @@ namespace NormeLor
                   }
                   else
                   {
-                     mCmptLoaderPair["GameLibrary"].DataReceived(Encoding.UTF8.GetBytes("ShowByHotkey"));
+                     IComponentLoader gameLibraryLoader;
+                     if (mCmptLoaderPair != null && mCmptLoaderPair.TryGetValue("GameLibrary", out gameLibraryLoader))
+                     {
+                        try
+                        {
+                           gameLibraryLoader.DataReceived(Encoding.UTF8.GetBytes("ShowByHotkey"));
+                        }
+                        catch (Exception ex)
+                        {
+                           Log("Exception on notifying component the hotkey event. " + ex.Message, false);
+                        }
+                     }
                      // Each component is notified separately, so one failing component does not
                      // stop the others from receiving "ShowByHotkey".
                      if (mCmptLoaderPair != null && mCmptLoaderPair.Values != null && mCmptLoaderPair.Values.Count > 0)
                      {
                         for (int i = 0; i < mCmptLoaderPair.Values.Count; i++)
                         {
+                           if (mCmptLoaderPair.Keys.ElementAt(i) == "GameLibrary")
+                           {
+                              continue;
+                           }
                            try
                            {
                               mCmptLoaderPair.Values.ElementAt(i).DataReceived(Encoding.UTF8.GetBytes("ShowByHotkey"));
