@@ -400,7 +400,7 @@ namespace NormeLor
         {
             for (int i = _progressBarStartValue; i < 100; i++)
             {
-                if (_flag_sdkProcessStarted)
+                if (_flag_sdkProcessStarted || _flag_processExited)
                 {
                     (sender as System.ComponentModel.BackgroundWorker).ReportProgress(i);
                 }
