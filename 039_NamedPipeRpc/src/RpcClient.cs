@@ -57,7 +57,14 @@ namespace NamedPipeRpc
             try
             {
                 var tmppipe = new RpcClient(".", pipename);
-                tmppipe.Connect(2000);
+                try
+                {
+                    tmppipe.Connect(2000);
+                }
+                finally
+                {
+                    tmppipe.Close();
+                }
                 return true;
             }
             catch (Exception ex)
