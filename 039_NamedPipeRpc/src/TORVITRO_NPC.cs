@@ -12,6 +12,7 @@ namespace NamedPipeRpc
         RpcClient client = null;
         private string m_pipename;
         private byte[] m_entropy;
+        private bool m_keyedEntropy;
         private static readonly object syncLockObj = new object();
 
 
@@ -56,6 +57,7 @@ namespace NamedPipeRpc
                 // The entropy is a 32-byte SHA-256 of the key, so both sides must hash the same
                 // UTF-8 key.
                 this.m_entropy = sha256.ComputeHash(Encoding.UTF8.GetBytes(secretKey));
+                this.m_keyedEntropy = true;
             }
         }
 
@@ -79,9 +81,11 @@ namespace NamedPipeRpc
             if (client?.IsConnected() != true)
             {
                 this.m_pipename = pipeName;
-                // This resets the entropy to the pipe name and drops any entropy derived from a
-                // secret key.
-                this.m_entropy = Encoding.UTF8.GetBytes(pipeName);
+                // This resets the entropy to the pipe name unless it was derived from a secret key.
+                if (!this.m_keyedEntropy)
+                {
+                    this.m_entropy = Encoding.UTF8.GetBytes(pipeName);
+                }
                 client = new RpcClient(this.m_pipename);
                 client.Connect();
             }
