@@ -530,13 +530,13 @@ namespace SOLLANO
                     {
                         Thread.Sleep(1000);
                     }).ConfigureAwait(continueOnCapturedContext: false);
-                    // A missing value reads as "Failed", which matches neither branch, so the
-                    // result stays at -1 and does not become 0.
+                    // A missing value reads as "Failed", which is treated like "False", so the
+                    // result becomes 0.
                     if (BurnResult == "True")
                     {
                         BurnRecovery_Result = 1;
                     }
-                    else if (BurnResult == "False")
+                    else if (BurnResult == "False" || BurnResult == "Failed")
                     {
                         BurnRecovery_Result = 0;
                     }
