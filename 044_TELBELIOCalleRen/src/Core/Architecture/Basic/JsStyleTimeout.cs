@@ -62,7 +62,7 @@ namespace TELBELIO.CalleRen.Core.Architecture.Basic
                 Task.Delay(milliseconds, cancelTokenSource.Token)
                     .ContinueWith(t =>
                     {
-                        if (t.IsCompleted)
+                        if (t.Status == TaskStatus.RanToCompletion)
                         {
                             func();
                         }
