@@ -125,19 +125,20 @@ namespace TELBELIO.CalleRen.Core.Architecture
 
             if (message.MessageStatus == MessageStatus.Waiting)
             {
+                message.SentTime = DateTime.Now;
+                message.MessageStatus = MessageStatus.Sent;
                 try
                 {
                     DeviceInfo[deviceId].Device.Write(message.Data);
                 }
                 catch (IOException e)
                 {
-                    // The status stays Waiting, so the same message is written again on the next
-                    // tick.
+                    // The status returns to Waiting, so the same message is written again on the
+                    // next tick.
+                    message.MessageStatus = MessageStatus.Waiting;
                     Logger.Error(e);
                     return;
                 }
-                message.MessageStatus = MessageStatus.Sent;
-                message.SentTime = DateTime.Now;
                 // Messages that need no ack are marked Ack at once and dequeued on the next tick.
                 if (!message.NeedAck)
                     message.MessageStatus = MessageStatus.Ack;
@@ -168,7 +169,15 @@ namespace TELBELIO.CalleRen.Core.Architecture
                     }
                     else
                     {
-                        DeviceInfo[deviceId].Device.Write(message.Data);
+                        // A failed write still counts as a resend, so the reset is reached.
+                        try
+                        {
+                            DeviceInfo[deviceId].Device.Write(message.Data);
+                        }
+                        catch (IOException e)
+                        {
+                            Logger.Error(e);
+                        }
                         message.SentTime = DateTime.Now;
                         message.ResendCount++;
                         Logger.Debug($"Resend({message.InnerId}): {BitConverter.ToString(message.Data)}");
