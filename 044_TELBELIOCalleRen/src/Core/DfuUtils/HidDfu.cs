@@ -198,7 +198,7 @@ namespace TELBELIO.CalleRen.Core.DfuUtils
         /// </summary>
         public unsafe HardwareInfo GetUfwInfo()
         {
-            byte[] pid = new byte[16], vid = new byte[4];
+            byte[] pid = new byte[16], vid = new byte[16];
             Logger.Debug("JL_getUfwPidVid IN");
             int ret = JL_getFirmwarePidVid(pid, (uint)pid.Length, vid, (uint)vid.Length);
             Logger.Debug($"JL_getUfwPidVid OUT ret: {ret}");
@@ -272,7 +272,7 @@ namespace TELBELIO.CalleRen.Core.DfuUtils
         public bool QueryDevice(IntPtr handle, out HardwareInfo hwInfo)
         {
             hwInfo = null;
-            byte[] pid = new byte[16], vid = new byte[4];
+            byte[] pid = new byte[16], vid = new byte[16];
             Logger.Debug($"JL_queryDevicePidVid IN handle: {handle}");
             var ret = JL_getDevicePidVid(handle, pid, (uint)pid.Length, vid, (uint)vid.Length);
             Logger.Debug($"JL_queryDevicePidVid OUT ret: {ret}");
