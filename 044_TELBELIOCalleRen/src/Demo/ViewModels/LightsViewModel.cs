@@ -191,6 +191,7 @@ namespace TELBELIO.CalleRen.Demo.ViewModels
 
 
             this.PropertyChanged += LightsViewModel_PropertyChanged;
+            Setting.PropertyChanged += Setting_PropertyChanged;
 
             SyncModel();
 
@@ -406,6 +407,7 @@ namespace TELBELIO.CalleRen.Demo.ViewModels
             // last active keyframe before the state goes to the device.
             if(SettingIndex > ActiveKeyframeCount)
             {// avoid out of range
+                IsBackendChanges = true;
                 SettingIndex = ActiveKeyframeCount;
             }
 
