@@ -221,6 +221,10 @@ namespace LightBrightnessControl
             if (LightsModel != null)
             {
                 object value = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + str_reg_ControlMode_, str_reg_LightingBrightness_keyname, null);
+                if (value == null)
+                {
+                    return;
+                }
 
                 // The command is cleared first so writing the same "set:" text again still changes
                 // the value and raises the watcher event.
@@ -304,12 +308,18 @@ namespace LightBrightnessControl
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            LightsModel.Brightness = 0;
+            if (LightsModel != null)
+            {
+                LightsModel.Brightness = 0;
+            }
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            LightsModel.Brightness = 100;
+            if (LightsModel != null)
+            {
+                LightsModel.Brightness = 100;
+            }
         }
 
         /// <summary>
