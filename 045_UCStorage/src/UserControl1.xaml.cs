@@ -29,6 +29,7 @@ namespace UC_Storage
         private SpaceInfo spaceInfoSDCard = new SpaceInfo();
         private List<Card> cards = new List<Card>();
         private bool showSDCardBlock = false;
+        private bool sdCardScanDone = false;
         private Thread threadSDCard = null;
         #endregion
 
@@ -58,16 +59,14 @@ namespace UC_Storage
 
             // The SD card scan runs WMI queries, so it starts on a worker thread. That thread
             // writes the SD fields and showSDCardBlock while the constructor carries on.
-            // SetStorageUI below may therefore run before the scan has finished and show no SD
-            // block; the WMI watcher refreshes it later.
-            threadSDCard = new Thread(new ThreadStart(GetSDCardSpaceInfo));
+            // The same thread calls SetStorageUI once the scan has finished, so the UI shows the
+            // scanned SD state.
+            threadSDCard = new Thread(new ThreadStart(() => { GetSDCardSpaceInfo(); sdCardScanDone = true; SetStorageUI(); }));
             threadSDCard.Start();
 
             // The storage location must be read before SetStorageUI. Otherwise the UI shows the
             // default "Local" value.
             GetVariables();
-
-            SetStorageUI();
 
             // This is started last, so a change in device arrival or removal re-runs the SD scan
             // and the UI refresh on the WMI callback thread.
@@ -226,8 +225,10 @@ namespace UC_Storage
                     else
                     {
                         // Without a card, an "SD" setting is rewritten to "Local" in the registry
-                        // and in memory. Captures are never left pointing at a missing card.
-                        if (storeTo.ToLower() == "sd")
+                        // and in memory. Captures are never left pointing at a missing card. A
+                        // disk change can refresh the UI before the first SD scan ends; that
+                        // refresh leaves the setting alone.
+                        if (storeTo.ToLower() == "sd" && sdCardScanDone)
                         {
                             NamedPipeClientLib.NativeNamedPipeClient.WriteRegistry(NamedPipeClientLib.NativeNamedPipeClient.RegistryRoot.LocalMachine, registryKey, registryValueName, "Local");
                             storeTo = "Local";
@@ -904,8 +905,8 @@ namespace UC_Storage
                 SetUIElementFocusable(false);
                 gridInfo.Visibility = Visibility.Visible;
                 blockInfoLocalStorage.Visibility = Visibility.Collapsed;
-                blockInfoSDCardDone.Focus();
                 blockInfoSDCard.Visibility = Visibility.Visible;
+                blockInfoSDCardDone.Focus();
             }
             catch (Exception)
             {
@@ -1031,7 +1032,7 @@ namespace UC_Storage
 
                     // The internal disk total leaves out CD-ROM, network and removable drives, so
                     // an inserted SD card is never counted here.
-                    if (di.DriveType == DriveType.CDRom || di.DriveType == DriveType.Network || di.DriveType == DriveType.Removable)
+                    if (di.DriveType == DriveType.CDRom || di.DriveType == DriveType.Network || di.DriveType == DriveType.Removable || !di.IsReady)
                         continue;
                     totalSpace += di.TotalSize;
                     totalFreeSpace += di.AvailableFreeSpace;
@@ -1061,7 +1062,7 @@ namespace UC_Storage
                     foreach (string drive in drives)
                     {
                         DriveInfo di = new DriveInfo(drive);
-                        if (di.DriveType == DriveType.CDRom || di.DriveType == DriveType.Network || di.DriveType == DriveType.Removable)
+                        if (di.DriveType == DriveType.CDRom || di.DriveType == DriveType.Network || di.DriveType == DriveType.Removable || !di.IsReady)
                             continue;
                         var fileWatcher = new FileSystemWatcher(di.RootDirectory.FullName);
 
@@ -1139,9 +1140,10 @@ namespace UC_Storage
                     {
                         watcherSDCard[i].Changed -= OnSDCardChanged;
                         watcherSDCard[i].Deleted -= OnSDCardDeledted;
+                        watcherSDCard[i].Dispose();
                     }
                 }
-                // The old watchers are only unsubscribed and then dropped, not disposed. This
+                // The old watchers are unsubscribed, disposed and then dropped. This
                 // method recreates the watchers on every call, whether it is triggered by WMI or
                 // by a file change.
                 watcherSDCard = null;
