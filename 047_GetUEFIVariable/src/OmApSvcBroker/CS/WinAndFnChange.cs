@@ -108,9 +108,10 @@ namespace OmApSvcBroker.CS
         internal static void Set_BIOS_Flag_Of_Tile(bool isChangeValue = false)  // true : 強制帶 win鍵   false : 由 bios 決定
         {
             byte[] temp_Box = new byte[0x1000];
-            // No zero-length check here: on a failed read the buffer stays zeroed and the write is
-            // attempted with length 0.
+            // A zero length means the variable could not be read; nothing is written then.
             int result = GetUEFIVariableEx("PelravelDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", temp_Box);
+            if (result == 0)
+                return;
 
             // Byte 4 becomes 3 to force the Windows key, or 2 to leave it to the firmware.
             if (isChangeValue)
@@ -124,6 +125,8 @@ namespace OmApSvcBroker.CS
         {
             byte[] temp_Box = new byte[0x1000];
             int result = GetUEFIVariableEx("PelravelDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", temp_Box);
+            if (result == 0)
+                return;
             // Each case clears the low two bits of byte 5 and sets the mode there, keeping bits
             // 2-7; for example 0xA7 with mode 2 gives 0xA6. Other modes write byte 5 back
             // unchanged.
