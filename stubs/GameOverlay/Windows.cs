@@ -47,6 +47,7 @@ namespace GameOverlay.Windows
         /// <summary>Read directly by the callers (the vendor's build of GameOverlay exposes it).</summary>
         public volatile bool _isVisible;
 
+        public int X { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
         public int FPS { get; set; } = 60;
@@ -67,6 +68,7 @@ namespace GameOverlay.Windows
 
         public GraphicsWindow(int x, int y, int width, int height, IntPtr parentWindow, Graphics device = null)
         {
+            X = x;
             Width = width;
             Height = height;
             Graphics = device ?? new Graphics();
