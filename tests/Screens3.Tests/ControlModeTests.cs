@@ -80,6 +80,23 @@ namespace Screens3.Tests
         }
 
         [Fact]
+        public void ProfileFromTheService_KeepsMotorAndMotionValues()
+        {
+            // The service's profile file and sync messages name these members by their property names.
+            string json = "{\"MP\":{\"LeftMotorValue\":70,\"RightMotorValue\":30}," +
+                "\"MTP\":{\"ActiveButton\":\"L1\",\"DeadZone\":15,\"Sensitivity\":60,\"buttonAction\":1,\"outputType\":2}}";
+
+            ControlProfile profile = API_JSON<ControlProfile>.Deserialize(json);
+
+            Assert.Equal(70, profile.gamepadMotors.LeftMotorValue);
+            Assert.Equal(30, profile.gamepadMotors.RightMotorValue);
+            Assert.Equal("L1", profile.gamepadMotion.ActiveButton);
+            Assert.Equal(60, profile.gamepadMotion.Sensitivity);
+            Assert.Equal(MotionProfile.OutputType.RightStick, profile.gamepadMotion.outputType);
+            Assert.Contains("\"LeftMotorValue\":70", API_JSON<MotorsProfile>.Serialize(profile.gamepadMotors));
+        }
+
+        [Fact]
         public void ProfileJson_EmptyOrMalformed_IsRefused()
         {
             Assert.Throws<Exception>(() => API_JSON<ControlProfile>.Deserialize(""));
