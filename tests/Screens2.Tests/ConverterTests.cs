@@ -18,5 +18,14 @@ namespace Screens2.Tests
             Assert.Equal(false, Multi("All", true, false));
             Assert.Equal(false, Multi("none", true));
         }
+
+        [Fact]
+        public void Service_MultiBooleanToBoolean_AllMode_NonBoolCountsAsFalse()
+        {
+            // A binding that is not ready yet hands the converter a non-bool placeholder.
+            var c = new UC_Service.MultiBooleanToBooleanConverter();
+            Assert.Equal(false, c.Convert(new object[] { true, "x" }, typeof(bool), null, null));
+            Assert.Equal(false, c.Convert(new object[] { true, 1 }, typeof(bool), "all", null));
+        }
     }
 }
