@@ -98,6 +98,34 @@ namespace Programs.Tests
             toast.Dispose();
         }
 
+        // The wrap width fits every word but the last, so the last word starts a line of its own.
+        [Fact]
+        public void ToastTextWrapKeepsTheLastWord()
+        {
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var gfx = new GameOverlay.Drawing.Graphics();
+            var font = gfx.CreateFont(MibeTo.MibeTo.fontName, 20, true);
+            Func<string, int> widthAllButLast = text => (int)gfx.MeasureString(font, text.Substring(0, text.LastIndexOf(' ') + 1)).X + 1;
+
+            var controller = new OSDEmbeddedControllerToast(IntPtr.Zero);
+            string message = MibeTo.MibeTo.sDisableBuiltInController;
+            typeof(OSDEmbeddedControllerToast).GetMethod("GetNewFontEmbeddedControllerToastInfo", flags)
+                .Invoke(controller, new object[] { gfx, widthAllButLast(message), 1000 });
+            var lines = (string[])typeof(OSDEmbeddedControllerToast).GetField("sStatus", flags).GetValue(controller);
+            Assert.Equal(new[] { message.Substring(0, message.LastIndexOf(' ') + 1), message.Substring(message.LastIndexOf(' ') + 1) + " ", "", "" }, lines);
+            controller.Dispose();
+
+            // Its constructor reads the power status, which needs a display: only the wrap is run.
+            var battery = (OSDToastMessage)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(OSDToastMessage));
+            GC.SuppressFinalize(battery);
+            typeof(OSDToastMessage).GetField("sStatus", flags).SetValue(battery, new string[3]);
+            message = MibeTo.MibeTo.sLowBatteryInfo;
+            typeof(OSDToastMessage).GetMethod("GetNewFontLowBatteryInfo", flags)
+                .Invoke(battery, new object[] { gfx, widthAllButLast(message), 1000 });
+            lines = (string[])typeof(OSDToastMessage).GetField("sStatus", flags).GetValue(battery);
+            Assert.Equal(new[] { message.Substring(0, message.LastIndexOf(' ') + 1), message.Substring(message.LastIndexOf(' ') + 1) + " ", "" }, lines);
+        }
+
         [Fact]
         public void SliderLengthMapsOntoTheValueRangeAndClamps()
         {
