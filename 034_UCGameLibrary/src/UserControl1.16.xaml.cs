@@ -36,8 +36,7 @@ namespace UC_GameLibrary
         /// <summary>
         /// Double-click handler: launches the selected library entry, then stamps its last-played
         /// time, notifies the main UI, may switch the controller mode and re-sorts the list.
-        /// Everything after the launch runs even when the launch throws, because the launch has its
-        /// own catch.
+        /// A launch that throws is logged and skips everything after it.
         /// </summary>
         private void ListBoxItem_PreviewMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
@@ -140,9 +139,9 @@ namespace UC_GameLibrary
                                     }
 
                                     // The CN install is used only when the Windows country code is
-                                    // "cn". Any other country uses the non-CN install. If the
-                                    // matching install is missing, the entry is started as a plain
-                                    // program instead.
+                                    // "cn". Otherwise the non-CN install is used. If no usable
+                                    // install is found, the entry is started as a plain program
+                                    // instead.
                                     if (cnBlueStacksX_InstalledPath != "" && userLocation.ToLower() == "cn")
                                     {
                                         p.StartInfo.FileName = cnBlueStacksX_InstalledPath;
@@ -156,7 +155,7 @@ namespace UC_GameLibrary
                                         // in the Pie64 instance.
                                         System.Diagnostics.Process.Start(cnBlueStacksX_InstalledPath, @"--instance Pie64 --cmd launchApp --package ""com.bluestacks.consolemode""");
                                     }
-                                    else if (osBlueStacksX_InstalledPath != "" && userLocation.ToLower() != "cn")
+                                    else if (osBlueStacksX_InstalledPath != "")
                                     {
                                         p.StartInfo.FileName = osBlueStacksX_InstalledPath;
                                         p.StartInfo.Arguments = GameItem.FileExePath;
@@ -268,6 +267,7 @@ namespace UC_GameLibrary
                     catch (Exception ex)
                     {
                         LoggerToFile.WriteAsync("Exception: " + ex.Message);
+                        break;
                     }
                     // The time is written with the en-US culture so it is stored in one fixed
                     // format whatever the user's locale is.

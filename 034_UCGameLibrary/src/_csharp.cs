@@ -628,8 +628,8 @@ namespace UC_GameLibrary
 
 
                                             // The Windows country code picks the regional install.
-                                            // "cn" uses only the regional copy, and any other code
-                                            // uses only the standard copy.
+                                            // "cn" uses the regional copy when it exists; otherwise
+                                            // the standard copy is used.
                                             string windowsCountryCode = GetWindowsCountryCode();
 
                                             //做嘗試獲得BlueStacks實體路徑
@@ -666,7 +666,7 @@ namespace UC_GameLibrary
                                                 Process.Start(x32_cn, "--instance Pie64 --cmd launchApp --package \"com.bluestacks.consolemode\"");
                                             }
                                             //其他地方
-                                            else if (x32 != "" && windowsCountryCode.ToLower() != "cn")
+                                            else if (x32 != "")
                                             {
                                                 myProcess.StartInfo.FileName = x32;
                                                 myProcess.StartInfo.Arguments = itm.FileExePath;//不是itm.ExePath
@@ -776,9 +776,10 @@ namespace UC_GameLibrary
                             }
                             catch (Exception ex)
                             {
-                                // A failed launch is only logged. The date, minimize and mode
-                                // switch below still run.
+                                // A failed launch is logged and skips the date, minimize and
+                                // mode switch below.
                                 LoggerToFile.WriteAsync("Exception: " + ex.Message);
+                                break;
                             }
 
                             // The date is written in the en-US culture so that it has the same
