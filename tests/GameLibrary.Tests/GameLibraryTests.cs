@@ -26,6 +26,23 @@ namespace GameLibrary.Tests
         }
     }
 
+    public class MacroProfilesTests
+    {
+        // The control-mode service answers "GetMacroProfile" with its data-contract JSON; the
+        // screen sets the M1/M2 slots and sends the whole list back with "SyncToMacros".
+        [Fact]
+        public void ServiceMacroStepsSurviveTheSlotAssignment()
+        {
+            const string fromService = "[{\"NAME\":\"Combo\",\"STATE\":0,\"STEP\":[{\"DLY\":30,\"DUR\":120,\"KEY\":\"CRO\",\"PTS\":1700000000000}]}]";
+            var macros = API_JSON<List<MacroProfiles>>.Deserialize(fromService);
+            var step = Assert.Single(Assert.Single(macros).Steps);
+            Assert.Equal(("CRO", 120, 30, 1700000000000L), (step.KeyName, step.HoldDurationInMs, step.DelayInMs, step.PressedTimestamp));
+
+            macros[0].State = MacroProfiles.StateInfo.M1;
+            Assert.Equal(fromService.Replace("\"STATE\":0", "\"STATE\":1"), API_JSON<List<MacroProfiles>>.Serialize(macros));
+        }
+    }
+
     public class LnkFileParserTests
     {
         // A shell link as Windows writes it: header, LinkInfo with the local path, then the
