@@ -10,7 +10,8 @@ using NetshHelper = UC_Wifi.NetshHelper;
 namespace Screens1.Tests
 {
     // NetshHelper parses netsh's English output. Here the command shell it starts (ComSpec) is a
-    // script that echoes each command as cmd does and answers with the text the test gives.
+    // script that echoes each command as cmd does and answers with the text the test gives; a
+    // ".late" answer comes a second later, after the shell itself has exited.
     public class NetshTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "Screens1.Netsh." + Guid.NewGuid().ToString("N"));
@@ -24,6 +25,7 @@ namespace Screens1.Tests
             File.WriteAllText(script,
                 "#!/bin/sh\nd=$(dirname \"$0\")\nwhile IFS= read -r line; do\n  echo \"C:\\>$line\"\n" +
                 "  for c in \"$d\"/*.cmd; do [ -e \"$c\" ] && [ \"$(cat \"$c\")\" = \"$line\" ] && cat \"${c%.cmd}.out\"; done\n" +
+                "  for c in \"$d\"/*.late; do [ -e \"$c\" ] && [ \"$(cat \"${c%.late}.cmd\")\" = \"$line\" ] && (sleep 1; cat \"$c\") & done\n" +
                 "  [ \"$line\" = \"exit\" ] && exit 0\ndone\n");
             Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
             Environment.SetEnvironmentVariable("ComSpec", script);
@@ -94,6 +96,15 @@ namespace Screens1.Tests
             Assert.False(await NetshHelper.SetProfileConnectionModeAsync("Wi-Fi", "Cafe", false));
             Assert.False(await NetshHelper.SetProfileConnectionModeAsync("Wi-Fi", "50%", true));
             await Assert.ThrowsAsync<ArgumentNullException>(() => NetshHelper.SetProfileConnectionModeAsync(" ", "Home", true));
+        }
+
+        [Fact]
+        public async Task SetProfileConnectionMode_ReadsOutputThatEndsAfterTheShellExits()
+        {
+            Answer("netsh wlan set profileparameter name=\"Home\" interface=\"Wi-Fi\" ConnectionMode=auto ");
+            File.WriteAllText(Path.Combine(dir, count + ".late"), "Profile \"Home\" on interface \"Wi-Fi\" updated successfully.\n");
+
+            Assert.True(await NetshHelper.SetProfileConnectionModeAsync("Wi-Fi", "Home", true));
         }
 
         [Fact]
