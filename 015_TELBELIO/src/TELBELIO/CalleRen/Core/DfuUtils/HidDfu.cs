@@ -391,7 +391,7 @@ namespace TELBELIO.CalleRen.Core.DfuUtils
 
         public unsafe HardwareInfo? GetUfwInfo() {
             byte[] pid = new byte[16];
-            byte[] vid = new byte[4];
+            byte[] vid = new byte[16];
             Logger.Debug("JL_getUfwPidVid IN");
             var ret = JL_getFirmwarePidVid(pid, (uint)pid.Length, vid, (uint)vid.Length);
             Logger.Debug($"JL_getUfwPidVid OUT ret: {ret}");
@@ -450,7 +450,7 @@ namespace TELBELIO.CalleRen.Core.DfuUtils
         public bool QueryDevice(nint handle, out HardwareInfo? hwInfo) {
             hwInfo = null;
             byte[] pid = new byte[16];
-            byte[] vid = new byte[4];
+            byte[] vid = new byte[16];
             Logger.Debug($"JL_queryDevicePidVid IN handle: {handle}");
             var ret = JL_getDevicePidVid(handle, pid, (uint)pid.Length, vid, (uint)vid.Length);
             Logger.Debug($"JL_queryDevicePidVid OUT ret: {ret}");
