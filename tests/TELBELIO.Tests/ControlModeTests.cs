@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using API_ControlMode;
+using TELBELIO.CalleRen.Core.Models;
 using TELBELIO.CalleRen.Core.Services;
 using Xunit;
 using static API_ControlMode.DataCenter.ControlProfile;
@@ -72,6 +73,22 @@ namespace TELBELIO.Tests
             Assert.Equal("done", Send(loader, mapping("CRO", false)));
             Assert.True(Pad.WaitUntil(() => Pad.Device.Memory[cro + 1] == 0 && Pad.Device.Memory[cro + 2] == 0, 5000));
             Assert.NotEmpty(Pad.Written(0x22)); // SyncToROM after the writes
+        }
+
+        [Fact]
+        public void Plugging_the_pad_out_and_in_again_adds_no_handlers()
+        {
+            StartComponent();
+            Func<int> handlers = () => Pad.Handlers(AppServices.Instance, typeof(BaseModel), "PropertyChanged")
+                + Pad.Handlers(DeviceListener.Instance, typeof(DeviceListener), "Added");
+            var before = handlers();
+            for (var i = 0; i < 2; i++)
+            {
+                Pad.Disconnect();
+                Pad.Connect();
+            }
+            Assert.Equal(before, handlers());
+            Assert.NotNull(DataCenter.gamepad.entry);
         }
     }
 }

@@ -83,6 +83,25 @@ namespace TELBELIO.Tests
         }
 
         [Fact]
+        public void A_resend_the_pad_no_longer_takes_still_counts_toward_the_reset()
+        {
+            Pad.Connect();
+            var message = DeviceMessage.Build(CommandType.SyncToROM);
+            Pad.Device.Silent = true;
+            try
+            {
+                CommandQueue.Instance.Push(AppServices.Instance.CurrentDevice, message);
+                Assert.True(Pad.WaitUntil(() => message.MessageStatus == MessageStatus.Sent, 5000));
+                Pad.Device.Stream.Dispose(); // every write now fails
+                Assert.True(Pad.WaitUntil(() => message.ResendCount == 1, 3000));
+            }
+            finally
+            {
+                Pad.Disconnect();
+            }
+        }
+
+        [Fact]
         public void A_profile_change_is_written_as_the_diff_and_reverting_it_gives_the_original_bytes()
         {
             var original = new byte[ProfileInfo.GetProfilePacketLength()];

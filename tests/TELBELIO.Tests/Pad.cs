@@ -48,6 +48,13 @@ namespace TELBELIO.Tests
             handler?.DynamicInvoke(device);
         }
 
+        /// <summary>How many handlers an event holds; its field is declared on declaringType.</summary>
+        public static int Handlers(object owner, Type declaringType, string eventName)
+        {
+            var handler = (Delegate)declaringType.GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+            return handler?.GetInvocationList().Length ?? 0;
+        }
+
         public static bool WaitUntil(Func<bool> condition, int timeoutMs)
         {
             return SpinWait.SpinUntil(condition, timeoutMs);
