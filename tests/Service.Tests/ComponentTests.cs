@@ -62,6 +62,12 @@ namespace Service.Tests
         }
 
         [Fact]
+        public void ServiceReportsUfdStateNoneBeforeAnyOtherCommand()
+        {
+            Assert.Equal(new byte[] { 3 }, Started(new API_Service.ComponentLoader()).DataReceived(Encoding.UTF8.GetBytes("CheckUFDState;0")));
+        }
+
+        [Fact]
         public void NoiseCancellationWritesTheStateAndTheCommandToTheRegistry()
         {
             var component = Started(new API_NoiseCancellation.ComponentLoader());

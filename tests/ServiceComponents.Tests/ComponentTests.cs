@@ -56,6 +56,17 @@ namespace ServiceComponents.Tests
         }
 
         [Fact]
+        public void Battery_AFailedSetBatteryModeDoesNotBlockTheNextOne()
+        {
+            new API_Battery.ComponentLoader().MainEntry();
+            // This loader's start-up has not opened the EC library, so writing the mode fails:
+            // the request is answered False, and the next one is tried again, not answered 1 unwritten.
+            var loader = new API_Battery.ComponentLoader();
+            Assert.Equal("False", Send(loader, "SetBatteryMode:1"));
+            Assert.Equal("False", Send(loader, "SetBatteryMode:1"));
+        }
+
+        [Fact]
         public void MysticLight_SetsAndReportsTheLightProfile()
         {
             var loader = new API_MysticLight.ComponentLoader();
