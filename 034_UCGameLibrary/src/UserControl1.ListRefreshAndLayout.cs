@@ -349,7 +349,7 @@ namespace UC_GameLibrary {
 
         private void ReArrangeListviewG(System.Windows.Controls.ListView p_listView) {
             ObservableCollection<Item> items = Manipulate_GL_Items;
-            double leftMargin = GL_Items.Count >= 5 ? 826d : 1239d;
+            double leftMargin = GL_Items.Count >= 5 ? gLBLV1stPositionRecord_default_loop : gLBLV1stPositionRecord_default;
             int index = 0;
             foreach (ListViewItem listViewItem in ViewClass.GetListViewItemsFromList(p_listView)) {
                 if (index == 0) {

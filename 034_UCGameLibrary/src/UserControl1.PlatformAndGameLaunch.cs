@@ -198,8 +198,8 @@ namespace UC_GameLibrary
         }
 
         /// <summary>
-        /// The country code comes from GetGeoInfo type 4 into a 10-character buffer. When the API
-        /// returns nothing, the Nation id in the user's registry is tried. An exception gives
+        /// The country code comes from GetGeoInfo type GEO_ISO2 into a 10-character buffer. When
+        /// the API returns nothing, the Nation id in the user's registry is tried. An exception gives
         /// "Error: ..." and other failures give "Unknown", and callers treat both as non-cn.
         /// </summary>
         private string GetWindowsCountryCode()
@@ -211,7 +211,7 @@ namespace UC_GameLibrary
                 if (geoId != 0)
                 {
                     StringBuilder sb = new StringBuilder(10);
-                    if (GetGeoInfo(geoId, 4, sb, sb.Capacity, 0) != 0)
+                    if (GetGeoInfo(geoId, GEO_ISO2, sb, sb.Capacity, 0) != 0)
                     {
                         return sb.ToString();  // 成功則回傳
                     }
@@ -226,7 +226,7 @@ namespace UC_GameLibrary
                         if (int.TryParse(value?.ToString(), out int geoIdFromReg))
                         {
                             StringBuilder sb = new StringBuilder(10);
-                            if (GetGeoInfo(geoIdFromReg, 4, sb, sb.Capacity, 0) != 0)
+                            if (GetGeoInfo(geoIdFromReg, GEO_ISO2, sb, sb.Capacity, 0) != 0)
                             {
                                 return sb.ToString();
                             }
