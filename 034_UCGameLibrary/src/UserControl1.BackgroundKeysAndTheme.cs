@@ -406,8 +406,7 @@ namespace UC_GameLibrary
         /// </summary>
         private void ReAssignBGFromReturnAnotherPages()
         {
-            ObservableCollection<Item> ocTemp = new ObservableCollection<Item>();
-            ocTemp = Manipulate_GL_Items;
+            ObservableCollection<Item> ocTemp = Manipulate_GL_Items;
 
             List<DynamicBGItem> arraytemp = new List<DynamicBGItem>();
             int index = 0;

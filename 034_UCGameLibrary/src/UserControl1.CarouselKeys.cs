@@ -726,8 +726,7 @@ namespace UC_GameLibrary
                 new ThicknessAnimation(),
                 new ThicknessAnimation()
             };
-            IEnumerable<ListViewItem> list = new List<ListViewItem>();
-            list = ViewClass.GetListViewItemsFromList(this.listView_GL);
+            IEnumerable<ListViewItem> list = ViewClass.GetListViewItemsFromList(this.listView_GL);
             int num = this.listView_GL.SelectedIndex;
             if (direct == Key.Right)
             {

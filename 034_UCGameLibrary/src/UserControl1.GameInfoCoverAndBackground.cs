@@ -317,8 +317,7 @@ namespace UC_GameLibrary
                     // the lookups below can find them.
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
-                        ObservableCollection<Item> glItems = new ObservableCollection<Item>();
-                        glItems = Manipulate_GL_Items;
+                        ObservableCollection<Item> glItems = Manipulate_GL_Items;
 
                         // The start offset depends on which slot is selected. Slot 0 uses 1661.5,
                         // slot 2 uses 826, slot 3 uses 413, and any other slot uses 1239.
@@ -463,8 +462,7 @@ namespace UC_GameLibrary
                         //最訂部讀取
                         if (GL_Items.Count > 1 || listView_GL == null)
                         {
-                            ObservableCollection<Item> selectedGlItems = new ObservableCollection<Item>();
-                            selectedGlItems = Manipulate_GL_Items;
+                            ObservableCollection<Item> selectedGlItems = Manipulate_GL_Items;
 
                             // Library and "add game" tiles hide the second part of the large view.
                             // For every tile, the large title shows the selected Id in upper case.
@@ -727,8 +725,7 @@ namespace UC_GameLibrary
 
                         Application.Current.Dispatcher.InvokeAsync(() =>
                         {
-                            ObservableCollection<Item> glItems = new ObservableCollection<Item>();
-                            glItems = Manipulate_GL_Items;
+                            ObservableCollection<Item> glItems = Manipulate_GL_Items;
 
                             double dd_ = 1239;
                             if (index_selected == 0)
@@ -860,8 +857,7 @@ namespace UC_GameLibrary
                             //最訂部讀取
                             if (GL_Items.Count > 1 || listView_GL == null)
                             {
-                                ObservableCollection<Item> selectedGlItems = new ObservableCollection<Item>();
-                                selectedGlItems = Manipulate_GL_Items;
+                                ObservableCollection<Item> selectedGlItems = Manipulate_GL_Items;
 
                                 if (selectedGlItems[listView_GL.SelectedIndex].IdentificationCode == "game library" || selectedGlItems[listView_GL.SelectedIndex].IdentificationCode == "add game")
                                 {

@@ -421,9 +421,7 @@ namespace UC_GameLibrary
                 // Items is indexed by the counter i, which matches the foreach position. The
                 // checkbox lives inside the data template, so it is looked up through the
                 // ContentPresenter.
-                System.Windows.Controls.ListBoxItem lbi = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
-
-                var listboxitem = lbi;
+                System.Windows.Controls.ListBoxItem listboxitem = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
                 var contentPresenter = FindVisualChild<ContentPresenter>(listboxitem);
                 var dataTemplate = listboxitem.ContentTemplateSelector.SelectTemplate(listboxitem.Content, contentPresenter);
                 System.Windows.Controls.CheckBox ubutton = (System.Windows.Controls.CheckBox)dataTemplate.FindName("uc_gl_chkbox", contentPresenter);
@@ -526,9 +524,7 @@ namespace UC_GameLibrary
             //檢查是否有勾選的遊戲
             foreach (var entry in uc_gl_itemcontrols.Items)
             {
-                System.Windows.Controls.ListBoxItem lbi = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
-
-                var listboxitem = lbi;
+                System.Windows.Controls.ListBoxItem listboxitem = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
                 var contentPresenter = FindVisualChild<ContentPresenter>(listboxitem);
                 var dataTemplate = listboxitem.ContentTemplateSelector.SelectTemplate(listboxitem.Content, contentPresenter);
                 System.Windows.Controls.CheckBox ubutton = (System.Windows.Controls.CheckBox)dataTemplate.FindName("uc_gl_chkbox", contentPresenter);
@@ -582,9 +578,7 @@ namespace UC_GameLibrary
             //收集勾選的遊戲並隱藏複選框
             foreach (var entry in uc_gl_itemcontrols.Items)
             {
-                System.Windows.Controls.ListBoxItem lbi = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[k]);
-
-                var listboxitem = lbi;
+                System.Windows.Controls.ListBoxItem listboxitem = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[k]);
                 var contentPresenter = FindVisualChild<ContentPresenter>(listboxitem);
                 var dataTemplate = listboxitem.ContentTemplateSelector.SelectTemplate(listboxitem.Content, contentPresenter);
                 System.Windows.Controls.CheckBox ubutton = (System.Windows.Controls.CheckBox)dataTemplate.FindName("uc_gl_chkbox", contentPresenter);
@@ -762,8 +756,7 @@ namespace UC_GameLibrary
             //讓所有的遊戲清單複選框顯示取消出來
             foreach (var entry in uc_gl_itemcontrols.Items)
             {
-                System.Windows.Controls.ListBoxItem lbi = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
-                var listboxitem = lbi;
+                System.Windows.Controls.ListBoxItem listboxitem = (System.Windows.Controls.ListBoxItem)uc_gl_itemcontrols.ItemContainerGenerator.ContainerFromItem(uc_gl_itemcontrols.Items[i]);
                 var contentPresenter = FindVisualChild<ContentPresenter>(listboxitem);
                 var dataTemplate = listboxitem.ContentTemplateSelector.SelectTemplate(listboxitem.Content, contentPresenter);
                 System.Windows.Controls.CheckBox ubutton = (System.Windows.Controls.CheckBox)dataTemplate.FindName("uc_gl_chkbox", contentPresenter);

@@ -725,10 +725,8 @@ namespace UC_GameLibrary
             // A one-item list is treated as no real games, so the grid source is not rebuilt.
             if (GL_Items.Count > 1)
             {
-                List<Item> DisplayList = new List<Item>();
-                DisplayList = GL_Items.ToList();
-                List<Item> glList = new List<Item>();
-                glList = GL_Items.ToList();
+                List<Item> DisplayList = GL_Items.ToList();
+                List<Item> glList = GL_Items.ToList();
                 try
                 {
                     // With five or more items the list holds duplicate loop entries and the "game

@@ -183,8 +183,7 @@ namespace UC_GameLibrary
                     // The copy drops the first and last entries, which are not games. For example,
                     // 5 items keep indexes 1 to 3. The last is removed first so that index Count -
                     // 1 still points at it.
-                    List<Item> copyItems = new List<Item>();
-                    copyItems = GL_Items.ToList();
+                    List<Item> copyItems = GL_Items.ToList();
                     try
                     {
                         copyItems.RemoveAt(GL_Items.Count - 1);

@@ -614,11 +614,9 @@ namespace UC_GameLibrary
 
             if (GL_Items.Count > 1)
             {
-                List<Item> tempitem = new List<Item>();
-                tempitem = GL_Items.ToList();
+                List<Item> tempitem = GL_Items.ToList();
 
-                List<Item> distinctItems = new List<Item>();
-                distinctItems = GL_Items.ToList();
+                List<Item> distinctItems = GL_Items.ToList();
 
                 try
                 {
