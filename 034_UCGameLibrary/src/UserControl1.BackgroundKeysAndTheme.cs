@@ -75,7 +75,7 @@ namespace UC_GameLibrary
             {
                 uc_btn_background_apply.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             }
-            else if (e.Key != Key.Return || e.Key != Key.Return)
+            else if (e.Key != Key.Return)
             {
                 return;
             }

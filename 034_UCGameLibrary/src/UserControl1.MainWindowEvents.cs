@@ -92,7 +92,7 @@ namespace UC_GameLibrary
                                 try
                                 {
                                     dt_bg_dynamic_custom_timer.Stop();
-                                    if (_customBgPaths.Count > 0 && _customBgPaths.Count > 0)
+                                    if (_customBgPaths.Count > 0)
                                     {
                                         // _currentCustomBgIndex is used as it stands, so it must
                                         // be below the count of the list just rebuilt. If the

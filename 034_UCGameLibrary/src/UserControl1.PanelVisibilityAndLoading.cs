@@ -846,7 +846,7 @@ namespace UC_GameLibrary
                 {
                     // Universal mode with no games has no images to cycle. The stored setting is
                     // rewritten to individual so the next load agrees.
-                    if (uc_gl_itemcontrols.Items.Count == 0 || uc_gl_itemcontrols.Items.Count == 0)
+                    if (uc_gl_itemcontrols.Items.Count == 0)
                     {
                         dt_bg_dynamic_custom_timer.Stop();
                         IndividualBackgroundRadioButton.IsChecked = true;

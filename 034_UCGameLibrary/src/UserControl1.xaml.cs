@@ -801,7 +801,7 @@ namespace UC_GameLibrary
                     // A universal background needs at least one game item. With none, the dynamic
                     // timer is stopped, individual mode is forced, and "0" is written back so the
                     // host stores the same mode.
-                    if (uc_gl_itemcontrols.Items.Count == 0 || uc_gl_itemcontrols.Items.Count == 0)
+                    if (uc_gl_itemcontrols.Items.Count == 0)
                     {
                         dt_bg_dynamic_custom_timer.Stop();
                         IndividualBackgroundRadioButton.IsChecked = true;
