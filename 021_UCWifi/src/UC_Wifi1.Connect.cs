@@ -11,8 +11,9 @@ using Windows.Devices.WiFi;
 
 namespace UC_Wifi
 {
-    // The steps that ConnectWithoutPassword (UC_Wifi1.2.cs) and the Wi-Fi switch call by name; each
-    // does what the password flow (UC_Wifi1.cs) does in line at the same point.
+    // The steps that ConnectWithoutPassword (UC_Wifi1.ConnectWithoutPassword.cs) and the Wi-Fi
+    // switch call by name; each does what the password flow (UC_Wifi1.ConnectWithPassword.cs) does
+    // in line at the same point.
     public partial class UC_Wifi1
     {
         /// <summary>ConnectAsync has ended, whether or not the polling still waits for it.</summary>
