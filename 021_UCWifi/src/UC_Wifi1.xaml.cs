@@ -496,7 +496,7 @@ namespace UC_Wifi
                         ResultsListView.UpdateLayout();
                         // Marks the list items as onscreen for UI Automation, so screen readers
                         // can reach items that are not scrolled into view.
-                        ListViewHeler.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                        ListViewHelper.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
                     }
                 }
 

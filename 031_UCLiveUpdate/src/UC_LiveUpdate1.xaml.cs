@@ -1234,9 +1234,9 @@ namespace UC_LiveUpdate
                         Helpers.Log($"DrvLst_1st.count{DrvLst_1st.Count}");
 
                         this.scrollViewer.ScrollToTop();
-                        ListViewHeler.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
-                        ListViewHeler.SetListViewItemAutomationProperties(lv_DrvLst_2, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
-                        Helpers.Log($"ListViewHeler.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);");
+                        ListViewHelper.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                        ListViewHelper.SetListViewItemAutomationProperties(lv_DrvLst_2, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                        Helpers.Log($"ListViewHelper.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);");
                         UpdateUiBy(UiStatus.ShowUpdateList);
 
 
@@ -2400,8 +2400,8 @@ namespace UC_LiveUpdate
                   this.lv_DrvLst_2.UpdateLayout();
                   this.scrollViewer.ScrollToTop();
 
-                  ListViewHeler.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
-                  ListViewHeler.SetListViewItemAutomationProperties(lv_DrvLst_2, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                  ListViewHelper.SetListViewItemAutomationProperties(lv_DrvLst_1, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                  ListViewHelper.SetListViewItemAutomationProperties(lv_DrvLst_2, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
               }
               catch (Exception ex)
               {

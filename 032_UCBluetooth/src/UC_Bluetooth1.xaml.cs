@@ -738,7 +738,7 @@ namespace UC_Bluetooth
                                     // The layout pass creates item containers, so the automation
                                     // properties on the next line can reach them.
                                     ResultsListView.UpdateLayout();
-                                    ListViewHeler.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                                    ListViewHelper.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
                                 }
                                 else
                                 {
@@ -936,7 +936,7 @@ namespace UC_Bluetooth
                                         }
                                         KnownDevices = KnownDevices_Temp;
                                         ResultsListView.UpdateLayout();
-                                        ListViewHeler.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                                        ListViewHelper.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
                                         UnknownDevices.Remove(btDeviceInfo);
                                     }
                                 }
@@ -969,7 +969,7 @@ namespace UC_Bluetooth
                                 KnownDevices_Temp.Remove(btDeviceDisplay);
                                 KnownDevices = KnownDevices_Temp;
                                 ResultsListView.UpdateLayout();
-                                ListViewHeler.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                                ListViewHelper.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
                             }
                             var btDeviceInfo = FindUnknownDevices(deviceInfoUpdate.Id);
                             if (btDeviceInfo != null)
@@ -1001,7 +1001,7 @@ namespace UC_Bluetooth
                     {
                         KnownDevices = KnownDevices_Temp;
                         ResultsListView.UpdateLayout();
-                        ListViewHeler.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
+                        ListViewHelper.SetListViewItemAutomationProperties(ResultsListView, AutomationProperties.IsOffscreenBehaviorProperty, IsOffscreenBehavior.Onscreen);
 
                         AddLog($"{KnownDevices.Count} devices found. Enumeration completed.", true, true);
                         if (KnownDevices.Count > 0)

@@ -13,7 +13,7 @@ namespace UC_Wifi
     /// Sets UI Automation properties on the ListViewItem containers found in a ListView's visual
     /// tree.
     /// </summary>
-    internal static class ListViewHeler
+    internal static class ListViewHelper
     {
         internal static void SetListViewItemAutomationProperties(ListView listView, DependencyProperty dp, object value)
         {
