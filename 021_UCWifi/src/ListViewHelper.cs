@@ -6,7 +6,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-//403 Do not convert to C# 14 extension members
+// Do not convert to C# 14 extension members
 namespace UC_Wifi
 {
     /// <summary>
@@ -28,7 +28,7 @@ namespace UC_Wifi
                         // count and its own index, so with 3 items every item gets size 3.
                         if (dp == AutomationProperties.SizeOfSetProperty)
                         {
-                            item.SetValue(AutomationProperties.SizeOfSetProperty, listView.Items.Count); //47504
+                            item.SetValue(AutomationProperties.SizeOfSetProperty, listView.Items.Count);
                             item.SetValue(AutomationProperties.PositionInSetProperty, listView.ItemContainerGenerator.IndexFromContainer(item) + 1);
                         }
                         else
