@@ -573,7 +573,7 @@ namespace UC_NewsAndUpdate
                 }), DispatcherPriority.Input);
                 e.Handled = true;
             }
-            else if (e.Key == Key.Return || e.Key == Key.Return)
+            else if (e.Key == Key.Return)
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {

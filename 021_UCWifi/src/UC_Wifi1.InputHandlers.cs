@@ -367,7 +367,7 @@ namespace UC_Wifi
 
         private void Chkbox_showPW_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 // Focus and state changes are queued at Input priority, so they run after the
                 // current key event has been handled and are not undone by it.
@@ -678,7 +678,7 @@ namespace UC_Wifi
                     e.Handled = true;
                 }
             }
-            else if (e.Key == Key.Return || e.Key == Key.Return)
+            else if (e.Key == Key.Return)
             {
                 this.ListViewItem_ClickedAsync();
             }

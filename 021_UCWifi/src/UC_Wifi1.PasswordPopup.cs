@@ -354,7 +354,7 @@ namespace UC_Wifi
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
-			else if (e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Space)
+			else if (e.Key == Key.Return || e.Key == Key.Space)
 			{
 				if (sender is Button)
 				{
@@ -401,7 +401,7 @@ namespace UC_Wifi
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
-			else if (e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Space)
+			else if (e.Key == Key.Return || e.Key == Key.Space)
 			{
 				if (sender is Button)
 				{

@@ -446,7 +446,7 @@ namespace UC_Wifi
                 Button_Y_Event();
                 e.Handled = true;
             }
-            else if (e.Key == System.Windows.Input.Key.Next || e.Key == System.Windows.Input.Key.Next)
+            else if (e.Key == System.Windows.Input.Key.Next)
             {
                 if (appCapability_wiFiControl_AccessStatus != AppCapabilityAccessStatus.Allowed)
                 {
@@ -467,7 +467,7 @@ namespace UC_Wifi
 
         private void Chkbox_wifi_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
             {
                 // The toggle is deferred at Input priority and Enter is marked handled. Otherwise
                 // the checkbox's own key handling could toggle it a second time.
@@ -496,7 +496,7 @@ namespace UC_Wifi
 
         private void IsAutomaticReconnection_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
             {
                 Dispatcher.BeginInvoke(() =>
                 {

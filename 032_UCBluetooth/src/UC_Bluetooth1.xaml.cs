@@ -202,7 +202,7 @@ namespace UC_Bluetooth
                 e.Handled = true;
                 return;
             }
-            if (e.Key == Key.Next || e.Key == Key.Next)
+            if (e.Key == Key.Next)
             {
                 Button_X_Event();
                 e.Handled = true;
@@ -474,7 +474,7 @@ namespace UC_Bluetooth
 
         private void Checkbox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -1155,7 +1155,7 @@ namespace UC_Bluetooth
                     e.Handled = true;
                 }
             }
-            else if (e.Key == Key.Return || e.Key == Key.Return)
+            else if (e.Key == Key.Return)
             {
                 if (ResultsListView != null && ResultsListView.SelectedItem != null)
                 {
