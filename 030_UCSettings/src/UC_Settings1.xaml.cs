@@ -187,14 +187,13 @@ namespace UC_Settings
             r.IsChecked = true;
             _oldFocusedCmpt = r;
             
-            // Both branches of the conditional give Input priority. Input runs after pending
-            // DataBind, Render and Loaded work, so the button is laid out and focusable when
-            // Focus() is called.
+            // Input priority runs after pending DataBind, Render and Loaded work, so the button is
+            // laid out and focusable when Focus() is called.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 r.Focus();
                 Console.WriteLine("UC_Settings : focus on " + r.Name);
-            }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+            }), DispatcherPriority.Input);
             Log($"---- UC_Settings : UserControl_Loaded Finished ----");
         }
 
@@ -237,8 +236,7 @@ namespace UC_Settings
                 // page switch below.
                 if (DataCenter.componentLoader.mFlag_LockUI)
                 {
-                    byte[] rst = new byte[1];
-                    rst = DataCenter.componentLoader.SendDataToMysticLight(DataCenter.componentLoader.CMD_MysticLight_LockUI);
+                    byte[] rst = DataCenter.componentLoader.SendDataToMysticLight(DataCenter.componentLoader.CMD_MysticLight_LockUI);
                     // A reply meaning the lock is still held puts focus and the check back on the
                     // current page's button, so the menu matches the content.
                     if (rst.SequenceEqual(DataCenter.componentLoader.CMD_MysticLight_LockUI_ML)) // in Lock UI state
@@ -331,7 +329,7 @@ namespace UC_Settings
                         Log($"Exception on {nameof(ChangeComponent)}({cmptName}): {ex.Message}");
                     }
                 }
-            }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+            }), DispatcherPriority.Input);
         }
 
         public void BackToSubMenu()
@@ -339,7 +337,7 @@ namespace UC_Settings
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 _oldFocusedCmpt?.Focus();
-            }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+            }), DispatcherPriority.Input);
         }
 
         internal string CurrentComponentName
@@ -353,7 +351,7 @@ namespace UC_Settings
             // to the main UI as UTF-8 text.
             if (!this.Dispatcher.CheckAccess())
             {
-                this.Dispatcher.BeginInvoke(new Action(BackToPreviousComponent), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                this.Dispatcher.BeginInvoke(new Action(BackToPreviousComponent), DispatcherPriority.Input);
                 return;
             }
             try
@@ -423,7 +421,7 @@ namespace UC_Settings
                         SharedData.API.SendDataToMainUI(data);
                         break;
                 }
-            }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+            }), DispatcherPriority.Input);
         }
 
         #region Main UI callback
@@ -625,7 +623,7 @@ namespace UC_Settings
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (sender as RadioButtonWithIcon).IsChecked = true;
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Escape)
@@ -660,7 +658,7 @@ namespace UC_Settings
                 {
                     bool b = Grid_Component.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                     Console.WriteLine($"UC_Settings : Rbtn_SubMenu_Top_PreviewKeyDown : Grid_Component.MoveFocus().Up, result = {b}");
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Enter || e.Key == Key.Return)
@@ -668,7 +666,7 @@ namespace UC_Settings
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (sender as RadioButtonWithIcon).IsChecked = true;
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Up)
@@ -678,7 +676,7 @@ namespace UC_Settings
                 {
                     bool b = Sp_subMenu.MoveFocus(new TraversalRequest(FocusNavigationDirection.Last));
                     Console.WriteLine($"UC_Settings : Rbtn_SubMenu_Top_PreviewKeyDown : Sp_subMenu.MoveFocus().Right, result = {b}");
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Escape)
@@ -712,7 +710,7 @@ namespace UC_Settings
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (sender as RadioButtonWithIcon).IsChecked = true;
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Down)
@@ -722,7 +720,7 @@ namespace UC_Settings
                 {
                     bool b = Sp_subMenu.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
                     Console.WriteLine($"UC_Settings : Rbtn_SubMenu_Bottom_PreviewKeyDown : Sp_subMenu.MoveFocus().Right, result = {b}");
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
                 e.Handled = true;
             }
             else if (e.Key == Key.Escape)
@@ -770,7 +768,7 @@ namespace UC_Settings
                     Console.WriteLine($"UC_Settings : PreviewKeyDown : Grid_Component.MoveFocus().Up, result = {rstMoveFocus}");
                     Log($"PreviewKeyDown : Grid_Component.MoveFocus().Up, result = {rstMoveFocus}");
                 }
-            }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+            }), DispatcherPriority.Input);
         }
         #endregion
         #endregion
@@ -814,7 +812,7 @@ namespace UC_Settings
                         var x = Keyboard.Focus(checkedItem) as UIElement;
                         Console.WriteLine($"UC_Settings : UserControl_IsVisibleChanged : Keyboard.Focus({checkedItem.Name}) = {x} , this.IsKeyboardFocusWithin= {this.IsKeyboardFocusWithin}");
                     }
-                }), IntPtr.Zero != null ? DispatcherPriority.Input : DispatcherPriority.Input);
+                }), DispatcherPriority.Input);
             }
         }
 
@@ -825,15 +823,13 @@ namespace UC_Settings
         private UIElement GetFocusedElement(string messagePrefix="")
         {
             string message;
-            UIElement fmFocusedElement = null;
-            fmFocusedElement = FocusManager.GetFocusedElement(System.Windows.Application.Current.Windows[0]) as UIElement;
+            UIElement fmFocusedElement = FocusManager.GetFocusedElement(System.Windows.Application.Current.Windows[0]) as UIElement;
             if (fmFocusedElement != null)
             {
                 message = $"UC_Settings : {(string.IsNullOrEmpty(messagePrefix) ? "" : messagePrefix + " : ")}FocusManager.GetFocusedElement() = {fmFocusedElement} , this.IsKeyboardFocusWithin= {this.IsKeyboardFocusWithin}";
                 Console.WriteLine(message);
             }
-            UIElement keyboardFocusElement = null;
-            keyboardFocusElement = Keyboard.FocusedElement as UIElement;
+            UIElement keyboardFocusElement = Keyboard.FocusedElement as UIElement;
             if (keyboardFocusElement != null)
             {
                 message = $"UC_Settings : {(string.IsNullOrEmpty(messagePrefix) ? "" : messagePrefix + " : ")}Keyboard.FocusedElement = {keyboardFocusElement.ToString()} , this.IsKeyboardFocusWithin= {this.IsKeyboardFocusWithin}";
