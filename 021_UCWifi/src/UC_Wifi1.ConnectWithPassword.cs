@@ -27,8 +27,7 @@ namespace UC_Wifi
 		private async void ConnectWithPassword(WiFiNetworkDisplay selectedNetwork)
 		{
 			WiFiReconnectionKind wifiReconnectionKind = WiFiReconnectionKind.Manual;
-			bool? isChecked = this.IsAutomaticReconnection.IsChecked;
-			if (isChecked == true)
+			if (this.IsAutomaticReconnection.IsChecked == true)
 			{
 				wifiReconnectionKind = WiFiReconnectionKind.Automatic;
 			}
@@ -38,7 +37,7 @@ namespace UC_Wifi
 			// The host shows a cancellable waiting screen until "HideWaiting" is sent in the
 			// finally block, which runs on every path.
 			API.SendDataToMainUI(Encoding.UTF8.GetBytes("ShowWaiting_Cancellable;;" + this.mConnecting + ";"));
-			Nullable<bool> nullable = default(Nullable<bool>);
+			bool? nullable = null;
 			WiFiConnectionStatus wifiConnectionStatus = WiFiConnectionStatus.UnspecifiedFailure;
 			try
 			{
@@ -93,7 +92,7 @@ namespace UC_Wifi
 					// An OS-reported connection wins over any later ConnectAsync status.
 					if (osConnected)
 					{
-						nullable = new Nullable<bool>(true);
+						nullable = true;
 						this.AddLog(string.Format("OS reports connected to {0} before ConnectAsync returned.", selectedNetwork.Ssid), true, true);
 						await this.FinishConnectSuccess(selectedNetwork, "pwd-poll");
 					}
@@ -107,7 +106,7 @@ namespace UC_Wifi
 							this.Log(string.Format("[WiFi-Connect] (pwd) ConnectAsync result: status={0}", result.ConnectionStatus));
 							if (result.ConnectionStatus == WiFiConnectionStatus.Success)
 							{
-								nullable = new Nullable<bool>(true);
+								nullable = true;
 								await this.FinishConnectSuccess(selectedNetwork, "pwd");
 							}
 							else
@@ -133,7 +132,7 @@ namespace UC_Wifi
 								}
 								if (selectedNetwork.IsConnected)
 								{
-									nullable = new Nullable<bool>(true);
+									nullable = true;
 									this.AddLog(string.Format("OS reports connected to {0} despite non-Success status.", selectedNetwork.Ssid), true, true);
 									this.Log(string.Format("[WiFi-Popup] (pwd-retry) OS reports connected, ssid={0}, popVisibleBefore={1}", selectedNetwork.Ssid, this.grid_pop_message.Visibility));
 									this.grid_pop_message.Visibility = Visibility.Collapsed;
@@ -141,7 +140,7 @@ namespace UC_Wifi
 								}
 								else
 								{
-									nullable = new Nullable<bool>(false);
+									nullable = false;
 									// A rejected password removes the saved entry for this network
 									// and persists the change, so it is not offered again.
 									if (result.ConnectionStatus == WiFiConnectionStatus.InvalidCredential)
@@ -186,14 +185,14 @@ namespace UC_Wifi
 										// in the status position.
 										API.SendDataToMainUI(Encoding.UTF8.GetBytes("WifiUIFail_Password;" + text + ";" + Enum.GetName(typeof(WiFiConnectionStatus), result.ConnectionStatus) + ";"));
 										this.Log(string.Format("[WiFi-Popup] (pwd-conn-fail) done, ssid={0}, popVisibleRestored={1} (was {2})", selectedNetwork.Ssid, this.grid_pop_message.Visibility, visibility));
-									}), DispatcherPriority.Input, Array.Empty<object>());
+									}), DispatcherPriority.Input);
 								}
 							}
 						}
 						else
 						{
 							this.AddLog("ConnectAsync timed out for " + selectedNetwork.Ssid, true, true);
-							nullable = new Nullable<bool>(false);
+							nullable = false;
 							await this.Dispatcher.BeginInvoke(new Action(delegate()
 							{
 								selectedNetwork.HtmlConnectionError = "The WiFi connection timed out. Please try again later.";
@@ -203,7 +202,7 @@ namespace UC_Wifi
 								string text = JsonConvert.SerializeObject(selectedNetwork);
 								API.SendDataToMainUI(Encoding.UTF8.GetBytes("WifiUIFail_Password;" + text + ";Timeout;"));
 								this.Log(string.Format("[WiFi-Popup] (pwd-timeout) done, ssid={0}, popVisibleRestored={1} (was {2})", selectedNetwork.Ssid, this.grid_pop_message.Visibility, visibility));
-							}), DispatcherPriority.Input, Array.Empty<object>());
+							}), DispatcherPriority.Input);
 						}
 					}
 				}
@@ -223,8 +222,7 @@ namespace UC_Wifi
 				});
 				// The click-processing flag is cleared under the shared lock, so another click can
 				// only start after this attempt fully ends.
-				object obj2 = UC_Wifi1.syncLockObj;
-				lock (obj2)
+				lock (syncLockObj)
 				{
 					DataCenter.Flag_IsProcessingClick = false;
 				}
@@ -237,7 +235,7 @@ namespace UC_Wifi
 					{
 						this.Log(string.Format("[WiFi-Popup] (finally) grid_pop_message collapsed, ssid={0}, popVisibleBefore={1}", selectedNetwork.Ssid, this.grid_pop_message.Visibility));
 						this.grid_pop_message.Visibility = Visibility.Collapsed;
-					}), DispatcherPriority.Input, Array.Empty<object>());
+					}), DispatcherPriority.Input);
 				}
 			}
 		}

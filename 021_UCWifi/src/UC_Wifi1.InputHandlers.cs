@@ -512,8 +512,7 @@ namespace UC_Wifi
             Console.WriteLine($"ResultsListView_SelectionChanged");
             Log($"[WiFi-Popup] SelectionChanged fired: popVisible={grid_pop_message.IsVisible}, _isConnecting={_isConnecting}, selectedIdx={ResultsListView.SelectedIndex}");
 
-            var selectedTemp = ResultsListView.SelectedItem;
-            WiFiNetworkDisplay selectedNetwork = selectedTemp as WiFiNetworkDisplay;
+            WiFiNetworkDisplay selectedNetwork = ResultsListView.SelectedItem as WiFiNetworkDisplay;
 
             // First exit point
             if (selectedNetwork == null)
@@ -546,15 +545,13 @@ namespace UC_Wifi
             }
 
 
-            bool? temp_returnValue = null;
             // Profiles are matched by name ignoring case. A network with no saved profile shows
             // auto-reconnect as on.
             if (mNetshProfiles.Exists(x => SharedData.StringExtensions.IgnoreCaseEquals(x.Name, selectedNetwork.Ssid)) == true)
             {
-                Profile_Short temp_profile = mNetshProfiles.Find(x => SharedData.StringExtensions.IgnoreCaseEquals(x.Name, selectedNetwork.Ssid));
-                temp_returnValue = temp_profile.IsAutoConnectEnabled;
+                Profile_Short profile = mNetshProfiles.Find(x => SharedData.StringExtensions.IgnoreCaseEquals(x.Name, selectedNetwork.Ssid));
 
-                SetUI_IsAutoReconnectOption(temp_returnValue.Value);
+                SetUI_IsAutoReconnectOption(profile.IsAutoConnectEnabled);
             }
             else
             {

@@ -47,14 +47,14 @@ namespace UC_Wifi
 				ResultsListView.UpdateLayout();
 				if (listViewItem != null)
 				{
-					((ListBoxItem)listViewItem).IsSelected = true;
-					((UIElement)listViewItem).Focus();
-					Keyboard.Focus((IInputElement)listViewItem);
+					listViewItem.IsSelected = true;
+					listViewItem.Focus();
+					Keyboard.Focus(listViewItem);
 				}
 				else
 				{
-					((UIElement)ResultsListView).Focus();
-					Keyboard.Focus((IInputElement)ResultsListView);
+					ResultsListView.Focus();
+					Keyboard.Focus(ResultsListView);
 				}
 				if (selectedItem == ResultsListView.SelectedItem)
 				{
@@ -104,14 +104,14 @@ namespace UC_Wifi
                 ListViewItem focusedItem = ResultsListView.ItemContainerGenerator.ContainerFromItem(selectedNetwork) as ListViewItem;
                 if (focusedItem != null)
                 {
-                    ((ListBoxItem)focusedItem).IsSelected = true;
-                    ((UIElement)focusedItem).Focus();
-                    Keyboard.Focus((IInputElement)focusedItem);
+                    focusedItem.IsSelected = true;
+                    focusedItem.Focus();
+                    Keyboard.Focus(focusedItem);
                 }
                 else
                 {
-                    ((UIElement)ResultsListView).Focus();
-                    Keyboard.Focus((IInputElement)ResultsListView);
+                    ResultsListView.Focus();
+                    Keyboard.Focus(ResultsListView);
                 }
                 Log("Disconnecting " + selectedNetwork.Ssid);
                 grid_footer.Visibility = Visibility.Hidden;
@@ -196,37 +196,37 @@ namespace UC_Wifi
                             else
                             {
                                 ShowPopMessage(show: true, PopMessageType.Password);
-                                ((UIElement)NetworkKey).Focus();
+                                NetworkKey.Focus();
                                 ShowWindowKeyboard();
                                 if (NetworkKeyInfo.Visibility == Visibility.Hidden)
                                 {
-                                    bool flag = ((UIElement)btn_connect).Focus();
+                                    bool flag = btn_connect.Focus();
                                     Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", flag));
                                     if (!flag)
                                     {
-                                        ((UIElement)btn_cancel).Focus();
+                                        btn_cancel.Focus();
                                     }
                                 }
                                 else if (string.IsNullOrEmpty(NetworkKey.Password))
                                 {
-                                    bool flag = ((UIElement)NetworkKey).Focus();
+                                    bool flag = NetworkKey.Focus();
                                     Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", flag));
                                     if (!flag)
                                     {
-                                        ((UIElement)btn_cancel).Focus();
+                                        btn_cancel.Focus();
                                     }
                                 }
                                 else
                                 {
-                                    bool flag2 = ((UIElement)btn_connect).Focus();
+                                    bool flag2 = btn_connect.Focus();
                                     Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", flag2));
                                     if (!flag2)
                                     {
-                                        flag2 = ((UIElement)NetworkKey).Focus();
+                                        flag2 = NetworkKey.Focus();
                                         Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", flag2));
                                         if (!flag2)
                                         {
-                                            ((UIElement)btn_cancel).Focus();
+                                            btn_cancel.Focus();
                                         }
                                     }
                                 }
@@ -259,35 +259,35 @@ namespace UC_Wifi
 				API.SendDataToMainUI(Encoding.UTF8.GetBytes("HideHeader"));
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					((UIElement)chkbox_wifi).Focusable = false;
-					((Control)chkbox_wifi).IsTabStop = false;
-					((UIElement)IsAutomaticReconnection).Focusable = false;
-					((Control)IsAutomaticReconnection).IsTabStop = false;
+					chkbox_wifi.Focusable = false;
+					chkbox_wifi.IsTabStop = false;
+					IsAutomaticReconnection.Focusable = false;
+					IsAutomaticReconnection.IsTabStop = false;
 				}, DispatcherPriority.Input);
 				return;
 			}
 			API.SendDataToMainUI(Encoding.UTF8.GetBytes("ShowHeader"));
 			Dispatcher.BeginInvoke((Action)delegate
 			{
-				if (!((UIElement)chkbox_wifi).Focusable)
+				if (!chkbox_wifi.Focusable)
 				{
-					((UIElement)chkbox_wifi).Focusable = true;
-					((Control)chkbox_wifi).IsTabStop = true;
-					((UIElement)chkbox_wifi).MoveFocus(new TraversalRequest(FocusNavigationDirection.Left));
+					chkbox_wifi.Focusable = true;
+					chkbox_wifi.IsTabStop = true;
+					chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Left));
 				}
-				((UIElement)IsAutomaticReconnection).Focusable = true;
-				((Control)IsAutomaticReconnection).IsTabStop = true;
+				IsAutomaticReconnection.Focusable = true;
+				IsAutomaticReconnection.IsTabStop = true;
 				ClearPopPassword();
 				
-				bool num = ((UIElement)ResultsListView).MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+				bool num = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
 				Console.WriteLine(string.Format("ResultsListView.MoveFocus().First= {0}", num));
 				if (!num)
 				{
-					num = ((UIElement)ResultsListView).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+					num = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 					Console.WriteLine(string.Format("ResultsListView.MoveFocus().Next= {0}", num));
 					if (!num)
 					{
-						num = ((UIElement)chkbox_wifi).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+						num = chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 						Console.WriteLine(string.Format("chkbox_wifi.MoveFocus().Next= {0}", num));
 					}
 				}
@@ -307,8 +307,8 @@ namespace UC_Wifi
 				{
 					DataCenter.Flag_IsProcessingClick = false;
 				}
-				Log($"[WiFi-Popup] Btn_cancel clicked -> close popup. popVisibleBefore={((UIElement)grid_pop_message).IsVisible}");
-				((UIElement)grid_pop_message).Visibility = Visibility.Hidden;
+				Log($"[WiFi-Popup] Btn_cancel clicked -> close popup. popVisibleBefore={grid_pop_message.IsVisible}");
+				grid_pop_message.Visibility = Visibility.Hidden;
 			}, DispatcherPriority.Input);
 		}
 
@@ -318,7 +318,7 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = ((UIElement)btn_connect).Focus();
+					bool flag = btn_connect.Focus();
 					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", flag));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -327,19 +327,19 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					if (((UIElement)NetworkKey).IsEnabled)
+					if (NetworkKey.IsEnabled)
 					{
-						bool flag2 = ((UIElement)NetworkKey).Focus();
+						bool flag2 = NetworkKey.Focus();
 						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown NetworkKey.Focus()= {0}", flag2));
 					}
-					else if (((UIElement)RevealPassword).IsEnabled)
+					else if (RevealPassword.IsEnabled)
 					{
-						bool flag5 = ((UIElement)RevealPassword).Focus();
+						bool flag5 = RevealPassword.Focus();
 						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown RevealPassword.Focus()= {0}", flag5));
 					}
 					else
 					{
-						bool flag8 = ((UIElement)btn_connect).Focus();
+						bool flag8 = btn_connect.Focus();
 						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", flag8));
 					}
 				}, DispatcherPriority.Input);
@@ -349,7 +349,7 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag9 = ((UIElement)chkbox_showPW).Focus();
+					bool flag9 = chkbox_showPW.Focus();
 					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown chkbox_showPW.Focus()= {0}", flag9));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -358,7 +358,7 @@ namespace UC_Wifi
 			{
 				if (sender is Button)
 				{
-					((UIElement)(Button)sender).RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+					((Button)sender).RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
 				}
 				e.Handled = true;
 			}
@@ -374,7 +374,7 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = ((UIElement)btn_cancel).Focus();
+					bool flag = btn_cancel.Focus();
 					Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown btn_cancel.Focus()= {0}", flag));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -383,19 +383,19 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					if (((UIElement)NetworkKey).IsEnabled)
+					if (NetworkKey.IsEnabled)
 					{
-						bool flag2 = ((UIElement)NetworkKey).Focus();
+						bool flag2 = NetworkKey.Focus();
 						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown NetworkKey.Focus()= {0}", flag2));
 					}
-					else if (((UIElement)RevealPassword).IsEnabled)
+					else if (RevealPassword.IsEnabled)
 					{
-						bool flag5 = ((UIElement)RevealPassword).Focus();
+						bool flag5 = RevealPassword.Focus();
 						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown RevealPassword.Focus()= {0}", flag5));
 					}
 					else
 					{
-						bool flag8 = ((UIElement)chkbox_showPW).Focus();
+						bool flag8 = chkbox_showPW.Focus();
 						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown chkbox_showPW.Focus()= {0}", flag8));
 					}
 				}, DispatcherPriority.Input);
@@ -409,7 +409,7 @@ namespace UC_Wifi
 					{
 						DataCenter.Flag_IsProcessingClick = false;
 					}
-					((UIElement)(Button)sender).RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+					((Button)sender).RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
 				}
 				e.Handled = true;
 			}
@@ -504,7 +504,7 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = ((UIElement)btn_notNow).Focus();
+					bool flag = btn_notNow.Focus();
 					Console.WriteLine(string.Format("Btn_save_PreviewKeyDown btn_notNow.Focus()= {0}", flag));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -542,7 +542,7 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = ((UIElement)btn_save).Focus();
+					bool flag = btn_save.Focus();
 					Console.WriteLine(string.Format("Btn_notNow_PreviewKeyDown btn_save.Focus()= {0}", flag));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -565,41 +565,41 @@ namespace UC_Wifi
 
 		private void ShowPopMessage(bool show, PopMessageType messageType)
 		{
-			Log($"[WiFi-Popup] ShowPopMessage(show={show}, type={messageType}); popVisibleBefore={((UIElement)grid_pop_message).IsVisible}");
+			Log($"[WiFi-Popup] ShowPopMessage(show={show}, type={messageType}); popVisibleBefore={grid_pop_message.IsVisible}");
 			if (show)
 			{
-				((UIElement)grid_pop_message).Visibility = Visibility.Visible;
+				grid_pop_message.Visibility = Visibility.Visible;
 				switch (messageType)
 				{
 				case PopMessageType.Password:
-					((UIElement)border_pop_message_askToSavePassword).Visibility = Visibility.Hidden;
-					((UIElement)border_pop_message_invalidPassword).Visibility = Visibility.Hidden;
-					((UIElement)border_pop_password).Visibility = Visibility.Visible;
+					border_pop_message_askToSavePassword.Visibility = Visibility.Hidden;
+					border_pop_message_invalidPassword.Visibility = Visibility.Hidden;
+					border_pop_password.Visibility = Visibility.Visible;
 					break;
 				case PopMessageType.InvalidPassword:
-					((UIElement)border_pop_message_askToSavePassword).Visibility = Visibility.Hidden;
-					((UIElement)border_pop_message_invalidPassword).Visibility = Visibility.Visible;
-					((UIElement)border_pop_password).Visibility = Visibility.Hidden;
+					border_pop_message_askToSavePassword.Visibility = Visibility.Hidden;
+					border_pop_message_invalidPassword.Visibility = Visibility.Visible;
+					border_pop_password.Visibility = Visibility.Hidden;
 					break;
 				case PopMessageType.SavePassword:
-					((UIElement)border_pop_message_askToSavePassword).Visibility = Visibility.Visible;
-					((UIElement)border_pop_message_invalidPassword).Visibility = Visibility.Hidden;
-					((UIElement)border_pop_password).Visibility = Visibility.Hidden;
+					border_pop_message_askToSavePassword.Visibility = Visibility.Visible;
+					border_pop_message_invalidPassword.Visibility = Visibility.Hidden;
+					border_pop_password.Visibility = Visibility.Hidden;
 					break;
 				}
 				return;
 			}
-			((UIElement)grid_pop_message).Visibility = Visibility.Hidden;
-			((UIElement)border_pop_message_askToSavePassword).Visibility = Visibility.Hidden;
-			((UIElement)border_pop_message_invalidPassword).Visibility = Visibility.Hidden;
-			((UIElement)border_pop_password).Visibility = Visibility.Hidden;
+			grid_pop_message.Visibility = Visibility.Hidden;
+			border_pop_message_askToSavePassword.Visibility = Visibility.Hidden;
+			border_pop_message_invalidPassword.Visibility = Visibility.Hidden;
+			border_pop_password.Visibility = Visibility.Hidden;
 		}
 
 		private void NetworkKey_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			if ((bool)e.NewValue && (((UIElement)NetworkKey).Visibility == Visibility.Visible || ((UIElement)RevealPassword).Visibility == Visibility.Visible) && ((UIElement)border_pop_password).Visibility == Visibility.Visible)
+			if ((bool)e.NewValue && (NetworkKey.Visibility == Visibility.Visible || RevealPassword.Visibility == Visibility.Visible) && border_pop_password.Visibility == Visibility.Visible)
 			{
-				((UIElement)NetworkKey).Focus();
+				NetworkKey.Focus();
 				ShowWindowKeyboard();
 			}
 		}
@@ -613,9 +613,9 @@ namespace UC_Wifi
 		{
 			try
 			{
-				if (!((UIElement)NetworkKey).IsKeyboardFocused)
+				if (!NetworkKey.IsKeyboardFocused)
 				{
-					((UIElement)NetworkKey).Focus();
+					NetworkKey.Focus();
 					Log("Set focus to NetworkKey");
 				}
 				Process[] processesByName = Process.GetProcessesByName("TabTip");
@@ -668,9 +668,9 @@ namespace UC_Wifi
 				if (grid_footer != null)
 				{
 					Visibility visibility = (base.IsKeyboardFocusWithin ? Visibility.Visible : Visibility.Hidden);
-					if (((UIElement)grid_footer).Visibility != visibility)
+					if (grid_footer.Visibility != visibility)
 					{
-						((UIElement)grid_footer).Visibility = visibility;
+						grid_footer.Visibility = visibility;
 					}
 				}
 			}, DispatcherPriority.Input);

@@ -2587,7 +2587,7 @@ namespace UC_LiveUpdate
                     CloseCustomTooTip();
                 }
 
-                m_customToolTip.PlacementTarget = (UIElement)sender as UIElement;
+                m_customToolTip.PlacementTarget = (UIElement)sender;
                 drvData.Description_RichTextBox.Foreground = (SolidColorBrush)TryFindResource("ToolTip_FontColor");
 
 
@@ -2641,7 +2641,7 @@ namespace UC_LiveUpdate
 
         private void Tblk_name_ToolTipOpening(object sender, ToolTipEventArgs e)
         {
-            Driver drvData = (Driver)((FrameworkElement)((TextBlock)sender)).DataContext;
+            Driver drvData = (Driver)((TextBlock)sender).DataContext;
             if (string.IsNullOrEmpty(drvData.Description))
                 e.Handled = true;
         }
@@ -2843,7 +2843,7 @@ namespace UC_LiveUpdate
                     CloseCustomTooTip_UpgradedWin11();
                 }
 
-                m_customToolTip_UpgradedWin11.PlacementTarget = (UIElement)sender as UIElement;
+                m_customToolTip_UpgradedWin11.PlacementTarget = (UIElement)sender;
                 ToolTip_UpgradedWin11_RichTextBox.Foreground = (SolidColorBrush)TryFindResource("ToolTip_FontColor");
 
                 Border customToolTip_Border = new Border()
@@ -2879,7 +2879,7 @@ namespace UC_LiveUpdate
         {
             try
             {
-                Driver drvData = (Driver)((FrameworkElement)((Grid)sender)).DataContext;
+                Driver drvData = (Driver)((Grid)sender).DataContext;
                 OpenToMicrosoftStore(drvData);
             }
             catch (Exception ex)
@@ -2968,7 +2968,7 @@ namespace UC_LiveUpdate
         {
             try
             {
-                Driver drvData = (Driver)((FrameworkElement)((Button)sender)).DataContext;
+                Driver drvData = (Driver)((Button)sender).DataContext;
                 OpenToMicrosoftStore(drvData);
             }
             catch (Exception ex)

@@ -571,8 +571,7 @@ namespace UC_Bluetooth
                     // [C,A,B].
                     if (mBtClient.PairedDevices.Count() > 0)
                     {
-                        var pairedDevicesOrg = new List<BluetoothDeviceInfo>(mBtClient.PairedDevices);
-                        var pairedDevices = pairedDevicesOrg;
+                        var pairedDevices = new List<BluetoothDeviceInfo>(mBtClient.PairedDevices);
 
                         lock (syncLockObj)
                         {
