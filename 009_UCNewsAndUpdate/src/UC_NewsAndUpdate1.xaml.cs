@@ -38,7 +38,7 @@ namespace UC_NewsAndUpdate
 
         //For Navigate
         private string _webAddress = @"https://www.vendor.example/Handheld/Recommended/game-settings";
-        private string _targetCompoement = string.Empty;
+        private string _targetComponent = string.Empty;
         private bool alreadyLoadedWebToDisplay;
         private DispatcherTimer _navigationTimeoutTimer;
         private readonly object _navigationLock = new object();
@@ -222,7 +222,7 @@ namespace UC_NewsAndUpdate
             {// Action Trigger By Other Thread, Need use this.Dispatcher.Invoke() or will raise System.InvalidOperationException : The calling thread cannot access this object because a different thread owns it.
                 // While the update tab is shown, network changes are ignored, so the hidden web
                 // view is not reloaded.
-                if (_targetCompoement.Equals("LiveUpdate"))
+                if (_targetComponent.Equals("LiveUpdate"))
                 {
                     return;
                 }
@@ -302,12 +302,12 @@ namespace UC_NewsAndUpdate
         }
         /// <summary>
         /// Records the target tab right away, then swaps the content on the dispatcher. Event
-        /// handlers that read _targetCompoement therefore see the new tab before the UI changes.
+        /// handlers that read _targetComponent therefore see the new tab before the UI changes.
         /// </summary>
         public void ChangeComponent(string cmptName)
         {
             Log("Change to " + cmptName);
-            _targetCompoement = cmptName;
+            _targetComponent = cmptName;
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
@@ -884,9 +884,9 @@ namespace UC_NewsAndUpdate
             string cuur_url = webView.CoreWebView2?.Source;
             lock (_navigationLock)
             {
-                if (_targetCompoement.Equals("LiveUpdate") || _timeOut)
+                if (_targetComponent.Equals("LiveUpdate") || _timeOut)
                 {
-                    Log("return. Page is " + _targetCompoement + " timeOut " + _timeOut);
+                    Log("return. Page is " + _targetComponent + " timeOut " + _timeOut);
                     return;
                 }
             }
@@ -894,8 +894,8 @@ namespace UC_NewsAndUpdate
             // Shows the page only if the completed navigation still matches the tab's own address.
             // A late completion from the other web tab does nothing, because _webAddress has
             // already been replaced by ChangeComponent.
-            if ((_targetCompoement.Contains("NEWS") && _webAddress == @"https://www.vendor.example/Handheld/Recommended/game-settings")
-                || (_targetCompoement.Contains("Forum") && _webAddress == @"https://forum.vendor.example/index.php?forums/gaming-handhelds.182/"))
+            if ((_targetComponent.Contains("NEWS") && _webAddress == @"https://www.vendor.example/Handheld/Recommended/game-settings")
+                || (_targetComponent.Contains("Forum") && _webAddress == @"https://forum.vendor.example/index.php?forums/gaming-handhelds.182/"))
             {
                 if (e.IsSuccess)
                 {
@@ -1025,24 +1025,24 @@ namespace UC_NewsAndUpdate
                 // Only StartNavigate clears it again.
                 _timeOut = true;
                 webView.CoreWebView2?.Stop();
-                if (!_targetCompoement.Equals("LiveUpdate"))
+                if (!_targetComponent.Equals("LiveUpdate"))
                 {
                     webView.Visibility = Visibility.Collapsed;
                     Grid_News.Visibility = Visibility.Visible;
                     Grid_noConnection.Visibility = Visibility.Visible;
                     Log("WebView_NavigationCompleted and Fail to Load Web and in web page.");
-                    if (_targetCompoement.Equals("NEWS"))
+                    if (_targetComponent.Equals("NEWS"))
                     {
                         label_title.Content = this.FindResource("Str_NEWS");
                     }
-                    else if (_targetCompoement.Equals("Forum"))
+                    else if (_targetComponent.Equals("Forum"))
                     {
                         label_title.Content = this.FindResource("Str_Forum");
                     }
                     webView.Visibility = Visibility.Collapsed;
                     Grid_noConnection.Visibility = Visibility.Visible;
                 }
-                else if (_targetCompoement.Equals("LiveUpdate"))
+                else if (_targetComponent.Equals("LiveUpdate"))
                 {
                     // live Update handle
                     webView.Visibility = Visibility.Collapsed;

@@ -38,7 +38,7 @@ namespace UC_Connection
         public byte[] DataReceived(byte[] data)
         {
             // The reply is always a one-byte array, whether or not the message was understood.
-            byte[] retputByteData = new byte[1];
+            byte[] reply = new byte[1];
             try
             {
                 string message = System.Text.Encoding.UTF8.GetString(data);
@@ -95,7 +95,7 @@ namespace UC_Connection
             {
                 Console.WriteLine(ex.Message);
             }
-            return retputByteData;
+            return reply;
         }
 
         // ComponentLoader.DisplayName用來設定該UI component的root element之名稱x:Name，請確認和原始UI定義的部份一致。

@@ -69,7 +69,7 @@ namespace UC_Wifi
             grid_pop_message.Visibility = Visibility.Collapsed;
         }
 
-        private void hyperlink_ErrorMesaageDetailNavigate(object sender, RequestNavigateEventArgs e)
+        private void hyperlink_ErrorMessageDetailNavigate(object sender, RequestNavigateEventArgs e)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace UC_Wifi
             }
             catch (Exception ex)
             {
-                Log("Exception on hyperlink_ErrorMesaageDetailNavigate : " + ex.Message);
+                Log("Exception on hyperlink_ErrorMessageDetailNavigate : " + ex.Message);
             }
             e.Handled = true;
         }

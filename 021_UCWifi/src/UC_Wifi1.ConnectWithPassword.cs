@@ -37,7 +37,7 @@ namespace UC_Wifi
 			// The host shows a cancellable waiting screen until "HideWaiting" is sent in the
 			// finally block, which runs on every path.
 			API.SendDataToMainUI(Encoding.UTF8.GetBytes("ShowWaiting_Cancellable;;" + this.mConnecting + ";"));
-			bool? nullable = null;
+			bool? flag_connectSucceed = null;
 			WiFiConnectionStatus wifiConnectionStatus = WiFiConnectionStatus.UnspecifiedFailure;
 			try
 			{
@@ -64,10 +64,10 @@ namespace UC_Wifi
 						this.WifiConnectionStatusHandler(connectionStatus);
 					});
 					bool osConnected = false;
-					int num = 0;
+					int poll = 0;
 					// Polling runs at most 30 times of 500 ms, so about 15 seconds, matching the
 					// log text above.
-					while (num < 30)
+					while (poll < 30)
 					{
 						// Whichever finishes first wins: the connect task, which ends the loop, or
 						// the 500 ms delay, which triggers an OS connectivity check.
@@ -77,22 +77,22 @@ namespace UC_Wifi
 							Task.Delay(500)
 						}) == passwordConnectTask)
 						{
-							this.Log(string.Format("[WiFi-Connect] (pwd) poll #{0}: ConnectAsync returned first", num));
+							this.Log(string.Format("[WiFi-Connect] (pwd) poll #{0}: ConnectAsync returned first", poll));
 							break;
 						}
 						selectedNetwork.UpdateConnectivityLevel(this.GetConnectedProfiles());
-						this.Log(string.Format("[WiFi-Connect] (pwd) poll #{0}: task not done, osConnected={1}", num, selectedNetwork.IsConnected));
+						this.Log(string.Format("[WiFi-Connect] (pwd) poll #{0}: task not done, osConnected={1}", poll, selectedNetwork.IsConnected));
 						if (selectedNetwork.IsConnected)
 						{
 							osConnected = true;
 							break;
 						}
-						num++;
+						poll++;
 					}
 					// An OS-reported connection wins over any later ConnectAsync status.
 					if (osConnected)
 					{
-						nullable = true;
+						flag_connectSucceed = true;
 						this.AddLog(string.Format("OS reports connected to {0} before ConnectAsync returned.", selectedNetwork.Ssid), true, true);
 						await this.FinishConnectSuccess(selectedNetwork, "pwd-poll");
 					}
@@ -106,7 +106,7 @@ namespace UC_Wifi
 							this.Log(string.Format("[WiFi-Connect] (pwd) ConnectAsync result: status={0}", result.ConnectionStatus));
 							if (result.ConnectionStatus == WiFiConnectionStatus.Success)
 							{
-								nullable = true;
+								flag_connectSucceed = true;
 								await this.FinishConnectSuccess(selectedNetwork, "pwd");
 							}
 							else
@@ -120,19 +120,19 @@ namespace UC_Wifi
 								// a link anyway. A rejected password is taken as final.
 								if (result.ConnectionStatus != WiFiConnectionStatus.InvalidCredential)
 								{
-									num = 0;
-									while (num < 20 && !selectedNetwork.IsConnected)
+									poll = 0;
+									while (poll < 20 && !selectedNetwork.IsConnected)
 									{
 										await Task.Delay(500);
 										connectedProfiles = this.GetConnectedProfiles();
 										selectedNetwork.UpdateConnectivityLevel(connectedProfiles);
-										this.Log(string.Format("[WiFi-Connect] (pwd) fail-retry poll #{0}: osConnected={1}", num, selectedNetwork.IsConnected));
-										num++;
+										this.Log(string.Format("[WiFi-Connect] (pwd) fail-retry poll #{0}: osConnected={1}", poll, selectedNetwork.IsConnected));
+										poll++;
 									}
 								}
 								if (selectedNetwork.IsConnected)
 								{
-									nullable = true;
+									flag_connectSucceed = true;
 									this.AddLog(string.Format("OS reports connected to {0} despite non-Success status.", selectedNetwork.Ssid), true, true);
 									this.Log(string.Format("[WiFi-Popup] (pwd-retry) OS reports connected, ssid={0}, popVisibleBefore={1}", selectedNetwork.Ssid, this.grid_pop_message.Visibility));
 									this.grid_pop_message.Visibility = Visibility.Collapsed;
@@ -140,7 +140,7 @@ namespace UC_Wifi
 								}
 								else
 								{
-									nullable = false;
+									flag_connectSucceed = false;
 									// A rejected password removes the saved entry for this network
 									// and persists the change, so it is not offered again.
 									if (result.ConnectionStatus == WiFiConnectionStatus.InvalidCredential)
@@ -166,7 +166,7 @@ namespace UC_Wifi
 												ToolTip = "Click here for More details",
 												Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#037ffc"))
 											};
-											hyperlink.RequestNavigate += this.hyperlink_ErrorMesaageDetailNavigate;
+											hyperlink.RequestNavigate += this.hyperlink_ErrorMessageDetailNavigate;
 											Run run = new Run
 											{
 												Text = "More Details"
@@ -192,7 +192,7 @@ namespace UC_Wifi
 						else
 						{
 							this.AddLog("ConnectAsync timed out for " + selectedNetwork.Ssid, true, true);
-							nullable = false;
+							flag_connectSucceed = false;
 							await this.Dispatcher.BeginInvoke(new Action(delegate()
 							{
 								selectedNetwork.HtmlConnectionError = "The WiFi connection timed out. Please try again later.";
@@ -226,10 +226,10 @@ namespace UC_Wifi
 				{
 					DataCenter.Flag_IsProcessingClick = false;
 				}
-				this.Log(string.Format("[WiFi-Connect] connect flow EXIT: flag_connectSucceed={0}, popVisible={1}", nullable, this.grid_pop_message.IsVisible));
+				this.Log(string.Format("[WiFi-Connect] connect flow EXIT: flag_connectSucceed={0}, popVisible={1}", flag_connectSucceed, this.grid_pop_message.IsVisible));
 				// A null flag means an exception interrupted the flow, so the popup is collapsed
 				// here because no other path did it.
-				if (nullable == null)
+				if (flag_connectSucceed == null)
 				{
 					await this.Dispatcher.BeginInvoke(new Action(delegate()
 					{

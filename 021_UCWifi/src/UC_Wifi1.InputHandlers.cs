@@ -44,8 +44,8 @@ namespace UC_Wifi
                 FocusToListViewItem(ResultsListView, 0);
                 ResultsListView.UpdateLayout();
 
-                bool uu2 = chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
-                Console.WriteLine($"WIFI : after connection, chkbox_wifi.MoveFocus().Down = {uu2}");
+                bool moved = chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
+                Console.WriteLine($"WIFI : after connection, chkbox_wifi.MoveFocus().Down = {moved}");
                 Log($"[WiFi-Popup] ({pathTag}) after reorder: popVisible={grid_pop_message.IsVisible}, focused={Keyboard.FocusedElement?.GetType().Name}");
             }
             else
@@ -150,8 +150,8 @@ namespace UC_Wifi
                                         await Dispatcher.BeginInvoke((Action)(() =>
                                         {
                                             ShowPopMessage(true, PopMessageType.SavePassword);
-                                            bool uu = btn_save.Focus();
-                                            Console.WriteLine($"btn_save.Focus()= {uu}");
+                                            bool focused = btn_save.Focus();
+                                            Console.WriteLine($"btn_save.Focus()= {focused}");
 
                                         }));
                                     }
@@ -162,8 +162,8 @@ namespace UC_Wifi
                                     await Dispatcher.BeginInvoke((Action)(() =>
                                     {
                                         ShowPopMessage(true, PopMessageType.SavePassword);
-                                        bool uu = btn_save.Focus();
-                                        Console.WriteLine($"btn_save.Focus()= {uu}");
+                                        bool focused = btn_save.Focus();
+                                        Console.WriteLine($"btn_save.Focus()= {focused}");
                                     }));
                                 }
 
@@ -392,21 +392,21 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = false;
+                    bool focused = false;
                     if (NetworkKey.IsEnabled == true)
                     {
-                        uu = NetworkKey.Focus();
-                        Console.WriteLine($"Checkbox_PreviewKeyDown NetworkKey.Focus()= {uu}");
+                        focused = NetworkKey.Focus();
+                        Console.WriteLine($"Checkbox_PreviewKeyDown NetworkKey.Focus()= {focused}");
                     }
                     else if (RevealPassword.IsEnabled == true)
                     {
-                        uu = RevealPassword.Focus();
-                        Console.WriteLine($"Checkbox_PreviewKeyDown RevealPassword.Focus()= {uu}");
+                        focused = RevealPassword.Focus();
+                        Console.WriteLine($"Checkbox_PreviewKeyDown RevealPassword.Focus()= {focused}");
                     }
                     else
                     {
-                        uu = btn_connect.Focus();
-                        Console.WriteLine($"Checkbox_PreviewKeyDown btn_connect.Focus()= {uu}");
+                        focused = btn_connect.Focus();
+                        Console.WriteLine($"Checkbox_PreviewKeyDown btn_connect.Focus()= {focused}");
                     }
 
 
@@ -418,8 +418,8 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = btn_cancel.Focus();
-                    Console.WriteLine($"Checkbox_PreviewKeyDown btn_cancel.Focus()= {uu}");
+                    bool focused = btn_cancel.Focus();
+                    Console.WriteLine($"Checkbox_PreviewKeyDown btn_cancel.Focus()= {focused}");
 
                 }), DispatcherPriority.Input);
                 e.Handled = true;
@@ -429,8 +429,8 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = btn_connect.Focus();
-                    Console.WriteLine($"Checkbox_PreviewKeyDown btn_connect.Focus()= {uu}");
+                    bool focused = btn_connect.Focus();
+                    Console.WriteLine($"Checkbox_PreviewKeyDown btn_connect.Focus()= {focused}");
                 }), DispatcherPriority.Input);
                 e.Handled = true;
             }
@@ -470,11 +470,11 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = btn_connect.Focus();
-                    Console.WriteLine($"NetworkKey_PreviewKeyDown btn_connect.Focus()= {uu}");
+                    bool focused = btn_connect.Focus();
+                    Console.WriteLine($"NetworkKey_PreviewKeyDown btn_connect.Focus()= {focused}");
                     // If the connect button cannot take focus, focus falls back to cancel so that
                     // focus stays inside the popup.
-                    if (uu == false)
+                    if (focused == false)
                     {
                         btn_cancel.Focus();
                     }
@@ -486,9 +486,9 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = chkbox_showPW.Focus();
-                    Console.WriteLine($"NetworkKey_PreviewKeyDown chkbox_showPW.Focus()= {uu}");
-                    if (uu == false)
+                    bool focused = chkbox_showPW.Focus();
+                    Console.WriteLine($"NetworkKey_PreviewKeyDown chkbox_showPW.Focus()= {focused}");
+                    if (focused == false)
                     {
                         btn_cancel.Focus();
                     }
@@ -588,16 +588,16 @@ namespace UC_Wifi
                             // focus.
                             HiddenFocus.Focus();
 
-                            bool uu0 = NetworkKey.Focus();
-                            Log($"ResultsListView_IsKeyboardFocusWithinChanged NetworkKey.Focus()= {uu0}");
-                            if (uu0 == false)
+                            bool focused = NetworkKey.Focus();
+                            Log($"ResultsListView_IsKeyboardFocusWithinChanged NetworkKey.Focus()= {focused}");
+                            if (focused == false)
                                 btn_cancel.Focus();
                         }
                         else if (border_pop_message_invalidPassword.Visibility == Visibility.Visible)
                         {
 
-                            bool uu1 = btn_ok.Focus();
-                            Log($"ResultsListView_IsKeyboardFocusWithinChanged btn_ok.Focus()= {uu1}");
+                            bool focused = btn_ok.Focus();
+                            Log($"ResultsListView_IsKeyboardFocusWithinChanged btn_ok.Focus()= {focused}");
 
                         }
                         else if (border_pop_message_askToSavePassword.Visibility == Visibility.Visible
@@ -605,8 +605,8 @@ namespace UC_Wifi
                             && btn_notNow.IsFocused == false)
                         {
 
-                            bool uu2 = btn_notNow.Focus();
-                            Log($"ResultsListView_IsKeyboardFocusWithinChanged btn_notNow.Focus()= {uu2}");
+                            bool focused = btn_notNow.Focus();
+                            Log($"ResultsListView_IsKeyboardFocusWithinChanged btn_notNow.Focus()= {focused}");
                         }
 
                     }
@@ -645,12 +645,12 @@ namespace UC_Wifi
                 this.Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
-                    bool uu = IsAutomaticReconnection.Focus();
-                    Console.WriteLine($"IsAutomaticReconnection.Focus() = {uu}");
-                    if (uu == false)
+                    bool focused = IsAutomaticReconnection.Focus();
+                    Console.WriteLine($"IsAutomaticReconnection.Focus() = {focused}");
+                    if (focused == false)
                     {
-                        uu = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right));
-                        Console.WriteLine($"ResultsListView.MoveFocus().Right = {uu}");
+                        focused = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right));
+                        Console.WriteLine($"ResultsListView.MoveFocus().Right = {focused}");
                     }
                 }), DispatcherPriority.Input);
                 e.Handled = true;

@@ -139,9 +139,9 @@ namespace UC_Wifi
                         List<ConnectionProfile> connectedProfiles = GetConnectedProfiles();
                         selectedNetwork.UpdateConnectivityLevel(connectedProfiles);
                     }
-                    catch (Exception ex3)
+                    catch (Exception ex)
                     {
-                        Log(ex3.Message);
+                        Log(ex.Message);
                     }
                     finally
                     {
@@ -200,31 +200,31 @@ namespace UC_Wifi
                                 ShowWindowKeyboard();
                                 if (NetworkKeyInfo.Visibility == Visibility.Hidden)
                                 {
-                                    bool flag = btn_connect.Focus();
-                                    Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", flag));
-                                    if (!flag)
+                                    bool focused = btn_connect.Focus();
+                                    Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", focused));
+                                    if (!focused)
                                     {
                                         btn_cancel.Focus();
                                     }
                                 }
                                 else if (string.IsNullOrEmpty(NetworkKey.Password))
                                 {
-                                    bool flag = NetworkKey.Focus();
-                                    Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", flag));
-                                    if (!flag)
+                                    bool focused = NetworkKey.Focus();
+                                    Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", focused));
+                                    if (!focused)
                                     {
                                         btn_cancel.Focus();
                                     }
                                 }
                                 else
                                 {
-                                    bool flag2 = btn_connect.Focus();
-                                    Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", flag2));
-                                    if (!flag2)
+                                    bool focused = btn_connect.Focus();
+                                    Console.WriteLine(string.Format("ListViewItem_Clicked btn_connect.Focus()= {0}", focused));
+                                    if (!focused)
                                     {
-                                        flag2 = NetworkKey.Focus();
-                                        Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", flag2));
-                                        if (!flag2)
+                                        focused = NetworkKey.Focus();
+                                        Console.WriteLine(string.Format("ListViewItem_Clicked NetworkKey.Focus()= {0}", focused));
+                                        if (!focused)
                                         {
                                             btn_cancel.Focus();
                                         }
@@ -279,16 +279,16 @@ namespace UC_Wifi
 				IsAutomaticReconnection.IsTabStop = true;
 				ClearPopPassword();
 				
-				bool num = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
-				Console.WriteLine(string.Format("ResultsListView.MoveFocus().First= {0}", num));
-				if (!num)
+				bool moved = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+				Console.WriteLine(string.Format("ResultsListView.MoveFocus().First= {0}", moved));
+				if (!moved)
 				{
-					num = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-					Console.WriteLine(string.Format("ResultsListView.MoveFocus().Next= {0}", num));
-					if (!num)
+					moved = ResultsListView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+					Console.WriteLine(string.Format("ResultsListView.MoveFocus().Next= {0}", moved));
+					if (!moved)
 					{
-						num = chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-						Console.WriteLine(string.Format("chkbox_wifi.MoveFocus().Next= {0}", num));
+						moved = chkbox_wifi.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+						Console.WriteLine(string.Format("chkbox_wifi.MoveFocus().Next= {0}", moved));
 					}
 				}
 			}, DispatcherPriority.Input);
@@ -318,8 +318,8 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = btn_connect.Focus();
-					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", flag));
+					bool focused = btn_connect.Focus();
+					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", focused));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
@@ -329,18 +329,18 @@ namespace UC_Wifi
 				{
 					if (NetworkKey.IsEnabled)
 					{
-						bool flag2 = NetworkKey.Focus();
-						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown NetworkKey.Focus()= {0}", flag2));
+						bool focused = NetworkKey.Focus();
+						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown NetworkKey.Focus()= {0}", focused));
 					}
 					else if (RevealPassword.IsEnabled)
 					{
-						bool flag5 = RevealPassword.Focus();
-						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown RevealPassword.Focus()= {0}", flag5));
+						bool focused = RevealPassword.Focus();
+						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown RevealPassword.Focus()= {0}", focused));
 					}
 					else
 					{
-						bool flag8 = btn_connect.Focus();
-						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", flag8));
+						bool focused = btn_connect.Focus();
+						Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown btn_connect.Focus()= {0}", focused));
 					}
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -349,8 +349,8 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag9 = chkbox_showPW.Focus();
-					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown chkbox_showPW.Focus()= {0}", flag9));
+					bool focused = chkbox_showPW.Focus();
+					Console.WriteLine(string.Format("Btn_cancel_PreviewKeyDown chkbox_showPW.Focus()= {0}", focused));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
@@ -374,8 +374,8 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = btn_cancel.Focus();
-					Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown btn_cancel.Focus()= {0}", flag));
+					bool focused = btn_cancel.Focus();
+					Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown btn_cancel.Focus()= {0}", focused));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
@@ -385,18 +385,18 @@ namespace UC_Wifi
 				{
 					if (NetworkKey.IsEnabled)
 					{
-						bool flag2 = NetworkKey.Focus();
-						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown NetworkKey.Focus()= {0}", flag2));
+						bool focused = NetworkKey.Focus();
+						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown NetworkKey.Focus()= {0}", focused));
 					}
 					else if (RevealPassword.IsEnabled)
 					{
-						bool flag5 = RevealPassword.Focus();
-						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown RevealPassword.Focus()= {0}", flag5));
+						bool focused = RevealPassword.Focus();
+						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown RevealPassword.Focus()= {0}", focused));
 					}
 					else
 					{
-						bool flag8 = chkbox_showPW.Focus();
-						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown chkbox_showPW.Focus()= {0}", flag8));
+						bool focused = chkbox_showPW.Focus();
+						Console.WriteLine(string.Format("Btn_connect_PreviewKeyDown chkbox_showPW.Focus()= {0}", focused));
 					}
 				}, DispatcherPriority.Input);
 				e.Handled = true;
@@ -425,13 +425,13 @@ namespace UC_Wifi
 			{
 				try
 				{
-					string[] array = File.ReadAllLines(path);
-					if (array != null && array.Length != 0 && array.Length % 2 == 0)
+					string[] lines = File.ReadAllLines(path);
+					if (lines != null && lines.Length != 0 && lines.Length % 2 == 0)
 					{
 						Ssid_bssid_pw_pair.Clear();
-						for (int i = 0; i + 1 < array.Length; i += 2)
+						for (int i = 0; i + 1 < lines.Length; i += 2)
 						{
-							Ssid_bssid_pw_pair.Add(array[i], array[i + 1]);
+							Ssid_bssid_pw_pair.Add(lines[i], lines[i + 1]);
 						}
 					}
 				}
@@ -504,8 +504,8 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = btn_notNow.Focus();
-					Console.WriteLine(string.Format("Btn_save_PreviewKeyDown btn_notNow.Focus()= {0}", flag));
+					bool focused = btn_notNow.Focus();
+					Console.WriteLine(string.Format("Btn_save_PreviewKeyDown btn_notNow.Focus()= {0}", focused));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}
@@ -542,8 +542,8 @@ namespace UC_Wifi
 			{
 				Dispatcher.BeginInvoke((Action)delegate
 				{
-					bool flag = btn_save.Focus();
-					Console.WriteLine(string.Format("Btn_notNow_PreviewKeyDown btn_save.Focus()= {0}", flag));
+					bool focused = btn_save.Focus();
+					Console.WriteLine(string.Format("Btn_notNow_PreviewKeyDown btn_save.Focus()= {0}", focused));
 				}, DispatcherPriority.Input);
 				e.Handled = true;
 			}

@@ -2584,7 +2584,7 @@ namespace UC_LiveUpdate
                 CreateCustomToolTipInstance();
                 if (m_customToolTip.IsOpen)
                 {
-                    CloseCustomTooTip();
+                    CloseCustomToolTip();
                 }
 
                 m_customToolTip.PlacementTarget = (UIElement)sender;
@@ -2616,7 +2616,7 @@ namespace UC_LiveUpdate
                 if (m_customToolTip != null)
                     if (m_customToolTip.IsOpen)
                     {
-                        CloseCustomTooTip();
+                        CloseCustomToolTip();
                     }
             }
         }
@@ -2634,7 +2634,7 @@ namespace UC_LiveUpdate
                     // closes from its own MouseLeave.
                     if (!drvData.Description.IgnoreCaseContains("http") || !m_customToolTip.IsMouseOver)
                     {
-                        CloseCustomTooTip();
+                        CloseCustomToolTip();
                     }
                 }
         }
@@ -2667,7 +2667,7 @@ namespace UC_LiveUpdate
             }
         }
 
-        private void CloseCustomTooTip()
+        private void CloseCustomToolTip()
         {
             Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -2713,7 +2713,7 @@ namespace UC_LiveUpdate
         {
             try
             {
-                CloseCustomTooTip();
+                CloseCustomToolTip();
             }
             catch (Exception)
             {
@@ -2785,7 +2785,7 @@ namespace UC_LiveUpdate
             }
         }
 
-        private void CloseCustomTooTip_UpgradedWin11()
+        private void CloseCustomToolTip_UpgradedWin11()
         {
             Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -2826,7 +2826,7 @@ namespace UC_LiveUpdate
         {
             try
             {
-                CloseCustomTooTip_UpgradedWin11();
+                CloseCustomToolTip_UpgradedWin11();
             }
             catch (Exception)
             {
@@ -2840,7 +2840,7 @@ namespace UC_LiveUpdate
                 CreateCustomToolTipInstance_UpgradedWin11();
                 if (m_customToolTip_UpgradedWin11.IsOpen)
                 {
-                    CloseCustomTooTip_UpgradedWin11();
+                    CloseCustomToolTip_UpgradedWin11();
                 }
 
                 m_customToolTip_UpgradedWin11.PlacementTarget = (UIElement)sender;
@@ -2870,7 +2870,7 @@ namespace UC_LiveUpdate
                 {
                     if (!m_customToolTip_UpgradedWin11.IsMouseOver)
                     {
-                        CloseCustomTooTip_UpgradedWin11();
+                        CloseCustomToolTip_UpgradedWin11();
                     }
                 }
         }

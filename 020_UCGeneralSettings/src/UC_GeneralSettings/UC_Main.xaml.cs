@@ -466,11 +466,11 @@ namespace UC_GeneralSettings
 
                 // The layout is reloaded only when the resource prefix actually changes. For
                 // example, selecting Dark twice reloads it once.
-                string az_themePrefix = "Resx_Skin_" + SharedData.API.GetTheme().ToString();
-                if (az_themePrefix != DataCenter.CurrentLayout)
+                string newLayout = "Resx_Skin_" + SharedData.API.GetTheme().ToString();
+                if (newLayout != DataCenter.CurrentLayout)
                 {
-                    SharedData.Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, az_themePrefix, this);
-                    DataCenter.CurrentLayout = az_themePrefix;
+                    SharedData.Localization.ChangeToSelectedLayout(DataCenter.CurrentLayout, newLayout, this);
+                    DataCenter.CurrentLayout = newLayout;
                 }
             }
         }
