@@ -606,7 +606,7 @@ namespace UC_Wifi
 
 		public static bool IsTouchDevice()
 		{
-			return (GetSystemMetrics(94) & 0xFF) != 0;
+			return (GetSystemMetrics(SM_DIGITIZER) & 0xFF) != 0;
 		}
 
 		public void ShowWindowKeyboard()
