@@ -480,7 +480,7 @@ namespace SharedData
 
         public static byte[] SendDataToAPI(string cmptName, byte[] data)
         {
-            byte[] result = new byte[] { (byte)0x00 };
+            byte[] result = new byte[] { 0x00 };
             try
             {
                 Assembly callingAssembly = Assembly.GetEntryAssembly();
@@ -527,7 +527,7 @@ namespace SharedData
 
         public static byte[] SendDataToMainUI(byte[] data)
         {
-            byte[] result = new byte[] { (byte)0x00 };
+            byte[] result = new byte[] { 0x00 };
             try
             {
                 Assembly callingAssembly = Assembly.GetCallingAssembly();
@@ -971,7 +971,7 @@ namespace SharedData
         }
         public static byte[] SetupMainUiDataReceivedEvent(MainUiDataReceivedEventHandler eventHandler)
         {
-            byte[] result = new byte[] { (byte)0x01 };
+            byte[] result = new byte[] { 0x01 };
             try
             {
                 Assembly callingAssembly = Assembly.GetCallingAssembly();

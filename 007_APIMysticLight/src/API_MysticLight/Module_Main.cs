@@ -89,10 +89,10 @@ namespace API_MysticLight
                         switch ((Microsoft.Win32.RegistryValueKind)Convert.ToInt32(content[4]))
                         {
                             case Microsoft.Win32.RegistryValueKind.String:
-                                SharedData.API.SetRegValue(content[1], content[2], (Object)content[3], Microsoft.Win32.RegistryValueKind.String);
+                                SharedData.API.SetRegValue(content[1], content[2], content[3], Microsoft.Win32.RegistryValueKind.String);
                                 break;
                             case Microsoft.Win32.RegistryValueKind.DWord:
-                                SharedData.API.SetRegValue(content[1], content[2], (Object)Convert.ToInt32(content[3]), Microsoft.Win32.RegistryValueKind.DWord);
+                                SharedData.API.SetRegValue(content[1], content[2], Convert.ToInt32(content[3]), Microsoft.Win32.RegistryValueKind.DWord);
                                 break;
                         }
                     }
@@ -106,7 +106,7 @@ namespace API_MysticLight
 
                                 return Encoding.UTF8.GetBytes("GetRegKey|" + RegKey_Value_string);
                             case Microsoft.Win32.RegistryValueKind.DWord:
-                                Int32 RegKey_Value_int = (Int32)SharedData.API.GetRegValue(content[1], content[2], (Object)Convert.ToInt32(content[3]));
+                                Int32 RegKey_Value_int = (Int32)SharedData.API.GetRegValue(content[1], content[2], Convert.ToInt32(content[3]));
 
                                 return Encoding.UTF8.GetBytes("GetRegKey|" + RegKey_Value_int.ToString());
                         }
