@@ -180,28 +180,28 @@ namespace SOLLANO
         /// </summary>
         private void DeleteAllRecoveryFiles()
         {
-            string text = "";
+            string filePath = "";
             try
             {
                 // The root of the system drive, for example "C:\" when the system directory is on
                 // C:.
-                text = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "boot-to-pelravel-winpe.cmd");
-                if (File.Exists(text))
+                filePath = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "boot-to-pelravel-winpe.cmd");
+                if (File.Exists(filePath))
                 {
                     logtofile.WriteLine("boot-to-pelravel-winpe.cmd exist, delete it.");
-                    File.Delete(text);
+                    File.Delete(filePath);
                 }
-                text = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "ReadGUID.vbs");
-                if (File.Exists(text))
+                filePath = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "ReadGUID.vbs");
+                if (File.Exists(filePath))
                 {
                     logtofile.WriteLine("ReadGUID.vbs exist, delete it.");
-                    File.Delete(text);
+                    File.Delete(filePath);
                 }
-                text = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\RE_DRIVE\\RECOVERYCD_ISO\\delete-boot-entry.cmd";
-                if (File.Exists(text))
+                filePath = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\RE_DRIVE\\RECOVERYCD_ISO\\delete-boot-entry.cmd";
+                if (File.Exists(filePath))
                 {
                     logtofile.WriteLine("RECOVERYCD_ISO\\delete-boot-entry.cmd exist, delete it.");
-                    File.Delete(text);
+                    File.Delete(filePath);
                 }
             }
             catch (Exception ex)
@@ -217,36 +217,36 @@ namespace SOLLANO
 
         private void RunReAgentCmd()
         {
-            string text = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\RE_DRIVE\\RECOVERY\\ReAgentcCmd.exe";
-            bool flag = false;
-            bool flag2 = false;
+            string reAgentCmdPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\RE_DRIVE\\RECOVERY\\ReAgentcCmd.exe";
+            bool customizeRecoveryLogExists = false;
+            bool bcdRepairLogExists = false;
             if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\oobe\\OEM\\Log\\CustomizeRecovery.txt"))
             {
-                flag = true;
+                customizeRecoveryLogExists = true;
             }
             else if (File.Exists(Environment.GetEnvironmentVariable("windir") + "\\Sysnative\\oobe\\OEM\\Log\\CustomizeRecovery.txt"))
             {
-                flag = true;
+                customizeRecoveryLogExists = true;
             }
             if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\oobe\\OEM\\Log\\BCDRepair.txt"))
             {
-                flag2 = true;
+                bcdRepairLogExists = true;
             }
             else if (File.Exists(Environment.GetEnvironmentVariable("windir") + "\\Sysnative\\oobe\\OEM\\Log\\BCDRepair.txt"))
             {
-                flag2 = true;
+                bcdRepairLogExists = true;
             }
             // The agent setup runs only when either OEM marker log exists.
-            if (flag || flag2)
+            if (customizeRecoveryLogExists || bcdRepairLogExists)
             {
                 logtofile.WriteLine("oobe\\OEM\\Log\\CustomizeRecovery.txt || BCDRepair.txt exist, run ReAgentcCmd.exe");
                 try
                 {
-                    if (File.Exists(text))
+                    if (File.Exists(reAgentCmdPath))
                     {
                         logtofile.WriteLine("Run ReAgentcCmd.exe...");
                         Process process = new Process();
-                        process.StartInfo.FileName = text;
+                        process.StartInfo.FileName = reAgentCmdPath;
                         process.StartInfo.UseShellExecute = false;
                         process.Start();
                         // The wait is capped at 120 s; the process is never killed, and Close only

@@ -97,10 +97,10 @@ namespace API_UserScenario
         /// </summary>
         public static void Log(string log)
         {
-            string text = DateTime.Now.ToString("yyyy-MM-dd");
-            if (!LogToFile.GetFilename().Contains(text))
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            if (!LogToFile.GetFilename().Contains(today))
             {
-                LogToFile.SetFilename(LogToFile.ExeFilename + "_" + text + "_UserScenario.log");
+                LogToFile.SetFilename(LogToFile.ExeFilename + "_" + today + "_UserScenario.log");
             }
             LogToFile.WriteLine(log);
         }
@@ -121,13 +121,13 @@ namespace API_UserScenario
         {
             get
             {
-                int num = 0;
+                int statusByte = 0;
                 if (DataCenter.isNew_EC)
                 {
                     bool success = false;
                     // On the new EC bit 7 of data slot 152 carries the boost flag. A failed read
                     // reports it as off.
-                    byte[] var_value2 = NativeNamedPipeClient.WMI2.Get_Data((ushort)152, out success);
+                    byte[] var_value2 = NativeNamedPipeClient.WMI2.Get_Data(152, out success);
                     return success && var_value2[0].GetBit(7);
                 }
                 else
@@ -135,8 +135,8 @@ namespace API_UserScenario
                     // On the old EC the status byte is the low byte of the little-endian word at
                     // offset 98, and bit 7 (value >= 128) is the boost flag. Read_To_Byte_Array
                     // returns null when both reads give 0, and that is taken as a zero status byte.
-                    num = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
-                    if (num >= 128)
+                    statusByte = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
+                    if (statusByte >= 128)
                     {
                         isCoolerBoost = true;
                     }
@@ -153,13 +153,13 @@ namespace API_UserScenario
                 if (DataCenter.isNew_EC)
                 {
                     bool success;
-                    byte[] b = NativeNamedPipeClient.WMI2.Get_Data((ushort)152, out success);
+                    byte[] b = NativeNamedPipeClient.WMI2.Get_Data(152, out success);
                     // If the read fails nothing is written, although the cached isCoolerBoost
                     // field has already been changed.
                     if (success)
                     {
                         b[0] = b[0].SetBit(7, isCoolerBoost);
-                        NativeNamedPipeClient.WMI2.Set_Data((ushort)152, b);
+                        NativeNamedPipeClient.WMI2.Set_Data(152, b);
                     }
                 }
                 else
@@ -169,17 +169,17 @@ namespace API_UserScenario
                         // The other seven bits are preserved. Example: 0x05 becomes 0x85 when
                         // turning on and stays 0x05 when turning off. The result is written back
                         // as hex without padding, and Write pads it to two digits.
-                        int num = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
-                        int num2 = 0;
+                        int statusByte = int.Parse(((Read_To_Byte_Array("98") ?? new byte[4])[0]).ToString(), NumberFormatInfo.InvariantInfo);
+                        int newStatusByte = 0;
                         if (isCoolerBoost)
                         {
-                            num2 = num | 0x80;
+                            newStatusByte = statusByte | 0x80;
                         }
                         else
                         {
-                            num2 = num & 0x7F;
+                            newStatusByte = statusByte & 0x7F;
                         }
-                        string newValue = Convert.ToString(num2, 16).ToUpper();
+                        string newValue = Convert.ToString(newStatusByte, 16).ToUpper();
                         Write("98", newValue);
                     }
                     catch
@@ -296,22 +296,22 @@ namespace API_UserScenario
             Log("ModelName = " + ModelName);
             try
             {
-                byte[] array = new byte[4096];
-                int num = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array);
+                byte[] uefiData = new byte[4096];
+                int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData);
                 // A return of 0 means the variable could not be read, and both flags are then
                 // reported as off. Byte 1 is set to 1 if it was 0 and written back. Byte 7 reports
                 // support and byte 6 the current state.
-                if (num != 0)
+                if (nRet != 0)
                 {
-                    if (array[1] == 0)
+                    if (uefiData[1] == 0)
                     {
-                        array[1] = 1; SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array, num);
+                        uefiData[1] = 1; SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData, nRet);
 
                     }
-                    if (array[7] != 0)
+                    if (uefiData[7] != 0)
                     {
                         setReg("OverBoostSup", "1");
-                        if (array[6] != 0)
+                        if (uefiData[6] != 0)
                         {
                             setReg("OverBoost", "1");
                         }
@@ -988,15 +988,15 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
         public static void SetOverBoost_On()
         {
 
-            byte[] array = new byte[4096];
-            int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array);
+            byte[] uefiData = new byte[4096];
+            int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData);
             if (nRet == 0)
             {
                 return;
             }
-            array[6] = 0;
+            uefiData[6] = 0;
             SpinWait.SpinUntil(() => false, 600);
-            bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array, nRet);
+            bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData, nRet);
             SpinWait.SpinUntil(() => false, 600);
             RestartComputer();
         }
@@ -1004,15 +1004,15 @@ new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOC
         public static void SetOverBoost_Off()
         {
 
-            byte[] array = new byte[4096];
-            int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array);
+            byte[] uefiData = new byte[4096];
+            int nRet = GetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData);
             if (nRet == 0)
             {
                 return;
             }
-            array[6] = 1;
+            uefiData[6] = 1;
             SpinWait.SpinUntil(() => false, 600);
-            bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", array, nRet);
+            bool isOK = SetUEFIVariableEx("MsiDCVarData", "{DD96BAAF-145E-4F56-B1CF-193256298E99}", uefiData, nRet);
             SpinWait.SpinUntil(() => false, 600);
             RestartComputer();
         }
