@@ -120,7 +120,7 @@ namespace API_NoiseCancellation
             {
                 // Every failure gives an empty reply, so the caller cannot tell success from
                 // error.
-                Log(ex.Message.ToString());
+                Log(ex.Message);
                 return new byte[0];
             }
         }

@@ -22,8 +22,7 @@ namespace API_NoiseCancellation
         public byte[] ProcessCommand(byte[] data)
         {
             string s = "After Process in API_" + DataCenter.ComponentName + ":" + Encoding.UTF8.GetString(data, 0, data.Length);
-            byte[] RetData = UTF8Encoding.UTF8.GetBytes(s.ToCharArray());
-            return RetData;
+            return UTF8Encoding.UTF8.GetBytes(s.ToCharArray());
         }
         /// <summary>
         /// Any start failure, such as a missing file, is swallowed, so the caller gets no signal.

@@ -27,8 +27,7 @@ namespace API_Storage
                     return System.Text.Encoding.UTF8.GetBytes("Return Current DateTime from " + DataCenter.ComponentName + " : " + DateTime.Now.ToString());
                 else
                 {
-                    byte[] result = DataCenter.Processor?.ProcessCommand(data);
-                    return result;
+                    return DataCenter.Processor?.ProcessCommand(data);
                 }
             }
         }

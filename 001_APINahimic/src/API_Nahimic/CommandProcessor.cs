@@ -10,8 +10,7 @@ namespace API_Nahimic
         /// </summary>
         public byte[] ProcessCommand(byte[] data) {
             
-            byte[] Result = Encoding.UTF8.GetBytes(("After Process in API_" + DataCenter.ComponentName + ":" + Encoding.UTF8.GetString(data, 0, data.Length)).ToCharArray());
-            return Result;
+            return Encoding.UTF8.GetBytes(("After Process in API_" + DataCenter.ComponentName + ":" + Encoding.UTF8.GetString(data, 0, data.Length)).ToCharArray());
         }
     }
 }
