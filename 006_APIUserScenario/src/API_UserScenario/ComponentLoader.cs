@@ -111,11 +111,9 @@ namespace API_UserScenario
         private void Init()
         {
             bool isConnected = NativeNamedPipeClient.ConnectNamedPipeServer(IntPtr.Zero);
-            int count = 0;
             // Waits without limit, polling once a second until the pipe server accepts.
             while (!isConnected)
             {
-                count++;
                 SpinWait.SpinUntil(() => false, 1000);
                 isConnected = NativeNamedPipeClient.ConnectNamedPipeServer(IntPtr.Zero);
             }
