@@ -42,7 +42,7 @@ namespace API_GameLibrary
         {
             // Must run before DataReceived can answer commands; returns 1 to the host.
             DataCenter.Processor = new CommandProcessor();
-            // The screen waits at its start for a scan it does not ask for (UserControl1.4.xaml.cs).
+            // The screen waits at its start for a scan it does not ask for (UserControl1.PanelVisibilityAndLoading.cs).
             DataCenter.Processor.ProcessCommand(System.Text.Encoding.UTF8.GetBytes("ScanAll"));
             return 1;
         }

@@ -101,7 +101,7 @@ namespace API_GameLibrary
         }
 
         /// <summary>
-        /// The entries the screen tells apart as store games (UserControl1.3.xaml.cs,
+        /// The entries the screen tells apart as store games (UserControl1.LibraryLoadSave.cs,
         /// UpdateExistingGame).
         /// </summary>
         private static bool IsStoreGame(GameData_Common game)
@@ -115,7 +115,7 @@ namespace API_GameLibrary
         }
 
         /// <summary>
-        /// Each shortcut as the screen takes one the user picks (UserControl1.11.xaml.cs): the
+        /// Each shortcut as the screen takes one the user picks (UserControl1.AddGameOpenFile.cs): the
         /// arguments after the target, the target's folder as the work path.
         /// </summary>
         private static List<StarMenuData_Program> ReadStartMenu()
