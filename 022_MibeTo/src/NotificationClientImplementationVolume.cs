@@ -34,7 +34,7 @@ namespace MibeTo
                     {
                         // PostMessage queues the message and returns without waiting for the main
                         // window to handle it.
-                        PostMessage(OSDMain.thishandle, 16450u, IntPtr.Zero, IntPtr.Zero);
+                        PostMessage(OSDMain.thishandle, OSDMain.WM_VOLUME_CHANGED, IntPtr.Zero, IntPtr.Zero);
                     }
                 }
             }
