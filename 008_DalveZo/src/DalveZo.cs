@@ -142,7 +142,7 @@ namespace DalveZo
         private const string str_reg_key = @"SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor";
         private const string str_reg_value = @"FPS";
         List<int> int_LastActive = new List<int>();
-        float _fps = -1;
+        float _fps = (float)FPSStatus.Calculating;
         string sFPSInRegistry = "";
         List<FPSinfo> fpsInfos = new List<FPSinfo>();
         private bool IsAMD()
@@ -995,7 +995,7 @@ namespace DalveZo
             {
                 if (_systemPowerConsumption > 0)
                 {
-                    sSystemPowerConsumptionText = new StringBuilder().Append(sSystemPowerConsumptionTitle).Append(((float)_systemPowerConsumption).ToString("0")).Append(" W").ToString();
+                    sSystemPowerConsumptionText = new StringBuilder().Append(sSystemPowerConsumptionTitle).Append(_systemPowerConsumption.ToString("0")).Append(" W").ToString();
                 }
                 else
                 {
@@ -1303,7 +1303,7 @@ namespace DalveZo
             }
             else
             {
-                _brushes["title"] = gfx.CreateSolidBrush((int)0x00, (int)0x00, (int)0x00);
+                _brushes["title"] = gfx.CreateSolidBrush(0x00, 0x00, 0x00);
                 _brushes["info"] = gfx.CreateSolidBrush(0, 229, 255);
                 _brushes["backcolor_block"] = gfx.CreateSolidBrush(0xcf, 0xcf, 0xcf, 153);
                 _brushes["backcolor_bar"] = gfx.CreateSolidBrush(0xcf, 0xcf, 0xcf, 153);
@@ -2846,7 +2846,7 @@ namespace DalveZo
 
         private float GetFPS()
         {
-            float fFPS = -1;
+            float fFPS = (float)FPSStatus.Calculating;
             try
             {
                 // The FPS collector is started again if it has exited, so FPS recovers without a
@@ -2862,7 +2862,7 @@ namespace DalveZo
                 }
                 if (sFPSInRegistry == "")
                 {
-                    // -1 means FPSStatus.Calculating, and the overlay shows the calculating text.
+                    // Still FPSStatus.Calculating, so the overlay shows the calculating text.
                     return fFPS;
                 }
                 // The registry value holds entries separated by ';'. Each entry is "name,pid,fps",
@@ -3084,9 +3084,7 @@ namespace DalveZo
                 return new Windows.ApplicationModel.PackageVersion();
             }
 
-            var packageVersion = package.Id.Version;
-            var versionString = $"{packageVersion.Major}.{packageVersion.Minor}.{packageVersion.Build}.{packageVersion.Revision}";
-            return packageVersion;
+            return package.Id.Version;
         }
 
         private static Windows.ApplicationModel.PackageVersion GetInstalledGameBarWidgetVersion()
