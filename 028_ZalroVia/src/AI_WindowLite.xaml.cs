@@ -26,7 +26,7 @@ namespace ZalroVia
         /// Whichever storyboard matches the number of setting lines; once it completes the window
         /// closes.
         /// </summary>
-        private Storyboard uxMeetingSP;
+        private Storyboard playingStoryboard;
 
         /// <summary>
         /// 檢查系統是否允許暗黑模式，回傳true為支援，false為不支援。
@@ -514,25 +514,25 @@ namespace ZalroVia
                 case 0:
                     // FindResource throws if the key is missing, and "as" yields null if the
                     // resource is not a Storyboard.
-                    uxMeetingSP = FindResource("uxItem0SP") as Storyboard;
+                    playingStoryboard = FindResource("uxItem0SP") as Storyboard;
                     break;
                 case 1:
-                    uxMeetingSP = FindResource("uxItem1SP") as Storyboard;
+                    playingStoryboard = FindResource("uxItem1SP") as Storyboard;
                     break;
                 case 2:
-                    uxMeetingSP = FindResource("uxItem2SP") as Storyboard;
+                    playingStoryboard = FindResource("uxItem2SP") as Storyboard;
                     break;
                 case 3:
-                    uxMeetingSP = FindResource("uxCreationSP") as Storyboard;
+                    playingStoryboard = FindResource("uxCreationSP") as Storyboard;
                     break;
                 case 4:
-                    uxMeetingSP = FindResource("uxGamingSP") as Storyboard;
+                    playingStoryboard = FindResource("uxGamingSP") as Storyboard;
                     break;
                 case 5:
-                    uxMeetingSP = FindResource("uxItem5SP") as Storyboard;
+                    playingStoryboard = FindResource("uxItem5SP") as Storyboard;
                     break;
                 case 6:
-                    uxMeetingSP = FindResource("uxMeetingSP") as Storyboard;
+                    playingStoryboard = FindResource("uxMeetingSP") as Storyboard;
                     break;
                 default:
                     break;
@@ -540,8 +540,8 @@ namespace ZalroVia
 
             // The window closes when the storyboard completes, whether or not the frame animation
             // has finished.
-            uxMeetingSP.Completed += UxMeetingSP_Completed;
-            uxMeetingSP.Begin();
+            playingStoryboard.Completed += PlayingStoryboard_Completed;
+            playingStoryboard.Begin();
         }
 
         /// <summary>
@@ -549,12 +549,12 @@ namespace ZalroVia
         /// </summary>
         public void testOSD()
         {
-            uxMeetingSP = FindResource("uxGamingSP") as Storyboard;
-            uxMeetingSP.Completed += UxMeetingSP_Completed;
-            uxMeetingSP.Begin();
+            playingStoryboard = FindResource("uxGamingSP") as Storyboard;
+            playingStoryboard.Completed += PlayingStoryboard_Completed;
+            playingStoryboard.Begin();
         }
 
-        private void UxMeetingSP_Completed(object sender, EventArgs e)
+        private void PlayingStoryboard_Completed(object sender, EventArgs e)
         {
             AI_bw.CancelAsync();
             this.Close();
@@ -570,7 +570,7 @@ namespace ZalroVia
 
             // Ratio of physical to logical pixels. For example, 1920 physical over 1536 logical
             // gives 1.25, which is 125% scaling.
-            var scale = (double)width / (double)logicWidth;
+            var scale = width / logicWidth;
 
             // A square side that scales with screen height and undoes DPI scaling. For example, at
             // 1080 px and scale 1.25: 450 × 1 / 1.25 × 0.8 = 288 logical units.
@@ -589,11 +589,11 @@ namespace ZalroVia
             {
                 // This byte is read as the taskbar height in physical pixels and divided by scale
                 // to get logical units. A short array throws into the fallback.
-                int Height = SettingByte[20];
+                int taskbarHeight = SettingByte[20];
 
                 // The right margin is 40 px scaled by physical width relative to 1920.
                 Left = (logicWidth) - windowsWidth - (width / 1920.0 * 40);
-                Top = logicHeight - windowsHeight - (Height / scale) - (height / 1080.0 * 40);
+                Top = logicHeight - windowsHeight - (taskbarHeight / scale) - (height / 1080.0 * 40);
             }
             catch
             {
@@ -638,7 +638,7 @@ namespace ZalroVia
 
                 // This always waits the full 33 ms, about 30 frames per second, because the
                 // condition never becomes true.
-                var spinWait = SpinWait.SpinUntil(() => { return false; }, 33);
+                SpinWait.SpinUntil(() => { return false; }, 33);
 
                 // The frame index goes in as the progress percentage. BackgroundWorker does not
                 // clamp it to 100, so indices up to 178 pass through.
