@@ -27,9 +27,7 @@ public partial class GamebarOSDLib : Window
             return default;
         }
 
-        var installedVersion = package.Id.Version;
-
-        return installedVersion;
+        return package.Id.Version;
     }
 
     private static Windows.ApplicationModel.PackageVersion GetInstalledGameBarWidgetVersion()

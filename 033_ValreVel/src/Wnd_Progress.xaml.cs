@@ -95,7 +95,7 @@ public partial class Wnd_Progress : Window
 
         // The using block disposes the worker as soon as RunWorkerAsync returns, but the loop
         // keeps running and reporting; the field keeps a reference to it.
-        using (BackgroundWorker bw = worker = new BackgroundWorker())
+        using (worker = new BackgroundWorker())
         {
             worker.WorkerReportsProgress = true;
             worker.DoWork += Worker_DoWork;
