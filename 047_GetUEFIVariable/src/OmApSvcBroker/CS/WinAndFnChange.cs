@@ -133,24 +133,13 @@ namespace OmApSvcBroker.CS
             switch (isChangeMode)
             {
                 case 0:
-                    byte tmep_Switch_Off_Value = temp_Box[5];
-                    int value_Switch_Off = 0;
-                    value_Switch_Off = tmep_Switch_Off_Value & 0xFC;
-                    temp_Box[5] = (byte)value_Switch_Off;
+                    temp_Box[5] = (byte)(temp_Box[5] & 0xFC);
                     break;
                 case 1:
-                    byte tmep_UMA_Value = temp_Box[5];
-                    int value_UMA = 0;
-                    value_UMA = tmep_UMA_Value & 0xFC;
-                    value_UMA += 1;
-                    temp_Box[5] = (byte)value_UMA;
+                    temp_Box[5] = (byte)((temp_Box[5] & 0xFC) + 1);
                     break;
                 case 2:
-                    byte tmep_DCREATE_Value = temp_Box[5];
-                    int value_DCREATE = 0;
-                    value_DCREATE = tmep_DCREATE_Value & 0xFC;
-                    value_DCREATE += 2;
-                    temp_Box[5] = (byte)value_DCREATE;
+                    temp_Box[5] = (byte)((temp_Box[5] & 0xFC) + 2);
                     break;
             }
 
