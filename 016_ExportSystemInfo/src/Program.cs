@@ -167,9 +167,6 @@ namespace ExportSystemInfo
             Log("str_Series =" + str_Series);
 
             int count = 0;
-            // The panel line is built in one step, so a failure anywhere in it drops the whole
-            // line. With no monitor found, panelname is empty and Remove(-3, 3) throws, which this
-            // catch turns into a log entry.
             while (!Connected)
             {
                 count++;
@@ -1252,6 +1249,9 @@ namespace ExportSystemInfo
             Log("Get monitor info for FAE");
 
             {//Panel
+                // The panel line is built in one step, so a failure anywhere in it drops the whole
+                // line. With no monitor found, panelname is empty and Remove(-3, 3) throws, which
+                // the catch below turns into a log entry.
                 try
                 {
                     info.Append(Environment.NewLine + "---------------------" + Environment.NewLine + "Panel Info" + Environment.NewLine + "---------------------" + Environment.NewLine);
