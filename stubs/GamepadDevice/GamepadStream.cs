@@ -49,7 +49,7 @@ namespace GamepadDevice
                     Reply(reply);
                     break;
                 case 0x21: // WriteProfile: stored at offset, then acknowledged
-                    Array.Copy(packet, 9, pad.Memory, packet[6] * 256 + packet[7], Math.Min((int)packet[8], packet.Length - 9));
+                    Array.Copy(packet, 9, pad.Memory, packet[6] * 256 + packet[7], Math.Min(packet[8], packet.Length - 9));
                     Reply(Report(0x06));
                     break;
                 case 0x24: // SwitchMode: no reply of its own
