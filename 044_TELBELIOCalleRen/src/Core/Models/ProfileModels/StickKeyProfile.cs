@@ -61,7 +61,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
             EdgeDeadzoneEn = TakeABool();
             EdgeDeadzone = TakeAInt();
             // The final 5 bytes make 11 + 5 = PACKET_LENGTH.
-            LinearModule = new LinearModule(TakeBytes(5));
+            LinearModule = new LinearModule(TakeBytes(LinearModule.PACKET_LENGTH));
         }
 
         public override IEnumerable<byte> Serialize()

@@ -25,7 +25,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
             // Parse is called again explicitly after construction, so the key block's fields are
             // read once the initializer has set EnableDeadModule.
             BasicKeyProfile.Parse();
-            LinearModule = new LinearModule(TakeBytes(5));
+            LinearModule = new LinearModule(TakeBytes(LinearModule.PACKET_LENGTH));
         }
 
         public override IEnumerable<byte> Serialize()

@@ -38,7 +38,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 		{
 			// Length must stay equal to PACKET_LENGTH, because the parent slices exactly five
 			// bytes for this block.
-			return new byte[5]
+			return new byte[PACKET_LENGTH]
 			{
 				Convert.ToByte(QuickLeftTriggerEn),
 				Convert.ToByte(QuickRightTriggerEn),

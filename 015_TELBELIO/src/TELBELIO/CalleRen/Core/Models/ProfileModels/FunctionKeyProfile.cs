@@ -23,13 +23,13 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public static int GetPacketLength()
 		{
-			return 8 + MacroKeyProfile.GetPacketLength();
+			return KeyProfile.PACKET_LENGTH + MacroKeyProfile.GetPacketLength();
 		}
 
 		public override void Parse()
 		{
 			// Order matters: the basic key bytes come first, then the macro bytes.
-			BasicKeyProfile = new KeyProfile(KeyName, TakeBytes(8), autoParse: true);
+			BasicKeyProfile = new KeyProfile(KeyName, TakeBytes(KeyProfile.PACKET_LENGTH), autoParse: true);
 			MacroKeyProfile = new MacroKeyProfile(TakeBytes(MacroKeyProfile.GetPacketLength()));
 		}
 

@@ -29,7 +29,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public int EdgeDeadRange { get; set; }
 
-		public int[] MapValue { get; private set; } = new int[5];
+		public int[] MapValue { get; private set; } = new int[MAP_VALUE_COUNT];
 
 		public string KeyName { get; set; }
 
@@ -47,19 +47,18 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 			{
 				// Blank entries are dropped, at most five indexes are kept, and any unused slot is
 				// padded with 0. A null value gives all zeros.
-				int[] array = ((value != null) ? value.Split(new char[1] { ',' }).Where((string x) => !string.IsNullOrWhiteSpace(x)).Select((string x) => KeyMapDefine.GetKeyIndex(x))
+				int[] keyIndexes = ((value != null) ? value.Split(new char[1] { ',' }).Where((string x) => !string.IsNullOrWhiteSpace(x)).Select((string x) => KeyMapDefine.GetKeyIndex(x))
 					.ToArray() : null);
-				if (array == null)
+				if (keyIndexes == null)
 				{
-					array = new int[0];
+					keyIndexes = new int[0];
 				}
-				int[] array2 = array;
-				int[] array3 = new int[5];
-				for (int i = 0; i < Math.Min(array2.Length, 5); i++)
+				int[] mapValue = new int[MAP_VALUE_COUNT];
+				for (int i = 0; i < Math.Min(keyIndexes.Length, MAP_VALUE_COUNT); i++)
 				{
-					array3[i] = array2[i];
+					mapValue[i] = keyIndexes[i];
 				}
-				MapValue = array3;
+				MapValue = mapValue;
 			}
 		}
 
@@ -125,7 +124,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 				list.Add((byte)DeadRange);
 				list.Add((byte)EdgeDeadRange);
 			}
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < MAP_VALUE_COUNT; i++)
 			{
 				if (i < MapValue.Length)
 				{

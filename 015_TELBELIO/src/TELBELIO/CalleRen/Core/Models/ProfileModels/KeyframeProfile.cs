@@ -21,16 +21,16 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 		/// Parse is skipped here, so RGBs stays null until it is assigned.
 		/// </summary>
 		public KeyframeProfile()
-			: base((IEnumerable<byte>)null, false)
+			: base(null, false)
 		{
 		}
 
 		public override void Parse()
 		{
 			List<KeyframeRGB> list = new List<KeyframeRGB>();
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < RGB_COUNT; i++)
 			{
-				list.Add(new KeyframeRGB(TakeBytes(3)));
+				list.Add(new KeyframeRGB(TakeBytes(KeyframeRGB.PACKET_LENGTH)));
 			}
 			RGBs = list;
 		}

@@ -26,7 +26,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 		}
 
 		public KeyframeRGB()
-			: base((IEnumerable<byte>)null, false)
+			: base(null, false)
 		{
 		}
 
@@ -35,7 +35,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 		/// written as 0.
 		/// </summary>
 		public KeyframeRGB(int r, int g, int b)
-			: base((IEnumerable<byte>)null, false)
+			: base(null, false)
 		{
 			R = r;
 			G = g;
@@ -51,7 +51,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public override IEnumerable<byte> Serialize()
 		{
-			return new byte[3]
+			return new byte[PACKET_LENGTH]
 			{
 				(byte)R,
 				(byte)G,
@@ -96,22 +96,22 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 				// fails inside IsMatch.
 				throw new ArgumentException("Invalid hex string: " + hexColor);
 			}
-			int num;
-			int num2;
-			int num3;
+			int r;
+			int g;
+			int b;
 			if (hexColor.Length == 4)
 			{
-				num = Convert.ToInt32(string.Format("{0}{1}", hexColor[1], hexColor[1]), 16);
-				num2 = Convert.ToInt32(string.Format("{0}{1}", hexColor[2], hexColor[2]), 16);
-				num3 = Convert.ToInt32(string.Format("{0}{1}", hexColor[3], hexColor[3]), 16);
+				r = Convert.ToInt32(string.Format("{0}{1}", hexColor[1], hexColor[1]), 16);
+				g = Convert.ToInt32(string.Format("{0}{1}", hexColor[2], hexColor[2]), 16);
+				b = Convert.ToInt32(string.Format("{0}{1}", hexColor[3], hexColor[3]), 16);
 			}
 			else
 			{
-				num = Convert.ToInt32(string.Format("{0}{1}", hexColor[1], hexColor[2]), 16);
-				num2 = Convert.ToInt32(string.Format("{0}{1}", hexColor[3], hexColor[4]), 16);
-				num3 = Convert.ToInt32(string.Format("{0}{1}", hexColor[5], hexColor[6]), 16);
+				r = Convert.ToInt32(string.Format("{0}{1}", hexColor[1], hexColor[2]), 16);
+				g = Convert.ToInt32(string.Format("{0}{1}", hexColor[3], hexColor[4]), 16);
+				b = Convert.ToInt32(string.Format("{0}{1}", hexColor[5], hexColor[6]), 16);
 			}
-			return new KeyframeRGB(num, num2, num3);
+			return new KeyframeRGB(r, g, b);
 		}
 
 		public override string ToString()

@@ -29,14 +29,14 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public static int GetPacketLength()
 		{
-			return 4 * AnimationInfo.GetPacketLength() + 3;
+			return ANIMATION_COUNT * AnimationInfo.GetPacketLength() + OTHER_BYTES_LENGTH;
 		}
 
 		public override void Parse()
 		{
 			ActiveAnimationIndex = TakeAInt();
 			List<AnimationInfo> list = new List<AnimationInfo>();
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < ANIMATION_COUNT; i++)
 			{
 				list.Add(new AnimationInfo(TakeBytes(AnimationInfo.GetPacketLength())));
 			}

@@ -35,7 +35,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public override IEnumerable<byte> Serialize()
 		{
-			return new byte[5]
+			return new byte[PACKET_LENGTH]
 			{
 				(byte)LinearValue,
 				(byte)OriginalData1,

@@ -31,9 +31,9 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 			// All 32 slots are parsed whatever ActiveStepCount holds, so the step count does not
 			// decide the packet size.
 			ActiveStepCount = TakeAByte();
-			for (int i = 0; i < 32; i++)
+			for (int i = 0; i < MAX_AllOWED_STEPS; i++)
 			{
-				Steps.Add(new MacroStepInfo(TakeBytes(5)));
+				Steps.Add(new MacroStepInfo(TakeBytes(MacroStepInfo.PACKET_LENGTH)));
 			}
 		}
 

@@ -23,7 +23,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public override IEnumerable<byte> Serialize()
 		{
-			return new byte[2]
+			return new byte[PACKET_LENGTH]
 			{
 				(byte)LeftMotorValue,
 				(byte)RightMotorValue

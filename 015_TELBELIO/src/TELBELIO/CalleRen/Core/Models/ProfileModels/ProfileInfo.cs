@@ -117,7 +117,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 			// 58 covers custom data, flags and modules, 2+32+2+2+10+5+2+5 bytes. The rest is 16
 			// keys of 8, two function keys, 30 for the triggers, 32 for the sticks, the light
 			// block and 9 extension bytes.
-			return 58 + 8 * NORMAL_KEYS.Length + FunctionKeyProfile.GetPacketLength() * 2 + 30 + 32 + LightProfile.GetPacketLength() + 9;
+			return 58 + KeyProfile.PACKET_LENGTH * NORMAL_KEYS.Length + FunctionKeyProfile.GetPacketLength() * 2 + 30 + 32 + LightProfile.GetPacketLength() + ExtendModule1.PACKET_LENGTH;
 		}
 
 		public override void Parse()
@@ -126,26 +126,25 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 			// The stored byte is inverted: 1 on the device means lift-to-wakeup is off.
 			LiftToWakeupEn = !TakeABool();
 			ReportRate = TakeAByte();
-			MotorModule = new MotorModule(TakeBytes(2));
-			AudioModule = new AudioModule(TakeBytes(5));
-			SensorModule = new SensorModule(TakeBytes(10));
-			ShiftModule = new ShiftModule(TakeBytes(2));
-			ExtendModule = new ExtendModule(TakeBytes(5));
+			MotorModule = new MotorModule(TakeBytes(MotorModule.PACKET_LENGTH));
+			AudioModule = new AudioModule(TakeBytes(AudioModule.PACKET_LENGTH));
+			SensorModule = new SensorModule(TakeBytes(SensorModule.PACKET_LENGTH));
+			ShiftModule = new ShiftModule(TakeBytes(ShiftModule.PACKET_LENGTH));
+			ExtendModule = new ExtendModule(TakeBytes(ExtendModule.PACKET_LENGTH));
 			List<KeyProfile> list = new List<KeyProfile>();
-			string[] normalKeys = NORMAL_KEYS;
-			foreach (string key in normalKeys)
+			foreach (string key in NORMAL_KEYS)
 			{
-				list.Add(new KeyProfile(key, TakeBytes(8)));
+				list.Add(new KeyProfile(key, TakeBytes(KeyProfile.PACKET_LENGTH)));
 			}
 			KeyProfiles = list;
 			M1 = new FunctionKeyProfile("M1", TakeBytes(FunctionKeyProfile.GetPacketLength()));
 			M2 = new FunctionKeyProfile("M2", TakeBytes(FunctionKeyProfile.GetPacketLength()));
-			L2 = new TriggerKeyProfile("L2", TakeBytes(15));
-			R2 = new TriggerKeyProfile("R2", TakeBytes(15));
-			LeftStick = new StickKeyProfile("LeftStick", TakeBytes(16));
-			RightStick = new StickKeyProfile("RightStick", TakeBytes(16));
+			L2 = new TriggerKeyProfile("L2", TakeBytes(TriggerKeyProfile.PACKET_LENGTH));
+			R2 = new TriggerKeyProfile("R2", TakeBytes(TriggerKeyProfile.PACKET_LENGTH));
+			LeftStick = new StickKeyProfile("LeftStick", TakeBytes(StickKeyProfile.PACKET_LENGTH));
+			RightStick = new StickKeyProfile("RightStick", TakeBytes(StickKeyProfile.PACKET_LENGTH));
 			Light = new LightProfile(TakeBytes(LightProfile.GetPacketLength()));
-			ExtendModule1 = new ExtendModule1(TakeBytes(9));
+			ExtendModule1 = new ExtendModule1(TakeBytes(ExtendModule1.PACKET_LENGTH));
 		}
 
 		public override IEnumerable<byte> Serialize()
@@ -159,8 +158,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 			list.AddRange(SensorModule.Serialize());
 			list.AddRange(ShiftModule.Serialize());
 			list.AddRange(ExtendModule.Serialize());
-			string[] normalKeys = NORMAL_KEYS;
-			foreach (string key in normalKeys)
+			foreach (string key in NORMAL_KEYS)
 			{
 				// Written in NORMAL_KEYS order whatever the list order is. First throws if a key
 				// profile is missing.

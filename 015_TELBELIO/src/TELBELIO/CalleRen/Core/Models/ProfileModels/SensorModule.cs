@@ -109,7 +109,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 				pressToToggle = true;
 			}
 			ModuleFlag = BoolsToByte(MotionEnable, pressToEnable, IsOutputAsMouse, FlipX, FlipY, DisableX, DisableY, pressToToggle);
-			return new byte[10]
+			return new byte[PACKET_LENGTH]
 			{
 				ModuleFlag,
 				Convert.ToByte(SensorSwitch),

@@ -27,7 +27,7 @@ namespace TELBELIO.CalleRen.Core.Models.ProfileModels
 
 		public override IEnumerable<byte> Serialize()
 		{
-			return new byte[2]
+			return new byte[PACKET_LENGTH]
 			{
 				Convert.ToByte(ShiftEn),
 				(byte)ShiftValue
