@@ -122,22 +122,21 @@ namespace TELBELIO.CalleRen.Core.Services
         {
             Logger.Debug((@override ? "[Override]" : string.Empty) + BitConverter.ToString(bytes.ToArray()));
 
-            var profileNum = WRITE_PROFILE_NUM;
-            var lastWrittenBytes = WriteProfileRecord.Instance.Get(DeviceInfo.DeviceId, profileNum);
+            var lastWrittenBytes = WriteProfileRecord.Instance.Get(DeviceInfo.DeviceId, WRITE_PROFILE_NUM);
             Logger.Debug("lastWrittenBytes:" + BitConverter.ToString(lastWrittenBytes));
             if (!@override && bytes.SequenceEqual(lastWrittenBytes))
             {
                 Logger.Debug("Noting to change");
                 return;
             }
-            var CompareResult = BytesCompare.Diff(bytes, lastWrittenBytes);
-            var diffBytes = new byte[CompareResult.EndDiffIndex + 1 - CompareResult.StartDiffIndex];
-            Array.Copy(bytes.ToArray(), CompareResult.StartDiffIndex, diffBytes, 0, diffBytes.Length);
-            var command = GetWriteProfileCommand(diffBytes, profileNum, CompareResult.StartDiffIndex);
+            var compareResult = BytesCompare.Diff(bytes, lastWrittenBytes);
+            var diffBytes = new byte[compareResult.EndDiffIndex + 1 - compareResult.StartDiffIndex];
+            Array.Copy(bytes.ToArray(), compareResult.StartDiffIndex, diffBytes, 0, diffBytes.Length);
+            var command = GetWriteProfileCommand(diffBytes, WRITE_PROFILE_NUM, compareResult.StartDiffIndex);
             CommandQueue.Instance.Push(DeviceInfo, command);
             // The record is updated as soon as the command is queued, so the next diff is taken
             // against these bytes whether or not the pad has applied them yet.
-            WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, profileNum, bytes.ToArray());
+            WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, WRITE_PROFILE_NUM, bytes.ToArray());
             lastWriteTicks = Environment.TickCount;
         }
         #endregion
@@ -181,8 +180,7 @@ namespace TELBELIO.CalleRen.Core.Services
                     // loading sends nothing unless something was edited. They are kept under the
                     // profile number WriteProfileToRAM writes, not the read ack's 0.
                     WriteProfileRecord.Instance.Update(DeviceInfo.DeviceId, WRITE_PROFILE_NUM, ProfileBytes);
-                    var profile = new ProfileInfo(ProfileBytes);
-                    DeviceInfo.Profile = profile;
+                    DeviceInfo.Profile = new ProfileInfo(ProfileBytes);
                     DeviceInfo.IsLoadingProfile = false;
                     OnProfileLoaded?.Invoke();
                     return;
@@ -190,8 +188,8 @@ namespace TELBELIO.CalleRen.Core.Services
             }
             else if (cmd == CommandType.ReadRGBStatusAck)
             {
-                var f = ParseLightFrame(packetInfo.ExtraData);
-                OnRgbUpdated?.Invoke(f);
+                var frame = ParseLightFrame(packetInfo.ExtraData);
+                OnRgbUpdated?.Invoke(frame);
                 return;
             }
             else if (cmd == CommandType.CalibrationAck)
@@ -217,14 +215,14 @@ namespace TELBELIO.CalleRen.Core.Services
                     Logger.Warn(string.Format("Unkown gamepad mode: ${0}", packetInfo.ExtraData[0]));
                     return;
                 }
-                if (!Enum.TryParse<MKeysFunction>(packetInfo.ExtraData[1].ToString(), out var MKeysFunction))
+                if (!Enum.TryParse<MKeysFunction>(packetInfo.ExtraData[1].ToString(), out var mKeysFunction))
                 {
                     Logger.Warn(string.Format("Unkown MKeysFunction: ${0}", packetInfo.ExtraData[1]));
                     return;
                 }
-                Logger.Info(string.Format("Device state changed: {0}, {1}", gamepadMode, MKeysFunction));
+                Logger.Info(string.Format("Device state changed: {0}, {1}", gamepadMode, mKeysFunction));
                 DeviceState.GamepadMode = gamepadMode;
-                DeviceState.MKeysFunction = MKeysFunction;
+                DeviceState.MKeysFunction = mKeysFunction;
                 OnGamepadModeUpdated?.Invoke(DeviceState);
             }
         }
@@ -237,10 +235,10 @@ namespace TELBELIO.CalleRen.Core.Services
             var frame = new KeyframeProfile();
             var list = new List<KeyframeRGB>();
             var readCount = 0;
-            for (var i = 0; i < 9; i++)
+            for (var i = 0; i < KeyframeProfile.RGB_COUNT; i++)
             {
-                list.Add(new KeyframeRGB(bytes.Skip(readCount).Take(3)));
-                readCount += 3;
+                list.Add(new KeyframeRGB(bytes.Skip(readCount).Take(KeyframeRGB.PACKET_LENGTH)));
+                readCount += KeyframeRGB.PACKET_LENGTH;
             }
             frame.RGBs = list;
             return frame;

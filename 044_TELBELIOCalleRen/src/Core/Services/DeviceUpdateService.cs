@@ -23,7 +23,7 @@ namespace TELBELIO.CalleRen.Core.Services
         private DeviceUpdateService()
         {
             HidDfu = new HidDfu();
-            HidDfu.OnProgressChange += UdiskDfu_OnProgressChange;
+            HidDfu.OnProgressChange += HidDfu_OnProgressChange;
             HidDfu.OnUfwLoaded += HidDfu_OnUfwLoaded;
         }
 
@@ -37,7 +37,7 @@ namespace TELBELIO.CalleRen.Core.Services
         /// Progress events are raised only when the percentage changes. Repeats of the same value
         /// are dropped.
         /// </summary>
-        private void UdiskDfu_OnProgressChange(int ret, int progress, string msg)
+        private void HidDfu_OnProgressChange(int ret, int progress, string msg)
         {
             if (Progress == progress)
                 return;

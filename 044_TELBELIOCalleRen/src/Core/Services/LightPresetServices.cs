@@ -189,9 +189,9 @@ namespace TELBELIO.CalleRen.Core.Services
 
         private void ClearAllFrames(AnimationInfo animation)
         {
-            foreach (var keyfram in animation.Keyframes)
+            foreach (var keyframe in animation.Keyframes)
             {
-                foreach (var keyframeRGB in keyfram.RGBs)
+                foreach (var keyframeRGB in keyframe.RGBs)
                 {
                     keyframeRGB.R = 0;
                     keyframeRGB.G = 0;

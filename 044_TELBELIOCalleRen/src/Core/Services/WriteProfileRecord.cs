@@ -17,14 +17,14 @@ namespace TELBELIO.CalleRen.Core.Services
             // The array is copied here so that later changes to the caller's buffer do not change
             // the cached bytes. The BytesRecord overload stores its array as given, without a
             // copy.
-            this.Update(new BytesRecord(deviceId, profileNum), (bytes.Clone() as byte[]));
+            this.Update(new BytesRecord(deviceId, profileNum), bytes.Clone() as byte[]);
         }
 
         public void Update(BytesRecord bytesRecord, byte[] bytes)
         {
             // The last write wins. Any bytes already stored for this key are replaced and are not
             // merged.
-            DeviceBytesRecord.AddOrUpdate(bytesRecord.UniqueID, (bytes), (id, exitsBytes) => bytes);
+            DeviceBytesRecord.AddOrUpdate(bytesRecord.UniqueID, bytes, (id, existingBytes) => bytes);
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace TELBELIO.CalleRen.Core.Services
         private DeviceUpdateService()
         {
             HidDfu = new HidDfu();
-            HidDfu.OnProgressChange += UdiskDfu_OnProgressChange;
+            HidDfu.OnProgressChange += HidDfu_OnProgressChange;
             HidDfu.OnUfwLoaded += HidDfu_OnUfwLoaded;
         }
 
@@ -42,7 +42,7 @@ namespace TELBELIO.CalleRen.Core.Services
         /// A repeated progress value is dropped along with its ret and msg. Because Progress starts
         /// at 0, an initial report of 0 is never forwarded.
         /// </summary>
-        private void UdiskDfu_OnProgressChange(int ret, int progress, string msg)
+        private void HidDfu_OnProgressChange(int ret, int progress, string msg)
         {
             if (Progress == progress)
                 return;

@@ -98,7 +98,7 @@ namespace TELBELIO.CalleRen.Core.Architecture
         }
         
         /// <summary>
-        /// One step per tick: Pending is written and becomes Sent, or Ack at once when no reply is
+        /// One step per tick: Waiting is written and becomes Sent, or Ack at once when no reply is
         /// needed; Ack is dequeued; Sent and timed out is resent. So a message takes at least two
         /// ticks to leave the queue.
         /// </summary>
@@ -123,7 +123,7 @@ namespace TELBELIO.CalleRen.Core.Architecture
                 }
                 catch (System.IO.IOException ex)
                 {
-                    // On IOException the status returns to Pending, so the same write is tried
+                    // On IOException the status returns to Waiting, so the same write is tried
                     // again on the next tick with no count.
                     deviceMessage.MessageStatus = MessageStatus.Waiting;
                     Logger.Error(ex);
@@ -298,7 +298,7 @@ namespace TELBELIO.CalleRen.Core.Architecture
                 return;
             }
 
-            // Only still-Pending messages with equal bytes count as duplicates. A copy of a
+            // Only still-Waiting messages with equal bytes count as duplicates. A copy of a
             // message already Sent is queued again.
             if (HasSameMessage(this.DeviceInfo[device.DeviceId].DeviceMessageQueue, message.Data))
             {

@@ -51,7 +51,7 @@ namespace TELBELIO.CalleRen.Core.Models
             {
                 // Reads the BCD release number as hex digits. For example, 0x0123 gives "123",
                 // shown as "1.23".
-                string hexValue = Convert.ToString(Convert.ToInt32(HidDevice.ReleaseNumberBcd), 16);
+                string hexValue = Convert.ToString(HidDevice.ReleaseNumberBcd, 16);
                 Version = $"{hexValue[0]}.{hexValue[1]}{hexValue[2]}";
             }
             catch

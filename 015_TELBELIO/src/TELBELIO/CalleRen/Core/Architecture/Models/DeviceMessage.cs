@@ -122,8 +122,8 @@ namespace TELBELIO.CalleRen.Core.Architecture.Models
         }
 
         /// <summary>
-        /// Only ReadProfile requests longer than 8 bytes get a matcher. It needs byte 4 equal to 5
-        /// plus the same offset and length bytes. Every other request returns null.
+        /// Only ReadProfile requests longer than 8 bytes get a matcher. It needs byte 4 equal to
+        /// ReadProfileAck plus the same offset and length bytes. Every other request returns null.
         /// </summary>
         private static Func<byte[], bool> CreateAckMatcher(byte[] request)
         {
@@ -142,7 +142,7 @@ namespace TELBELIO.CalleRen.Core.Architecture.Models
                 if (response == null || response.Length <= 8)
                     return false;
 
-                return response[4] == 5 &&
+                return (CommandType)response[4] == CommandType.ReadProfileAck &&
                     response[6] == offsetH &&
                     response[7] == offsetL &&
                     response[8] == packetLength;
@@ -157,7 +157,7 @@ namespace TELBELIO.CalleRen.Core.Architecture.Models
         {
             if (data == null || data.Length <= 4)
                 return false;
-            if (data[4] == 0xF4 || data[4] == 10 || data[4] == 39 || data[4] == 48)
+            if (data[4] == 0xF4 || (CommandType)data[4] == CommandType.ReadRGBStatusAck || (CommandType)data[4] == CommandType.GamepadModeAck || (CommandType)data[4] == CommandType.MotionDataAck)
                 return false;
             return true;
         }
