@@ -364,7 +364,7 @@ namespace TELBELIO.CalleRen.Core.DfuUtils
                 }
                 else
                 {
-                    buffer = EmbeddedResourceUtil.LoadBitmapFromResource(ufwPath, false);
+                    buffer = EmbeddedResourceUtil.LoadBytesFromResource(ufwPath, false);
                 }
                 if (buffer.Length == 0) {
                     return false;

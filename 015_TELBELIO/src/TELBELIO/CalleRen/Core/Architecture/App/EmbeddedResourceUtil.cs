@@ -11,7 +11,7 @@ namespace TELBELIO.CalleRen.Core.Architecture.App
     /// </summary>
     public static class EmbeddedResourceUtil
     {
-        public static byte[] LoadBitmapFromResource(string relativePath, bool throwIfMissing)
+        public static byte[] LoadBytesFromResource(string relativePath, bool throwIfMissing)
         {
             var suffix = "." + relativePath.Replace('\\', '.').Replace('/', '.').TrimStart('.');
             foreach (var assembly in new[] { Assembly.GetEntryAssembly(), typeof(EmbeddedResourceUtil).Assembly }.Where(x => x != null).Distinct())
