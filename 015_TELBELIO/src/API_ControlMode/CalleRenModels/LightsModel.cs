@@ -34,7 +34,7 @@ namespace API_ControlMode.CalleRenModels
 
         private int frameCnt = 0;
 
-        private bool isRandomColor = false;
+        private bool isCustomAnimation = false;
 
         public readonly LightPresetServices presetServices = new LightPresetServices();
 
@@ -148,8 +148,8 @@ namespace API_ControlMode.CalleRenModels
 
         public bool IsCustomAniamtion
         {
-            get { return isRandomColor; }
-            set { SetProperty(ref isRandomColor, value); }
+            get { return isCustomAnimation; }
+            set { SetProperty(ref isCustomAnimation, value); }
         }
 
         public LightsModel()
@@ -335,10 +335,10 @@ namespace API_ControlMode.CalleRenModels
         public void ApplyToDevice()
         {
             JsStyleTimeout.Clear(timerHandle);
-            timerHandle = JsStyleTimeout.Set((Action)(() =>
+            timerHandle = JsStyleTimeout.Set(() =>
             {
                 Proxy.PreviewProfile();
-            }), 300);
+            }, 300);
         }
     
 

@@ -29,7 +29,7 @@ namespace TELBELIO.CalleRen.Demo.ViewModels
         private int speed;
         private int frameCnt;
         private bool isPlaying = true;
-        private bool isRandomColor;
+        private bool isCustomAnimation;
 
         /// <summary>
         /// One-based keyframe index; setting it reloads the editor colours from that keyframe, so
@@ -165,10 +165,10 @@ namespace TELBELIO.CalleRen.Demo.ViewModels
 
         public bool IsCustomAniamtion
         {
-            get => isRandomColor;
+            get => isCustomAnimation;
             set
             {
-                SetProperty(ref isRandomColor, value);
+                SetProperty(ref isCustomAnimation, value);
             }
         }
 
@@ -180,7 +180,7 @@ namespace TELBELIO.CalleRen.Demo.ViewModels
 
             PlayCommand = new RelayCommand(Play);
             // Keyframe count is kept between 1 and 8 by these guards.
-            AddFrameCommand = new RelayCommand(AddFrame, () => ActiveKeyframeCount < 8);
+            AddFrameCommand = new RelayCommand(AddFrame, () => ActiveKeyframeCount < AnimationInfo.MAX_KEYFRAME_COUNT);
             RemoveFrameCommand = new RelayCommand(RemoveFrame, () => ActiveKeyframeCount > 1);
             SetAsDefaultCommand = new RelayCommand(LightsOff);
 
