@@ -100,8 +100,7 @@ namespace VelvoTro
         {
             try
             {
-                int bytesRead = 0;
-                bytesRead = p_ReadPipe.EndRead(ar);
+                int bytesRead = p_ReadPipe.EndRead(ar);
 
                 // Zero bytes means the client closed its end. The next BeginRead then sees the
                 // pipe disconnected and recreates the server.
@@ -138,13 +137,13 @@ namespace VelvoTro
         }
     }
 
+    /// <summary>
+    /// Despite the class name, this side also creates a NamedPipeServerStream and waits for the
+    /// peer to connect.
+    /// </summary>
     public class PELRAVEL_PipeClient
     {
 
-        /// <summary>
-        /// Despite the class name, this side also creates a NamedPipeServerStream and waits for the
-        /// peer to connect.
-        /// </summary>
         private static string UserID = "S-1-15-2-1";
 
         public void CreateClient(string pipeName)
