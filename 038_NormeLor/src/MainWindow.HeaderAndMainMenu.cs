@@ -52,8 +52,7 @@ namespace NormeLor
                 // decides whether the lock is released.
                 if (DataCenter.Flag_LockUI)
                 {
-                    byte[] rtnCmd = new byte[1];
-                    rtnCmd = SendDataToMysticLight(DataCenter.CMD_MysticLight_LockUI);
+                    byte[] rtnCmd = SendDataToMysticLight(DataCenter.CMD_MysticLight_LockUI);
                     // The lighting module kept the lock, so nothing more happens on this click.
                     if (rtnCmd.SequenceEqual(DataCenter.CMD_MysticLight_LockUI_ML))
                     {
@@ -164,8 +163,7 @@ namespace NormeLor
             {
                 // The same lock handshake as the Wifi button, but it uses the close variant of the
                 // command.
-                byte[] rtnCmd = new byte[1];
-                rtnCmd = SendDataToMysticLight(DataCenter.CMD_MysticLight_UnLockUI_Close);
+                byte[] rtnCmd = SendDataToMysticLight(DataCenter.CMD_MysticLight_UnLockUI_Close);
                 if (rtnCmd.SequenceEqual(DataCenter.CMD_MysticLight_LockUI_ML))
                 {
                     return;

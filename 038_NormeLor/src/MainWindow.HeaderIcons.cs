@@ -571,8 +571,7 @@ namespace NormeLor
                 // turns out to be released.
                 if (DataCenter.Flag_LockUI)
                 {
-                    byte[] returnResult = new byte[1];
-                    returnResult = SendDataToMysticLight(DataCenter.CMD_MysticLight_LockUI);
+                    byte[] returnResult = SendDataToMysticLight(DataCenter.CMD_MysticLight_LockUI);
                     // The lighting module still holds the lock, so the click is ignored.
                     if (returnResult.SequenceEqual(DataCenter.CMD_MysticLight_LockUI_ML))
                     {

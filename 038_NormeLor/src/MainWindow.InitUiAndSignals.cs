@@ -41,9 +41,9 @@ namespace NormeLor
                             lock (MainWindow.syncLockObj)
                                 DataCenter.Flag_UserEnterDesktop = true;
                         }
-                        this.Log(string.Format("UserEnterDesktop={0} since ForegroundWindow={1}", (object)DataCenter.Flag_UserEnterDesktop, (object)processNameOfForegroundWindow));
+                        this.Log(string.Format("UserEnterDesktop={0} since ForegroundWindow={1}", DataCenter.Flag_UserEnterDesktop, processNameOfForegroundWindow));
                     }
-                    this.Log(string.Format("IsAuthenticated={0} ; IsInteractive={1}", (object)isAuthenticated, (object)interactive));
+                    this.Log(string.Format("IsAuthenticated={0} ; IsInteractive={1}", isAuthenticated, interactive));
                 }
             }
             catch (Exception ex)
@@ -56,7 +56,7 @@ namespace NormeLor
             {
                 GameBar.IsInputRedirectedChanged += new EventHandler<object>(this.GameBar_IsInputRedirectedChanged);
                 GameBar.VisibilityChanged += new EventHandler<object>(this.GameBar_VisibilityChanged);
-                this.Log(string.Format("Init : GameBar.Visible={0} ; GameBar.IsInputRedirected={1}", (object)GameBar.Visible, (object)GameBar.IsInputRedirected));
+                this.Log(string.Format("Init : GameBar.Visible={0} ; GameBar.IsInputRedirected={1}", GameBar.Visible, GameBar.IsInputRedirected));
             }
             catch (Exception ex)
             {
@@ -71,7 +71,7 @@ namespace NormeLor
             if (this.Grid_GDPR_1.Visibility == Visibility.Visible || this.Grid_GDPR_2.Visibility == Visibility.Visible)
                 return;
             this.Grid_NeedAdmin.Visibility = Visibility.Visible;
-            this.Log(string.Format("---- btn_NeedAdmin_warningMsg_Ok : Focus()= {0}", (object)this.btn_NeedAdmin_warningMsg_Ok.Focus()));
+            this.Log(string.Format("---- btn_NeedAdmin_warningMsg_Ok : Focus()= {0}", this.btn_NeedAdmin_warningMsg_Ok.Focus()));
         }
 
         private void ProcessWindow_Loaded()
@@ -81,7 +81,7 @@ namespace NormeLor
             // without leaving it pinned on top.
             this.Topmost = true;
             this.Topmost = false;
-            this.Log(string.Format("---- Window Loaded : Focus()= {0}", (object)this.Focus()));
+            this.Log(string.Format("---- Window Loaded : Focus()= {0}", this.Focus()));
         }
 
         private void WindowsAudioEndpoint_DevChanged()
@@ -118,7 +118,7 @@ namespace NormeLor
                 await this.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     this.Topmost = setToStatus;
-                    this.Log(string.Format("SetTopmostInThread : set Topmost = {0}{1}.", (object)setToStatus, timeout > 0 ? (object)(" after " + timeout + " ms") : (object)""), false);
+                    this.Log(string.Format("SetTopmostInThread : set Topmost = {0}{1}.", setToStatus, timeout > 0 ? " after " + timeout + " ms" : ""), false);
                 }), DispatcherPriority.Input);
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace NormeLor
             // shown again only when a USB mouse is connected; otherwise it stays hidden.
             this.Cursor = Cursors.None;
             SharedData.NativeMethods.LeftMouseClick(x, y);
-            this.Log(string.Format("Mouse click on ({0}, {1}).{2}", (object)x, (object)y, (object)(string.IsNullOrEmpty(caller) ? "" : " Request from " + caller)));
+            this.Log(string.Format("Mouse click on ({0}, {1}).{2}", x, y, string.IsNullOrEmpty(caller) ? "" : " Request from " + caller));
             if (!this.IsUsbMouseConnected)
                 return;
             SharedData.NativeMethods.SetCursorPos(currentCursorPoint.X, currentCursorPoint.Y);
@@ -149,22 +149,22 @@ namespace NormeLor
             if (dataStrArray.Length >= 3 && !string.IsNullOrEmpty(dataStrArray[2]))
             {
                 this.grid_loadingMsg_percentage.Visibility = Visibility.Visible;
-                this.label_percentage.Content = (object)dataStrArray[2];
+                this.label_percentage.Content = dataStrArray[2];
             }
             else
             {
                 this.grid_loadingMsg_percentage.Visibility = Visibility.Collapsed;
-                this.label_percentage.Content = (object)"";
+                this.label_percentage.Content = "";
             }
             if (dataStrArray.Length >= 4 && !string.IsNullOrEmpty(dataStrArray[3]))
             {
                 this.label_loadingMsg_title.Visibility = Visibility.Visible;
-                this.label_loadingMsg_title.Content = (object)dataStrArray[3];
+                this.label_loadingMsg_title.Content = dataStrArray[3];
             }
             else
             {
                 this.label_loadingMsg_title.Visibility = Visibility.Collapsed;
-                this.label_loadingMsg_title.Content = (object)"";
+                this.label_loadingMsg_title.Content = "";
             }
             if (dataStrArray.Length >= 5 && !string.IsNullOrEmpty(dataStrArray[4]))
             {
@@ -187,22 +187,22 @@ namespace NormeLor
             if (dataStrArray.Length >= 3 && !string.IsNullOrEmpty(dataStrArray[2]))
             {
                 this.grid_loadingMsg_percentage.Visibility = Visibility.Visible;
-                this.label_percentage.Content = (object)dataStrArray[2];
+                this.label_percentage.Content = dataStrArray[2];
             }
             else
             {
                 this.grid_loadingMsg_percentage.Visibility = Visibility.Collapsed;
-                this.label_percentage.Content = (object)"";
+                this.label_percentage.Content = "";
             }
             if (dataStrArray.Length >= 4 && !string.IsNullOrEmpty(dataStrArray[3]))
             {
                 this.label_loadingMsg_title.Visibility = Visibility.Visible;
-                this.label_loadingMsg_title.Content = (object)dataStrArray[3];
+                this.label_loadingMsg_title.Content = dataStrArray[3];
             }
             else
             {
                 this.label_loadingMsg_title.Visibility = Visibility.Collapsed;
-                this.label_loadingMsg_title.Content = (object)"";
+                this.label_loadingMsg_title.Content = "";
             }
             if (dataStrArray.Length >= 5 && !string.IsNullOrEmpty(dataStrArray[4]))
             {
@@ -268,14 +268,13 @@ namespace NormeLor
                 IReadOnlyList<Windows.Devices.Radios.Radio> readOnlyList = await Windows.Devices.Radios.Radio.GetRadiosAsync();
                 foreach (Windows.Devices.Radios.Radio radio in readOnlyList)
                 {
-                    this.Log(string.Format("Radio device : Name={0}, Kind={1}, State={2}", (object)radio.Name, (object)radio.Kind, (object)radio.State));
+                    this.Log(string.Format("Radio device : Name={0}, Kind={1}, State={2}", radio.Name, radio.Kind, radio.State));
                     // Every WiFi radio found is subscribed. With several, mRadioWifi ends up
                     // holding the last one.
                     if (radio.Kind == Windows.Devices.Radios.RadioKind.WiFi)
                     {
                         this.mRadioWifi = radio;
-                        Windows.Foundation.TypedEventHandler<Windows.Devices.Radios.Radio, object> typedEventHandler = new Windows.Foundation.TypedEventHandler<Windows.Devices.Radios.Radio, object>(this.RadioWifi_StateChanged);
-                        this.mRadioWifi.StateChanged += typedEventHandler;
+                        this.mRadioWifi.StateChanged += this.RadioWifi_StateChanged;
                         // When a wired connection is present, only the icon's visibility is set,
                         // and the current icon brush is kept.
                         if (this.isLanConnected)
@@ -326,9 +325,9 @@ namespace NormeLor
                                 // that finds nothing or a non-ImageBrush leaves the icon
                                 // unchanged.
                                 if (API.GetTheme() == API.CustomTheme.Dark && MainWindow.isInEntryUI)
-                                    resx = this.TryFindResource((object)(this.ResourceKey_CurrentWifiStatus + MainWindow.Keyword_forEntryUI));
+                                    resx = this.TryFindResource(this.ResourceKey_CurrentWifiStatus + MainWindow.Keyword_forEntryUI);
                                 else
-                                    resx = this.TryFindResource((object)this.ResourceKey_CurrentWifiStatus);
+                                    resx = this.TryFindResource(this.ResourceKey_CurrentWifiStatus);
                                 if (resx != null && resx is ImageBrush)
                                     await this.Dispatcher.BeginInvoke((Action)(() => this.CurrentWifiStatus = resx as ImageBrush), DispatcherPriority.Input);
                             }

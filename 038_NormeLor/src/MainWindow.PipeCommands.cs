@@ -54,7 +54,7 @@ namespace NormeLor
                 // that read dataStrArray[2] without a length check (ChangeComponent,
                 // ForwardToComponent) throw IndexOutOfRange and fall into the catch, which answers
                 // 0x00.
-                String[] dataStrArray = dataStr.Split(Convert.ToChar(";"));
+                String[] dataStrArray = dataStr.Split(';');
 
                 if (dataStrArray?.Length > 1)
                 {
@@ -370,7 +370,7 @@ namespace NormeLor
                             // 0x00. A missing value returns -1 and is allowed. The cast assumes
                             // the registry value is a DWORD; any other type throws and falls into
                             // the catch.
-                            var isGamepadEnabled = SharedData.API.GetRegValue($@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
+                            var isGamepadEnabled = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
                             if ((int)isGamepadEnabled == 0)
                             {
                                 returnByteArray = new Byte[1];
@@ -383,7 +383,7 @@ namespace NormeLor
                             break;
                         case "GoToDesktopMode":
 
-                            var isGamepadEnabled2 = SharedData.API.GetRegValue($@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
+                            var isGamepadEnabled2 = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
                             if ((int)isGamepadEnabled2 == 0)
                             {
                                 returnByteArray = new Byte[1];

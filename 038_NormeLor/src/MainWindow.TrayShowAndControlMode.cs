@@ -56,8 +56,7 @@ namespace NormeLor
                         }), DispatcherPriority.Input);
                     }
 
-                    byte[] rtnBytes = new byte[1];
-                    rtnBytes = SendDataToMysticLight(DataCenter.CMD_MysticLight_UnLockUI_Exit);
+                    byte[] rtnBytes = SendDataToMysticLight(DataCenter.CMD_MysticLight_UnLockUI_Exit);
 
                     // The service reply decides the outcome. LockUI_ML means the UI stays locked
                     // and exit is refused. UnLockUI_ML unlocks and also tells Settings. UnLockUI

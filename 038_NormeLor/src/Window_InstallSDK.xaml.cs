@@ -74,8 +74,8 @@ namespace NormeLor
             double widthRate = screenWidth / WPFWidth;
             double heightRate = screenHeight / WPFHeight;
 
-            Width = ((double)DataCenter.DefaultWidth * (screenWidth / (double)DataCenter.DefaultScreenWidth)) / widthRate;
-            Height = ((double)DataCenter.DefaultHeight * (screenHeight / (double)DataCenter.DefaultScreenHeight)) / heightRate;
+            Width = (DataCenter.DefaultWidth * (screenWidth / DataCenter.DefaultScreenWidth)) / widthRate;
+            Height = (DataCenter.DefaultHeight * (screenHeight / DataCenter.DefaultScreenHeight)) / heightRate;
         }
 
         /// <summary>
@@ -566,7 +566,7 @@ namespace NormeLor
                 // A registry value of exactly 0 means the user chose the mode, and no request is
                 // sent. If the value is missing, the default of -1 is returned and the request
                 // goes out.
-                if ((int)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", (int)-1) == 0)
+                if ((int)API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1) == 0)
                 {
                     // if user set means this app should ignore other app setting
                     return;

@@ -27,8 +27,8 @@ namespace NormeLor
             double widthRate = screenWidth / WPFWidth;
             double heightRate = screenHeight / WPFHeight;
 
-            Width = ((double)DataCenter.DefaultWidth * (screenWidth / (double)DataCenter.DefaultScreenWidth)) / widthRate;
-            Height = ((double)DataCenter.DefaultHeight * (screenHeight / (double)DataCenter.DefaultScreenHeight)) / heightRate;
+            Width = (DataCenter.DefaultWidth * (screenWidth / DataCenter.DefaultScreenWidth)) / widthRate;
+            Height = (DataCenter.DefaultHeight * (screenHeight / DataCenter.DefaultScreenHeight)) / heightRate;
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace NormeLor
         {
             try
             {
-                if ((int)SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", (int)-1) == 0)
+                if ((int)SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1) == 0)
                 {
                     // if user set means this app should ignore other app setting
                     return;

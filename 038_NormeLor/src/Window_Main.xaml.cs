@@ -384,23 +384,22 @@ namespace NormeLor
                                 // checked.
                                 if ((Application.Current.MainWindow != null) && type != Application.Current.MainWindow.GetType())
                                 {
-                                    Window v_wnd = (Window)wnd;
-                                    if (v_wnd.IsVisible)
+                                    if (wnd.IsVisible)
                                     {
                                         // isShowing is overwritten on every visible window, so the
                                         // result reflects only the last visible child window in
                                         // the enumeration, not whether any matched. The final
                                         // "UC_" test already covers the UC_ names listed before
                                         // it.
-                                        if (v_wnd.ToString().IgnoreCaseContains("Window_KeyMappingSettingsV2") ||
-                                            v_wnd.ToString().IgnoreCaseContains("ControlMode") ||
-                                            v_wnd.ToString().IgnoreCaseContains("UC_AiEngine") ||
-                                            v_wnd.ToString().IgnoreCaseContains("InfoWin") ||
-                                            v_wnd.ToString().IgnoreCaseContains("UC_GeneralSettings") ||
-                                            v_wnd.ToString().IgnoreCaseContains("Wnd_ResetDialog") ||
-                                            v_wnd.ToString().IgnoreCaseContains("UC_Service") ||
-                                            v_wnd.ToString().IgnoreCaseContains("CheckDialog") ||
-                                            v_wnd.ToString().IgnoreCaseContains("UC_"))
+                                        if (wnd.ToString().IgnoreCaseContains("Window_KeyMappingSettingsV2") ||
+                                            wnd.ToString().IgnoreCaseContains("ControlMode") ||
+                                            wnd.ToString().IgnoreCaseContains("UC_AiEngine") ||
+                                            wnd.ToString().IgnoreCaseContains("InfoWin") ||
+                                            wnd.ToString().IgnoreCaseContains("UC_GeneralSettings") ||
+                                            wnd.ToString().IgnoreCaseContains("Wnd_ResetDialog") ||
+                                            wnd.ToString().IgnoreCaseContains("UC_Service") ||
+                                            wnd.ToString().IgnoreCaseContains("CheckDialog") ||
+                                            wnd.ToString().IgnoreCaseContains("UC_"))
                                         {
                                             isShowing = true;
                                         }
@@ -409,7 +408,7 @@ namespace NormeLor
                                             isShowing = false;
                                         }
 
-                                        Log("ChildWindow \"" + v_wnd.ToString() + "\" is showing on top of MainWindow.");
+                                        Log("ChildWindow \"" + wnd.ToString() + "\" is showing on top of MainWindow.");
                                     }
                                 }
                             }
