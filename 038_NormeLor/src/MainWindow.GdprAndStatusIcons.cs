@@ -70,7 +70,7 @@ namespace NormeLor
                     // Each Down press advances 300 device-independent pixels; without Handled
                     // being set below, the ScrollViewer also applies its own line scroll, so one
                     // press can move further than 300.
-                    sv.ScrollToVerticalOffset(sv.VerticalOffset + 300);
+                    sv.ScrollToVerticalOffset(sv.VerticalOffset + ScrollViewerVerticalOffsetIncrement);
 
                     // ScrollToVerticalOffset clamps when the layout updates, but VerticalOffset
                     // may not reflect that yet; clamping by hand keeps the end check below from
@@ -608,7 +608,7 @@ namespace NormeLor
                 {
                     ScrollViewer sv = sender as ScrollViewer;
 
-                    sv.ScrollToVerticalOffset(sv.VerticalOffset + 300);
+                    sv.ScrollToVerticalOffset(sv.VerticalOffset + ScrollViewerVerticalOffsetIncrement);
 
                     if (sv.VerticalOffset > sv.ScrollableHeight)
                     {

@@ -77,7 +77,7 @@ namespace NormeLor
                         }), System.Windows.Threading.DispatcherPriority.Input);
                         // Hard limit of 90 s (90 * 1000 ms) on the whole update, whether or not
                         // the store ever raises an event.
-                        if (DateTime.Now.Subtract(TimeStamp_updatingGameBarApp).TotalMilliseconds > 90 * 1000)
+                        if (DateTime.Now.Subtract(TimeStamp_updatingGameBarApp).TotalMilliseconds > Timeout_updatingGameBarApp)
                         {
                             lock (syncLockObj) { isTimeout_updatingGameBarApp = true; }
                             Log($"call UpdateGameBarAppCompleted() since it's timeout to update GameBar App.");

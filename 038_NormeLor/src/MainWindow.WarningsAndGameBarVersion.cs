@@ -279,12 +279,12 @@ namespace NormeLor
                         // System.Version throws on a malformed string; the catch below logs it and
                         // falls back to the package query.
                         System.Version ver3Sets = new System.Version(regVer);
-                        if (ver3Sets.Major >= 7)
+                        if (ver3Sets.Major >= GameBarAppVer_Major)
                         {
                             // A cached value below the required minor/build is not trusted as the
                             // answer; control falls through to the package query so a newer
                             // install is still detected.
-                            if (ver3Sets.Major > 7 || ver3Sets.Minor > GameBarAppVer_Minor || (ver3Sets.Minor == GameBarAppVer_Minor && ver3Sets.Build >= GameBarAppVer_Build))
+                            if (ver3Sets.Major > GameBarAppVer_Major || ver3Sets.Minor > GameBarAppVer_Minor || (ver3Sets.Minor == GameBarAppVer_Minor && ver3Sets.Build >= GameBarAppVer_Build))
                             {
                                 Windows.ApplicationModel.PackageVersion packageVersion = new Windows.ApplicationModel.PackageVersion()
                                 {
@@ -422,7 +422,7 @@ namespace NormeLor
             // or major 7 with minor above GameBarAppVer_Minor, or equal minor with build at least
             // GameBarAppVer_Build. Keep both copies in step or the cached value and the live value
             // will disagree.
-            return (ver.Major > 7) || (ver.Major == 7 && (ver.Minor > GameBarAppVer_Minor || (ver.Minor == GameBarAppVer_Minor && ver.Build >= GameBarAppVer_Build)));
+            return (ver.Major > GameBarAppVer_Major) || (ver.Major == GameBarAppVer_Major && (ver.Minor > GameBarAppVer_Minor || (ver.Minor == GameBarAppVer_Minor && ver.Build >= GameBarAppVer_Build)));
         }
 
         private bool IsGameBarWidgetVersionUpToDate()
@@ -686,7 +686,7 @@ namespace NormeLor
                     // up to date, or 20 000 ms pass since TimeStamp_updatingGameBarWidget.
                     while (true)
                     {
-                        if (DateTime.Now.Subtract(TimeStamp_updatingGameBarWidget).TotalMilliseconds > 20 * 1000)// 20s
+                        if (DateTime.Now.Subtract(TimeStamp_updatingGameBarWidget).TotalMilliseconds > Timeout_updatingGameBarWidget)// 20s
                         {
                             lock (MainWindow.syncLockObj)
                             {
