@@ -85,7 +85,7 @@ namespace NormeLor
         /// <summary>
         /// Shared log file data to keep locking the specifid file.
         /// </summary>
-        private readonly SharedData.LogWriter LogToFile_0 = SharedData.LogWriter.GlobalInstance;
+        private readonly SharedData.LogWriter LogToFile = SharedData.LogWriter.GlobalInstance;
 
         /// <summary>
         /// -1 means no old process to wait for; it is set only when the WaitForNewInstance argument
@@ -176,12 +176,12 @@ namespace NormeLor
             {
                 string folder_date = DateTime.Now.ToString("yyyy-MM-dd");
 
-                if (!(LogToFile_0.GetFilename().Contains(folder_date)))
+                if (!(LogToFile.GetFilename().Contains(folder_date)))
                 {
-                    LogToFile_0.SetFilename(LogToFile_0.ExeFilename + "_" + folder_date + ".log");
+                    LogToFile.SetFilename(LogToFile.ExeFilename + "_" + folder_date + ".log");
                 }
 
-                LogToFile_0.WriteLine(log);
+                LogToFile.WriteLine(log);
             }
             catch (IOException ex)
             {
@@ -201,7 +201,7 @@ namespace NormeLor
         {
             // The log path must be set before the first Log call, or entries go to the default
             // location.
-            LogToFile_0.SetPath(Path.Combine(SharedData.Data.Root_Folder_in_PData, "Log", "UI"));
+            LogToFile.SetPath(Path.Combine(SharedData.Data.Root_Folder_in_PData, "Log", "UI"));
             Log("\n");
             Log("Arguments:" + String.Join(" ", e.Args));
 
@@ -415,17 +415,17 @@ namespace NormeLor
                 string title = "PELRAVEL Center M";
                 // Custom window message number the running copy handles; sending it to any other
                 // window has no such meaning.
-                uint m_1_UWP_CMD = 13065;
-                IntPtr intPtr_0 = SharedData.NativeMethods.FindWindow(null, title);
-                if (intPtr_0 == IntPtr.Zero)
+                uint wmDuplicateInstance = 13065;
+                IntPtr runningWindowHandle = SharedData.NativeMethods.FindWindow(null, title);
+                if (runningWindowHandle == IntPtr.Zero)
                 {
                     Console.WriteLine("Can not find the window named: " + title);
                     Log("Can not find the window named: " + title);
                 }
                 else
                 {
-                    IntPtr ret = SharedData.NativeMethods.PostMessage(intPtr_0, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
-                    Log($"PostMessage({m_1_UWP_CMD}) to {intPtr_0.ToString("X")} = {ret}");
+                    IntPtr ret = SharedData.NativeMethods.PostMessage(runningWindowHandle, wmDuplicateInstance, IntPtr.Zero, IntPtr.Zero);
+                    Log($"PostMessage({wmDuplicateInstance}) to {runningWindowHandle.ToString("X")} = {ret}");
 
                     // A zero return means PostMessage failed, so the Maximize request is sent
                     // through the shared data channel instead.
@@ -447,8 +447,8 @@ namespace NormeLor
                         {
                             if (currentProcess.Id != theOthers[i].Id)
                             {
-                                IntPtr ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, m_1_UWP_CMD, IntPtr.Zero, IntPtr.Zero);
-                                Log($"PostMessage({m_1_UWP_CMD}) to {theOthers[i].Id}::{theOthers[i].MainWindowHandle.ToString("X")} = {ret}");
+                                IntPtr ret = SharedData.NativeMethods.PostMessage(theOthers[i].MainWindowHandle, wmDuplicateInstance, IntPtr.Zero, IntPtr.Zero);
+                                Log($"PostMessage({wmDuplicateInstance}) to {theOthers[i].Id}::{theOthers[i].MainWindowHandle.ToString("X")} = {ret}");
 
                                 if (ret == IntPtr.Zero)
                                 {

@@ -761,7 +761,7 @@ namespace NormeLor
         }
         #endregion Usb device event handling methods
 
-        #region Log
+        #region External mouse
         private void InitializeDebounceTimer_WM_DEVICECHANGE()
         {
             _debounceTimer_WM_DEVICECHANGE = new DispatcherTimer();

@@ -112,9 +112,9 @@ namespace NormeLor
         {
             try
             {
-                var NBReg_EnableLEDBar = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
+                var deviceStatusUserSet = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
                 // The cast throws if the value is not an int; the catch below absorbs that.
-                if ((int)NBReg_EnableLEDBar == 0)
+                if ((int)deviceStatusUserSet == 0)
                 {
                     return;
                 }
@@ -289,8 +289,8 @@ namespace NormeLor
         {
             try
             {
-                var NBReg_EnableLEDBar = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
-                if ((int)NBReg_EnableLEDBar == 0)
+                var deviceStatusUserSet = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
+                if ((int)deviceStatusUserSet == 0)
                 {
                     return;
                 }
@@ -559,8 +559,8 @@ namespace NormeLor
         {
             try
             {
-                var NBReg_EnableLEDBar = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
-                if ((int)NBReg_EnableLEDBar == 0)
+                var deviceStatusUserSet = SharedData.API.GetRegValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor", "DeviceStatusUserSet", -1);
+                if ((int)deviceStatusUserSet == 0)
                 {
                     return;
                 }
