@@ -134,9 +134,7 @@ namespace NormeLor
 
       private GamePadListenerV2 mGamePadListener;
 
-      #region 2025-06-12 Hotfix from support
       private Thread GetFocusRepeatedly_Thread;
-      #endregion
 
       private bool mFlag_minimizedByGameLibrary_blockStateChanged = false;
 
