@@ -24,7 +24,7 @@ namespace UC_Connection
 
         public Dictionary<string, IComponentLoader> CmptLoaderPair;
         public Dictionary<string, int> CmptMainEntryRstPair;
-        public bool Flag_UC_UerScen;
+        public bool Flag_UC_UserScen;
 
         internal Object syncLockObj = new Object();
 

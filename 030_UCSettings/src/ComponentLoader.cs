@@ -40,7 +40,7 @@ namespace UC_Settings
 
         public Dictionary<string, IComponentLoader> CmptLoaderPair;
         public Dictionary<string, int> CmptMainEntryRstPair;
-        public bool Flag_UC_UerScen;
+        public bool Flag_UC_UserScen;
 
         /// <summary>Set while the lighting page holds the UI; changed only under syncLockObj.</summary>
         internal bool mFlag_LockUI = false;

@@ -392,7 +392,7 @@ namespace NormeLor
 
         private void Btn_UserScenario_Click(object sender, RoutedEventArgs e)
         {
-            (mCmptLoaderPair["Settings"] as UC_Settings.ComponentLoader).Flag_UC_UerScen = true;
+            (mCmptLoaderPair["Settings"] as UC_Settings.ComponentLoader).Flag_UC_UserScen = true;
             mSelectedCmpt_FromMainMenu = sender;
             // The repeated focus thread is stopped before the page switch, so it does not pull
             // focus back to the menu.
