@@ -59,7 +59,7 @@ namespace UC_ControlMode
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             //Set 8 Style
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
                 grid_content.Height = 1200;
@@ -376,13 +376,13 @@ namespace UC_ControlMode
                 {
                     if (currStep == eCalibrationStep.Trigger)
                     {
-                        img_Calibration_Trigger.Source = _BitmapImageList[currIndex] as ImageSource;
+                        img_Calibration_Trigger.Source = _BitmapImageList[currIndex];
                         img_Calibration_Trigger.Width = img_Calibration_Trigger.Source.Width;
                         img_Calibration_Trigger.Height = img_Calibration_Trigger.Source.Height;
                     }
                     else
                     {
-                        Image_Processing.Source = _BitmapImageList[currIndex] as ImageSource;
+                        Image_Processing.Source = _BitmapImageList[currIndex];
                         Image_Processing.Width = Image_Processing.Source.Width;
                         Image_Processing.Height = Image_Processing.Source.Height;
                     }
@@ -537,7 +537,7 @@ namespace UC_ControlMode
                             {
                                 img_Calibration_BG.Source = this.TryFindResource("PNG_Calibration_BG_1T91") as BitmapImage;
                             }
-                            else if (DataCenter.screenSize == 8)
+                            else if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                             {
                                 img_Calibration_BG.Source = this.TryFindResource("PNG_Calibration_BG_8") as BitmapImage;
                             }
@@ -774,7 +774,7 @@ namespace UC_ControlMode
                                 BitmapImage bfInfo = new BitmapImage(new Uri(string.Format("Images/{0}/Calibration/Trigger_1T91/effects_trigger{1:00}.png", DataCenter.str_CurrentTheme, i), UriKind.RelativeOrAbsolute));
                                 _BitmapImageList.Add(bfInfo);
                             }
-                            else if(DataCenter.screenSize == 8)
+                            else if(DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                             {
                                 BitmapImage bfInfo = new BitmapImage(new Uri(string.Format("Images/{0}/Calibration/Trigger_8/effects_trigger{1:00}.png", DataCenter.str_CurrentTheme, i), UriKind.RelativeOrAbsolute));
                                 _BitmapImageList.Add(bfInfo);
@@ -826,7 +826,7 @@ namespace UC_ControlMode
                         }
                         else
                         {
-                            img_Calibration_BG.Source = DataCenter.screenSize == 8 ? this.TryFindResource("PNG_Calibration_Trigger_8") as BitmapImage : this.TryFindResource("PNG_Calibration_Trigger") as BitmapImage;
+                            img_Calibration_BG.Source = DataCenter.screenSize == DataCenter.ScreenSize.Inch8 ? this.TryFindResource("PNG_Calibration_Trigger_8") as BitmapImage : this.TryFindResource("PNG_Calibration_Trigger") as BitmapImage;
                             img_Calibration_BG.Margin = new Thickness(654, 429, 0, 0);
                         }
                         img_Calibration_BG.Visibility = Visibility.Visible;
@@ -834,7 +834,7 @@ namespace UC_ControlMode
                     img_Calibration_Trigger.Margin = new Thickness(709, 347, 0, 0);
                     // Showing the first trigger frame now keeps the image from being empty before
                     // the first render callback runs.
-                    img_Calibration_Trigger.Source = _BitmapImageList[0] as ImageSource;
+                    img_Calibration_Trigger.Source = _BitmapImageList[0];
                     img_Calibration_Trigger.Width = img_Calibration_Trigger.Source.Width;
                     img_Calibration_Trigger.Height = img_Calibration_Trigger.Source.Height;
                     img_Calibration_Trigger.Visibility = Visibility.Visible;
@@ -906,7 +906,7 @@ namespace UC_ControlMode
                         {
                             img_Calibration_BG.Source = this.TryFindResource("PNG_Calibration_BG_1T91") as BitmapImage;
                         }
-                        else if (DataCenter.screenSize == 8)
+                        else if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                         {
                             img_Calibration_BG.Source = this.TryFindResource("PNG_Calibration_BG_8") as BitmapImage;
                         }
@@ -916,7 +916,7 @@ namespace UC_ControlMode
                         }
                         img_Calibration_BG.Margin = new Thickness(657, 418, 0, 0);
                     }
-                    Image_Processing.Source = _BitmapImageList[0] as ImageSource;
+                    Image_Processing.Source = _BitmapImageList[0];
                     Image_Processing.Width = Image_Processing.Source.Width;
                     Image_Processing.Height = Image_Processing.Source.Height;
                     Image_Processing.Margin = new Thickness(1078, 454, 0, 0);
@@ -980,7 +980,7 @@ namespace UC_ControlMode
 
                     // The first finish frame is shown right away. The handler attached below plays
                     // the remaining 38 frames, and then it sets isCompleted.
-                    Image_Processing.Source = _BitmapImageList[0] as ImageSource;
+                    Image_Processing.Source = _BitmapImageList[0];
                     Image_Processing.Width = Image_Processing.Source.Width;
                     Image_Processing.Height = Image_Processing.Source.Height;
                     Image_Processing.Margin = new Thickness(1078, 454, 0, 0);

@@ -39,7 +39,7 @@ namespace UC_ControlMode
         {
             // Screen size 8 uses a 1200-pixel-high layout. The images and margins below replace
             // the 1080 values set in the XAML.
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
                 grid_main.Height = 1200;

@@ -97,7 +97,7 @@ namespace UC_ControlMode
         {
             // Only the size value 8 changes the height; every other screen size keeps the height
             // set elsewhere.
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 Height = 1200;
             }

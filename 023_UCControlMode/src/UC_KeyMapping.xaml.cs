@@ -552,7 +552,7 @@ namespace UC_ControlMode
 			// Size 8 screens use a taller page and absolute pixel positions for the overlay
 			// images. The 1T91 model has its own artwork and coordinates. Other sizes keep the
 			// XAML layout.
-			if (DataCenter.screenSize == 8)
+			if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
 			{
 				this.Height = 1200;
 				grid_GamePad.Margin = new Thickness(0, 68, 0, 0);
@@ -927,7 +927,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					if (DataCenter.screenSize == 8)
+					if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
 					{
 						DataCenter._UC_KeyMapping.ImgGamePad.Source = this.TryFindResource("PNG_Mapping_GamePadMode_Back_8") as BitmapImage;
 					}
@@ -957,7 +957,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					if (DataCenter.screenSize == 8)
+					if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
 					{
 						DataCenter._UC_KeyMapping.ImgGamePad.Source = this.TryFindResource("PNG_Mapping_GamePadMode_8") as BitmapImage;
 					}
@@ -988,7 +988,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					if (DataCenter.screenSize == 8)
+					if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
 					{
 						DataCenter._UC_KeyMapping.ImgGamePad.Source = this.TryFindResource("PNG_Mapping_GamePadMode_Back_8") as BitmapImage;
 					}
@@ -1018,7 +1018,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					if (DataCenter.screenSize == 8)
+					if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
 					{
 						DataCenter._UC_KeyMapping.ImgGamePad.Source = this.TryFindResource("PNG_Mapping_GamePadMode_8") as BitmapImage;
 					}
@@ -1144,7 +1144,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == 8 ? new Thickness(859, 650, 0, 0) : new Thickness(859, 650, 0, 0);
+					DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == DataCenter.ScreenSize.Inch8 ? new Thickness(859, 650, 0, 0) : new Thickness(859, 650, 0, 0);
 				}
 				DataCenter._UC_KeyMapping.Img_Stick.Visibility = Visibility.Visible;
 			}
@@ -1174,7 +1174,7 @@ namespace UC_ControlMode
 				}
 				else
 				{
-					DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == 8 ? new Thickness(1403, 718, 0, 0) : new Thickness(1404, 718, 0, 0);
+					DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == DataCenter.ScreenSize.Inch8 ? new Thickness(1403, 718, 0, 0) : new Thickness(1404, 718, 0, 0);
 				}
 				DataCenter._UC_KeyMapping.Img_Stick.Visibility = Visibility.Visible;
 			}
@@ -1189,7 +1189,7 @@ namespace UC_ControlMode
 			{
 				// The overlay is moved back to a default spot when focus is lost. The next
 				// GotFocus sets its position again anyway.
-				DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == 8 ? new Thickness(859, 699, 0, 0) : new Thickness(1570, 811, 0, 0);
+				DataCenter._UC_KeyMapping.Img_Stick.Margin = DataCenter.screenSize == DataCenter.ScreenSize.Inch8 ? new Thickness(859, 699, 0, 0) : new Thickness(1570, 811, 0, 0);
 				DataCenter._UC_KeyMapping.Img_Stick.Visibility = Visibility.Collapsed;
 			}
 		}

@@ -76,7 +76,7 @@ namespace UC_ControlMode
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // 8吋 UI
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 // 使用 Height而不是 MinHeight,确保 ScrollViewer 正确计算滚动范围,8门摇杆设定要往下捲
                 this.Height = 1200; 
@@ -644,7 +644,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Left_DeadZone != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Left_DeadZone.Margin = new Thickness(529, 767, 000, 0);// 772 -> 767
                     }
@@ -680,7 +680,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Left_Outer != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Left_Outer.Margin = new Thickness(529, 955, 000, 0);
                     }
@@ -713,7 +713,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Right_DeadZone != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         // The right dead-zone slider rises to 768 on 8-inch screens, one pixel
                         // lower than the left slider's 767. Its resting position is 772 like the
@@ -756,7 +756,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Right_Outer != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Right_Outer.Margin = new Thickness(1256, 955, 000, 0);
                     }
@@ -1002,7 +1002,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Left_DeadZone != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Left_DeadZone.Margin = new Thickness(529, 772, 000, 0);
                 }
@@ -1025,7 +1025,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Left_Outer != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Left_Outer.Margin = new Thickness(529, 960, 000, 0);
                 }
@@ -1048,7 +1048,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Right_DeadZone != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Right_DeadZone.Margin = new Thickness(1256, 772, 000, 0);
                 }
@@ -1071,7 +1071,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Right_Outer != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Right_Outer.Margin = new Thickness(1256, 960, 000, 0);
                 }
@@ -1104,7 +1104,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Left_DeadZone != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Left_DeadZone.Margin = new Thickness(529, 767, 000, 0);
                     }
@@ -1134,7 +1134,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Left_DeadZone != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Left_DeadZone.Margin = new Thickness(529, 772, 000, 0);
                 }
@@ -1168,7 +1168,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Left_Outer != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Left_Outer.Margin = new Thickness(529, 955, 000, 0);
                     }
@@ -1197,7 +1197,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Left_Outer != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Left_Outer.Margin = new Thickness(529, 960, 000, 0);
                 }
@@ -1229,7 +1229,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Right_DeadZone != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Right_DeadZone.Margin = new Thickness(1256, 768, 000, 0);
                     }
@@ -1259,7 +1259,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Right_DeadZone != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Right_DeadZone.Margin = new Thickness(1256, 772, 000, 0);
                 }
@@ -1293,7 +1293,7 @@ namespace UC_ControlMode
                 // 8吋 UI
                 if (Slider_Right_Outer != null)
                 {
-                    if (DataCenter.screenSize == 8)
+                    if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                     {
                         Slider_Right_Outer.Margin = new Thickness(1256, 955, 000, 0);
                     }
@@ -1323,7 +1323,7 @@ namespace UC_ControlMode
             // 8吋 UI
             if (Slider_Right_Outer != null)
             {
-                if (DataCenter.screenSize == 8)
+                if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                 {
                     Slider_Right_Outer.Margin = new Thickness(1256, 960, 000, 0);
                 }

@@ -91,7 +91,7 @@ namespace UC_ControlMode
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
                 if (Img_LeftTrigger != null)

@@ -90,7 +90,7 @@ namespace UC_ControlMode
 
             // Only the 8-size screen swaps in alternate artwork and height. Other sizes keep the
             // XAML defaults.
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
                 if (Img_Vibration_BG != null)

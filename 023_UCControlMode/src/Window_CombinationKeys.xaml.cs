@@ -44,9 +44,9 @@ namespace UC_ControlMode
             // Any width other than exactly 1280 becomes 1920, so only 1280x720 or 1920x1080
             // survive, whatever the computed size was.
             if (this.Width != 1280)
-                this.Width = 1920;
+                this.Width = DefaultScreenWidth;
             if (this.Height != 720)
-                this.Height = 1080;
+                this.Height = DefaultScreenHeight;
 
             DataCenter.Log($"Window Size Change(Combination Keys) Width={this.Width} Height={this.Height}");
         }

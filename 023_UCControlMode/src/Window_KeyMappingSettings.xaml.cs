@@ -51,9 +51,9 @@ namespace UC_ControlMode
             // Any width other than exactly 1280 becomes 1920, so only 1280x720 or 1920x1080
             // survive.
             if (this.Width != 1280)
-                this.Width = 1920;
+                this.Width = DefaultScreenWidth;
             if (this.Height != 720)
-                this.Height = 1080;
+                this.Height = DefaultScreenHeight;
 
             DataCenter.Log($"Window Size Change(Key Mapping Settings) Width={this.Width} Height={this.Height}");
         }
@@ -93,7 +93,7 @@ namespace UC_ControlMode
 
             // A screenSize of 8 swaps in a different background and moves the L2 and R2 images to
             // fixed pixel positions that match it.
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 if (Img_KeyMapping_BG != null)
                 {

@@ -29,7 +29,7 @@ namespace UC_ControlMode
         {
             InitializeComponent();
 
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             { //2K
                 this.Height = 1200;
                 grid_Main.Height = 1200;

@@ -44,11 +44,11 @@ namespace UC_ControlMode
             // or 1080, so the computed size is overridden on most displays.
             if (this.Width != 1280)
             {
-                this.Width = 1920;
+                this.Width = DefaultScreenWidth;
             }
             if (this.Height != 720)
             {
-                this.Height = 1080;
+                this.Height = DefaultScreenHeight;
             }
             DataCenter.Log(string.Format("Window Size Change(Macro Delete) Width={0} Height={1}", this.Width, this.Height));
         }
@@ -103,7 +103,7 @@ namespace UC_ControlMode
 
             // When screenSize is 8, the window, grid and border are set to 1200 high instead of
             // the 1080 given in XAML.
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 Height = 1200;
                 this.grid_MacroDelete.Height = 1200;

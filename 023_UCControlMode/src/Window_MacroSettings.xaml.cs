@@ -69,7 +69,7 @@ namespace UC_ControlMode
         public Window_MacroSettings()
         {
             this.InitializeComponent();
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
                 this.grid_Main.Height = 1200;
@@ -133,7 +133,7 @@ namespace UC_ControlMode
         {
             // When screenSize is 8, the 8-inch background replaces the XAML default. The null
             // check covers a template without that image.
-            if (DataCenter.screenSize == 8 && Img_MacroSetting_BG != null)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8 && Img_MacroSetting_BG != null)
             {
                 System.Windows.Controls.Image imageControl = Img_MacroSetting_BG;
 
@@ -189,7 +189,7 @@ namespace UC_ControlMode
                             // Key images are looked up by the step's KeyName in the map for the
                             // current screen size, and the result is appended to the path of the
                             // current theme.
-                            if (DataCenter.screenSize == 8)
+                            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
                             {
                                 KeyImage.Source = new BitmapImage(new Uri(String.Format("pack://application:,,,/UC_ControlMode;component/Images/{0}/Keys/", DataCenter.str_CurrentTheme) + DataCenter.KeyImageMaps_8inch[fullKeyName]));
                             }

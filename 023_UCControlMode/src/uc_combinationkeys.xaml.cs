@@ -20,7 +20,7 @@ namespace UC_ControlMode
         {
             InitializeComponent();
 
-            if (DataCenter.screenSize == 8)
+            if (DataCenter.screenSize == DataCenter.ScreenSize.Inch8)
             {
                 this.Height = 1200;
             }
