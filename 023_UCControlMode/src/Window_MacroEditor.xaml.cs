@@ -40,9 +40,9 @@ namespace UC_ControlMode
 
         #region Member Function
         /// <summary>
-        /// Sizes the window to the primary screen in device-independent units. Vision and Hight are
-        /// the physical-to-DIP ratios. Example: a 2560-pixel-wide screen at 150% scaling gives
-        /// 1706.67 DIP and a ratio of 1.5, so Width = 1920 × (2560 / 1920) / 1.5 = 1706.67.
+        /// Sizes the window to the primary screen in device-independent units. DPIScalingX and
+        /// DPIScalingY are the physical-to-DIP ratios. Example: a 2560-pixel-wide screen at 150%
+        /// scaling gives 1706.67 DIP and a ratio of 1.5, so Width = 1920 × (2560 / 1920) / 1.5 = 1706.67.
         /// </summary>
         private void SizeChange()
         {
@@ -51,12 +51,12 @@ namespace UC_ControlMode
             double DPIScreenWidth = SystemParameters.PrimaryScreenWidth;
             double DPIScreenHeight = SystemParameters.PrimaryScreenHeight;
 
-            double Vision = CurrentWidth / DPIScreenWidth;
-            double Hight = CurrentHeight / DPIScreenHeight;
+            double DPIScalingX = CurrentWidth / DPIScreenWidth;
+            double DPIScalingY = CurrentHeight / DPIScreenHeight;
 
             DataCenter.Log(string.Format("Window Size Change(Macro Editor) Width={0} Height={1}", Width, Height));
-            Width = DefaultWidth * (CurrentWidth / DefaultScreenWidth) / Vision;
-            Height = DefaultHeight * (CurrentHeight / DefaultScreenHeight) / Hight;
+            Width = DefaultWidth * (CurrentWidth / DefaultScreenWidth) / DPIScalingX;
+            Height = DefaultHeight * (CurrentHeight / DefaultScreenHeight) / DPIScalingY;
             Top = 0;
             Left = 0;
         }
@@ -516,7 +516,7 @@ namespace UC_ControlMode
 
                     // The trigger counts as pressed at or above edge percent of 255, truncated.
                     // Example: 100 needs a full 255; 80 needs 204.
-                    TriggerFlags currentLeftTriggerState = (int)(state.LeftTrigger) >= (int)(255 * (triggerLeftEdge) * 0.01) ? TriggerFlags.Left : TriggerFlags.None;
+                    TriggerFlags currentLeftTriggerState = state.LeftTrigger >= (int)(255 * (triggerLeftEdge) * 0.01) ? TriggerFlags.Left : TriggerFlags.None;
                     if (currentLeftTriggerState != lastLeftTriggerState)
                     {
                         if (!keyTimestamps.ContainsKey(currentLeftTriggerState) && currentLeftTriggerState != TriggerFlags.None)
@@ -589,7 +589,7 @@ namespace UC_ControlMode
                     }
 
                     // Right trigger follows the same press/release steps as the left trigger.
-                    TriggerFlags currentRightTriggerState = (int)(state.RightTrigger) >= (int)(255 * (triggerRightEdge) * 0.01) ? TriggerFlags.Right : TriggerFlags.None;
+                    TriggerFlags currentRightTriggerState = state.RightTrigger >= (int)(255 * (triggerRightEdge) * 0.01) ? TriggerFlags.Right : TriggerFlags.None;
                     if (currentRightTriggerState != lastRightTriggerState)
                     {
                         if (!keyTimestamps.ContainsKey(currentRightTriggerState) && currentRightTriggerState != TriggerFlags.None)
@@ -1114,7 +1114,7 @@ namespace UC_ControlMode
                     {
                         // Restores focus to the edited row. Highlights are cleared on all other
                         // rows and the arrow on every row.
-                        FocusManager.SetFocusedElement(Stack_MacroStep_Content, Stack_MacroStep_Content.Children[stepIndex] as IInputElement);
+                        FocusManager.SetFocusedElement(Stack_MacroStep_Content, Stack_MacroStep_Content.Children[stepIndex]);
                         foreach (UC_MacroStep item in DataCenter._MacroEditor.Stack_MacroStep_Content.Children)
                         {
                             if (stepIndex != (int)item.Tag)
@@ -1216,7 +1216,7 @@ namespace UC_ControlMode
 
                 if (stepIndex >= 0)
                 {
-                    FocusManager.SetFocusedElement(Stack_MacroStep_Content, Stack_MacroStep_Content.Children[stepIndex] as IInputElement);
+                    FocusManager.SetFocusedElement(Stack_MacroStep_Content, Stack_MacroStep_Content.Children[stepIndex]);
                     foreach (UC_MacroStep item in DataCenter._MacroEditor.Stack_MacroStep_Content.Children)
                     {
                         if (stepIndex != (int)item.Tag)
