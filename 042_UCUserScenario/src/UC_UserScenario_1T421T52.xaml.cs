@@ -429,10 +429,7 @@ namespace UC_UserScenario
         /// </summary>
         private void UC_PopupGrid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var PopupGrid_IsVisible = FanInfoGrid.IsVisible;
-
-
-            if ((Boolean)PopupGrid_IsVisible)
+            if (FanInfoGrid.IsVisible)
             {
                 //he的glass.IsVisible == true, 遮罩層可見,接觸不建議執行click相關功能
                 uxMainGrid.Focusable = false;

@@ -412,13 +412,13 @@ namespace UC_UserScenario
         /// </summary>
         private void UC_PopupGrid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool focus = (bool)FanInfoGrid.IsVisible;
+            bool focus = FanInfoGrid.IsVisible;
             uxMainGrid.Focusable = !focus;
         }
 
         private void UC_WarningGrid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool Focus = (bool)WarningGrid.IsVisible;
+            bool Focus = WarningGrid.IsVisible;
             uxMainGrid.Focusable = !Focus;
         }
 
@@ -428,7 +428,7 @@ namespace UC_UserScenario
         /// </summary>
         private void UC_UserScenario_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if ((bool)(sender as UserControl).IsVisible == true)
+            if ((sender as UserControl).IsVisible == true)
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -482,7 +482,7 @@ namespace UC_UserScenario
         private void UC_UserScenario_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (this.IsVisible == false) return;
-            if ((sender != null) && (e.Key == Key.Prior) && ((System.Windows.Visibility)uxApplySP.Visibility == Visibility.Visible))
+            if ((sender != null) && (e.Key == Key.Prior) && (uxApplySP.Visibility == Visibility.Visible))
             {
                 UxApplySP_MouseLeftButtonDown(null, null);
             }
@@ -541,7 +541,7 @@ namespace UC_UserScenario
                         FanRadioButton.Focus();
                         return;
                     }
-                    if ((System.Windows.Visibility)FanInfoGrid.Visibility == Visibility.Visible)
+                    if (FanInfoGrid.Visibility == Visibility.Visible)
                     {
                         FanInfoGrid.Visibility = System.Windows.Visibility.Hidden;
                         FanAdvance_RadioButton.Focus();
@@ -1323,8 +1323,8 @@ namespace UC_UserScenario
         {
             string[] str = (obj as string).Split(';');
 
-            string Type = (string)str[0];
-            string Option = (string)str[1];
+            string Type = str[0];
+            string Option = str[1];
 
             byte[] data = Encoding.UTF8.GetBytes(String.Join(";", "Set", Type, Option));
             DataCenter.componentLoader.SendData(data);

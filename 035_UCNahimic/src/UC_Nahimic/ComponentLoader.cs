@@ -85,7 +85,7 @@ namespace UC_Nahimic
                 var ret = "1";
                 try
                 {
-                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicSupport", (object)"1").ToString();
+                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicSupport", "1").ToString();
                 }
                 catch
                 {

@@ -157,7 +157,7 @@ namespace UC_Nahimic
                 try // 2023.09.01 всегда считали реестр проблемной ерундой, так что TRY ловит эту ошибку на всякий пожарный
                 {
                     // A missing value or a failed read falls back to "1", which shows Movie.
-                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicProfileGet", (object)"1").ToString();
+                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicProfileGet", "1").ToString();
                 }
                 catch
                 {
@@ -217,7 +217,7 @@ namespace UC_Nahimic
                 ini = false;
                 try // 2023.09.01 всегда считали реестр проблемной ерундой, так что TRY ловит эту ошибку на всякий пожарный
                 {
-                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicStatusGet", (object)"1").ToString();
+                    ret = Registry.GetValue(DataCenter.NahimicString, "NahimicStatusGet", "1").ToString();
                 }
                 catch
                 {
