@@ -1115,8 +1115,8 @@ namespace UC_MysticLight
                 foreach (Enum_StyleButton _enum in Enum.GetValues(typeof(Enum_StyleButton)))
                 {
                     EnumStyle _enumStyle = (EnumStyle)Enum.Parse(typeof(EnumStyle), _enum.ToString());
-                    // On 8-inch models the style with value 0 is not offered.
-                    if (SharedData.API.Is8inchModel() && (int)_enumStyle == 0)
+                    // On 8-inch models the Off style is not offered.
+                    if (SharedData.API.Is8inchModel() && _enumStyle == EnumStyle.Off)
                     {
                         continue;
                     }
