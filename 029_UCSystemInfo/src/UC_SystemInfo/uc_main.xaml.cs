@@ -1083,7 +1083,7 @@ namespace UC_SystemInfo
                 sb.Append(Environment.NewLine + "---------------------" + Environment.NewLine +
                 "Panel Info" + Environment.NewLine +
                 "---------------------" + Environment.NewLine);
-                string ppp = UC_Dynamic.PrimaryScreen.DESKTOP.Width + " X " + UC_Dynamic.PrimaryScreen.DESKTOP.Height;
+                string resolution = UC_Dynamic.PrimaryScreen.DESKTOP.Width + " X " + UC_Dynamic.PrimaryScreen.DESKTOP.Height;
                 string pnDPI = null;
                 using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
                 {
@@ -1114,7 +1114,7 @@ namespace UC_SystemInfo
                     monitorName += Convert.ToString(candidate["Caption"]) + "(" + Convert.ToString(candidate["DeviceID"]).Split('\\')[1] + ") / ";
                 }
                 mos.Dispose();
-                sb.Append(monitorName.Remove(monitorName.Length - 3, 3) + ", " + ppp + ", " + refreshRate + ", " + pnDPI + System.Environment.NewLine);
+                sb.Append(monitorName.Remove(monitorName.Length - 3, 3) + ", " + resolution + ", " + refreshRate + ", " + pnDPI + System.Environment.NewLine);
                 sb.Append("True Color mode:" + UC_SystemInfo.Resources.Cfunction.GetTrueColor() + System.Environment.NewLine);
             }
             catch { }
