@@ -23,7 +23,7 @@ namespace UC_AiEngine
         public static string ControlString = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\PELRAVEL\PELRAVEL Center M\OsdEditor";
         MessWin mw;
         /// <summary>
-        /// Not read in the shown code; the UserData paths below are written out in full instead.
+        /// Not read; the UserData paths below are written out in full instead.
         /// </summary>
         string RegPath_UserData = @"Component\AI Engine\UserData\";
         /// <summary>
