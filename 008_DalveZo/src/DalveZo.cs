@@ -3112,8 +3112,8 @@ namespace DalveZo
                 var widgetVersion = GetInstalledGameBarWidgetVersion();
                 // The parts are compared as an ordered version number. A package that is missing
                 // gives a zeroed version, which fails the test.
-                if ((appVersion.Major > 7 || (appVersion.Major == 7 && appVersion.Minor >= 224)) &&
-                    (widgetVersion.Major > 1 || (widgetVersion.Major == 1 && (widgetVersion.Minor > 0 || widgetVersion.Build >= 1))))
+                if (new Version(appVersion.Major, appVersion.Minor) >= new Version(7, 224) &&
+                    new Version(widgetVersion.Major, widgetVersion.Minor, widgetVersion.Build) >= new Version(1, 0, 1))
                 {
                     return true;
                 }

@@ -58,9 +58,8 @@ public partial class GamebarOSDLib : Window
             // A package that was not found yields the default version with every part zero, so
             // this check then returns false. The parts are compared as an ordered version
             // number.
-            if ((gameBarAppVer.Major > 7 || (gameBarAppVer.Major == 7 && gameBarAppVer.Minor >= 224)) &&
-                (gameBarWidgetVer.Major > 1 || (gameBarWidgetVer.Major == 1 &&
-                    (gameBarWidgetVer.Minor > 0 || gameBarWidgetVer.Build >= 1))))
+            if (new Version(gameBarAppVer.Major, gameBarAppVer.Minor) >= new Version(7, 224) &&
+                new Version(gameBarWidgetVer.Major, gameBarWidgetVer.Minor, gameBarWidgetVer.Build) >= new Version(1, 0, 1))
                 return true;
 
             return false;
