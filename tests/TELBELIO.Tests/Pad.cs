@@ -44,15 +44,18 @@ namespace TELBELIO.Tests
 
         private static void Raise(string eventName, DeviceInfo device)
         {
-            var handler = (Delegate)typeof(DeviceListener).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DeviceListener.Instance);
-            handler?.DynamicInvoke(device);
+            EventField(DeviceListener.Instance, typeof(DeviceListener), eventName)?.DynamicInvoke(device);
+        }
+
+        private static Delegate EventField(object owner, Type declaringType, string eventName)
+        {
+            return (Delegate)declaringType.GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         /// <summary>How many handlers an event holds; its field is declared on declaringType.</summary>
         public static int Handlers(object owner, Type declaringType, string eventName)
         {
-            var handler = (Delegate)declaringType.GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-            return handler?.GetInvocationList().Length ?? 0;
+            return EventField(owner, declaringType, eventName)?.GetInvocationList().Length ?? 0;
         }
 
         public static bool WaitUntil(Func<bool> condition, int timeoutMs)
