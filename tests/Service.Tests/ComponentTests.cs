@@ -82,8 +82,9 @@ namespace Service.Tests
         [Fact]
         public void NahimicStartComAnswersTheDataFolder()
         {
-            API_Nahimic.DataCenter.nahimic3 = null;
-            var component = Started(new API_Nahimic.ComponentLoader());
+            // Not through MainEntry: it creates the audio COM control, and Debian's Mono 6.8 aborts
+            // the process when a COM activation fails instead of throwing. StartCom needs no state.
+            var component = new API_Nahimic.ComponentLoader();
 
             Assert.Equal(System.Windows.Forms.Application.StartupPath + "\\Data", Send(component, "Nahimic;StartCom"));
         }
@@ -109,11 +110,12 @@ namespace Service.Tests
         [Fact]
         public void UnknownCommandsComeBackTaggedExceptInNoiseCancellation()
         {
-            API_Nahimic.DataCenter.nahimic3 = null;
             Assert.Equal("After Process in API_MediaGallery:Hello", Send(Started(new API_MediaGallery.ComponentLoader()), "Hello"));
             Assert.Equal("After Process in API_Battery:Hello", Send(Started(new API_Battery.ComponentLoader()), "Hello"));
             Assert.Equal("After Process in API_Service:Hello;1", Send(Started(new API_Service.ComponentLoader()), "Hello;1"));
-            Assert.Equal("After Process in API_Nahimic:Hello", Send(Started(new API_Nahimic.ComponentLoader()), "Hello"));
+            // MainEntry's first step, without its COM activation (see above).
+            API_Nahimic.DataCenter.Processor = new API_Nahimic.CommandProcessor();
+            Assert.Equal("After Process in API_Nahimic:Hello", Send(new API_Nahimic.ComponentLoader(), "Hello"));
             Assert.Equal("", Send(Started(new API_NoiseCancellation.ComponentLoader()), "Hello"));
         }
 
