@@ -1680,7 +1680,7 @@ namespace API_LiveUpdate
                     if (!m_DrvLst_Updating[i].Other.Equals("Mods")
                         && !m_DrvLst_Updating[i].Guid.Equals("GEAR_DEVICE")
                         && !String.IsNullOrEmpty(m_DrvLst_Updating[i].Link)
-                        && !Regex.IsMatch(m_DrvLst_Updating[i].Link, @"^(((http|https):\/\/)?([a-zA-Z0-9])+(\.)(msi|microsoft)+(\.)(com)\/)")
+                        && !Regex.IsMatch(m_DrvLst_Updating[i].Link, @"^((https:\/\/)([a-zA-Z0-9])+(\.)(msi|microsoft)+(\.)(com)\/)")
                         )
                     {
                         Helpers.Log($"\"{m_DrvLst_Updating[i].Name}\"'s download link \"{m_DrvLst_Updating[i].Link}\" is illegal. Ignore it.");

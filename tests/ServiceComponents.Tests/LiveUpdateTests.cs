@@ -29,6 +29,13 @@ namespace ServiceComponents.Tests
             Assert.True(SpinWait.SpinUntil(() => !API_LiveUpdate.DataCenter.IsInstallThreadBusy, 10000));
             Assert.Equal("-1", Encoding.UTF8.GetString(loader.DataReceived(Encoding.UTF8.GetBytes("GetProgress"))));
             Assert.Equal("No update item selected", API_LiveUpdate.DataCenter.InstallResultCode_Reason);
+
+            // An item whose link is plain HTTP is left out before anything is downloaded.
+            File.WriteAllText(Path.Combine(Constants.__FOLDER_PATH_TO_APPLICATION_SETTINGS__, Constants.__FN_DAT_UPDATE_PROGRESS__),
+                @"[{""Name"":""Tool"",""Guid"":""{APP-1}"",""Other"":"""",""Link"":""http://download.msi.com/tool.zip""}]");
+            loader.DataReceived(Encoding.UTF8.GetBytes("Install"));
+            Assert.True(SpinWait.SpinUntil(() => !API_LiveUpdate.DataCenter.IsInstallThreadBusy, 10000));
+            Assert.Equal("No update item selected", API_LiveUpdate.DataCenter.InstallResultCode_Reason);
         }
 
         [Fact]
