@@ -18,11 +18,4 @@ namespace TELBELIO.CalleRen.Core.Architecture.Models
 
         public DeviceType Mode { get; set; }
     }
-
-    public enum DeviceType
-    {
-        Optical,
-        OpticalWireless,
-        Mechanical
-    }
 }
