@@ -258,7 +258,7 @@ namespace UC_GameLibrary
         /// Reads the target of a shortcut 
         /// </summary>
         /// <param name="shortcutPath">The path of a valid .lnk file</param>
-        /// <returns>The .lnks target ( the path of the file to which it points )</returns>
+        /// <returns>The .lnks target ( the path of the file to which it points ), then any arguments after one space</returns>
         private static string GetShortcutTarget(string shortcutPath)
         {
             // Each shortcut helper opens the .lnk through WshShell and returns null on any
@@ -267,9 +267,9 @@ namespace UC_GameLibrary
             {
                 WshShell shell = new WshShell();
                 IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
-                // The arguments are joined straight onto the target with no separator. For
-                // example, target C:\g.exe and arguments -x give "C:\g.exe-x".
-                return shortcut.TargetPath + shortcut.Arguments;
+                // Any arguments follow the target after one space, as the add-game list takes a
+                // shortcut. For example, target C:\g.exe and arguments -x give "C:\g.exe -x".
+                return string.IsNullOrWhiteSpace(shortcut.Arguments) ? shortcut.TargetPath : shortcut.TargetPath + " " + shortcut.Arguments;
             }
             catch (Exception e)
             {

@@ -207,9 +207,8 @@ namespace UC_GameLibrary
                             RTList.RemoveAt(0);
 
                             // Duplicates are collapsed by exact, case-sensitive Id, keeping the
-                            // first entry. The dictionary built later from GL_Items ignores case,
-                            // so two Ids that differ only in case would make ToDictionary throw
-                            // there.
+                            // first entry. The dictionary built later from GL_Items ignores case
+                            // and keeps the first of two Ids that differ only in case.
                             RTList = RTList.GroupBy(x => x.Id).Select(g => g.First()).ToList();
                         }
                         catch (Exception ex)
@@ -350,7 +349,7 @@ namespace UC_GameLibrary
                             }
                         }
                         // 將 Runtime 既有項目建立成字典，供後續同步更新
-                        Dictionary<string, Item> existingItemsDict = GL_Items.ToDictionary(item => item.Id, item => item, StringComparer.OrdinalIgnoreCase);
+                        Dictionary<string, Item> existingItemsDict = GL_Items.GroupBy(item => item.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
                         foreach (GameData_Common gdc in pgList)
                         {
@@ -366,19 +365,26 @@ namespace UC_GameLibrary
                             // The lofdelete list only blocks adding a game as new; a game that is
                             // already cached is still updated even if its Id is on that list.
                             bool isInDeletedIds = deletedIds.Contains(gdc.DisplayName);
-                            if (isExistInCache)
+                            try
                             {
-                                // 若該遊戲條目遊戲在 runtime 已經存在，則進行即時資料更新
-                                UpdateExistingGame(existingItem, gdc);
-                            }
-                            else if (!isInDeletedIds)
-                            {
-                                // 如果是全新發現的遊戲且不在 lofdelete 黑名單內，則建立全新的 Item 並放入前端
-                                Item newItem = CreateNewGameItem(gdc);
-                                if (newItem != null)
+                                if (isExistInCache)
                                 {
-                                    GL_Items.Add(newItem);
+                                    // 若該遊戲條目遊戲在 runtime 已經存在，則進行即時資料更新
+                                    UpdateExistingGame(existingItem, gdc);
                                 }
+                                else if (!isInDeletedIds)
+                                {
+                                    // 如果是全新發現的遊戲且不在 lofdelete 黑名單內，則建立全新的 Item 並放入前端
+                                    Item newItem = CreateNewGameItem(gdc);
+                                    if (newItem != null)
+                                    {
+                                        GL_Items.Add(newItem);
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                LoggerToFile.WriteAsync("pathOfParseGameDataFile PGList item processing failed: " + ex.Message);
                             }
                         }
                         LoggerToFile.WriteAsync("parse game success.");
@@ -547,9 +553,9 @@ namespace UC_GameLibrary
                 if (paths.Length > 1) exePath = paths[1];
             }
 
-            // Only paths ending in ".exe" count as platform games, so a store launch URI falls
-            // into the else branch and needs a file to exist at that exact path.
-            bool isPlatformExist = isValidExeRegular && (im.Publisher?.IgnoreCaseContains("XBox") == true ||
+            // Paths ending in ".exe" and store launch URIs found in pgDict count as platform
+            // games; any other entry needs a file to exist at that exact path.
+            bool isPlatformExist = (isValidExeRegular || pgDict.ContainsKey(exePath ?? "")) && (im.Publisher?.IgnoreCaseContains("XBox") == true ||
                                  im.FileExePath?.IgnoreCaseContains("Steam") == true ||
                                  im.FileExePath?.IgnoreCaseContains("Ubisoft") == true ||
                                  im.FileExePath?.IgnoreCaseContains("uplay") == true ||
