@@ -1784,6 +1784,21 @@ namespace UC_MysticLight
             {
                 List_Profile_Init_Default();
 
+                // Profile_Save writes only the current style of the current profile, so every
+                // style of every profile is written, then the profile's default style again.
+                for (int i = 0; i < DataCenter.List_Profile_Item.Count; i++)
+                {
+                    DataCenter.CurrentProfileIndex = i;
+                    int _StyleSelectedIndex = DataCenter.CurrentStyleIndex;
+                    for (int j = 0; j < DataCenter.CurrentDevice_Item.List_StyleSetting.Count; j++)
+                    {
+                        DataCenter.CurrentStyleIndex = j;
+                        Profile_Save();
+                    }
+                    DataCenter.CurrentStyleIndex = _StyleSelectedIndex;
+                    Profile_Save();
+                }
+
                 DataCenter.CurrentProfileIndex = 0;
 
                 Set_Device_Light();
@@ -3064,11 +3079,10 @@ namespace UC_MysticLight
             try
             {
                 Grid_PopWindow_DiscardChange.Visibility = Visibility.Collapsed;
-                // Cancel keeps the edits and returns focus to the current style. The Close and
-                // Exit branches clear each other's flag rather than their own.
+                // Cancel keeps the edits and returns focus to the current style.
                 if (DataCenter.bModified_ML_Close)
                 {
-                    DataCenter.bModified_ML_Exit = false;
+                    DataCenter.bModified_ML_Close = false;
                     foreach (Button_Style _Button in DataCenter._Mystic_Light.WrapPanel_Style.Children.OfType<Button_Style>())
                     {
                         if (_Button.EnumStyle_Button == DataCenter.CurrentStyle)
@@ -3080,7 +3094,7 @@ namespace UC_MysticLight
                 }
                 else if (DataCenter.bModified_ML_Exit)
                 {
-                    DataCenter.bModified_ML_Close = false;
+                    DataCenter.bModified_ML_Exit = false;
                     foreach (Button_Style _Button in DataCenter._Mystic_Light.WrapPanel_Style.Children.OfType<Button_Style>())
                     {
                         if (_Button.EnumStyle_Button == DataCenter.CurrentStyle)
