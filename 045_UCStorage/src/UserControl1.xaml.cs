@@ -110,7 +110,7 @@ namespace UC_Storage
             {
                 // The Captures folder under the user's Videos folder is used only if it already
                 // exists. Otherwise the result is an empty string, and later copies to or from it
-                // fail quietly.
+                // fail.
                 string gameBarCapturePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "Captures");
                 bool isExisting = Directory.Exists(gameBarCapturePath);
                 if (isExisting)
@@ -267,26 +267,27 @@ namespace UC_Storage
 
         /// <summary>
         /// The destination is created if it is missing. A missing source sets errorMessage and
-        /// copies nothing.
+        /// copies nothing. Returns false when the copy did not complete.
         /// </summary>
-        private void CopyFiles(string sourceFolder, string destinationFolder)
+        private bool CopyFiles(string sourceFolder, string destinationFolder)
         {
             try
             {
                 if (Directory.Exists(sourceFolder) == false)
                 {
                     errorMessage = "The source folder doesn't exist";
-                    return;
+                    return false;
                 }
                 if (Directory.Exists(destinationFolder) == false)
                 {
                     Directory.CreateDirectory(destinationFolder);
                 }
 
-                CopyFilesRecursively(sourceFolder, destinationFolder);
+                return CopyFilesRecursively(sourceFolder, destinationFolder);
             }
             catch (Exception)
             {
+                return false;
             }
         }
 
@@ -434,10 +435,13 @@ namespace UC_Storage
                 SharedData.API.SendDataToMainUI(System.Text.Encoding.UTF8.GetBytes("ShowWaiting"));
                 // This copies from the card folder into the local capture folder. It depends on
                 // GetSDCardSpaceInfo having set fileInSDCardFolderWithDriveLetter.
-                CopyFiles(fileInSDCardFolderWithDriveLetter, gameBarCaptureFolder);
-                SetUIElementFocusable(true);
-                blockMoveToLocalStorageBorder.Focus();
-                gridInfo.Visibility = Visibility.Collapsed;
+                // A failed copy leaves the confirmation open instead of closing it as done.
+                if (CopyFiles(fileInSDCardFolderWithDriveLetter, gameBarCaptureFolder))
+                {
+                    SetUIElementFocusable(true);
+                    blockMoveToLocalStorageBorder.Focus();
+                    gridInfo.Visibility = Visibility.Collapsed;
+                }
                 SharedData.API.SendDataToMainUI(System.Text.Encoding.UTF8.GetBytes("HideWaiting"));
             }
             catch (Exception)
@@ -528,10 +532,12 @@ namespace UC_Storage
             {
                 SharedData.API.SendDataToMainUI(System.Text.Encoding.UTF8.GetBytes("ShowWaiting"));
                 // This copies from the local capture folder to the Captures folder on the card.
-                CopyFiles(gameBarCaptureFolder, fileInSDCardFolderWithDriveLetter);
-                SetUIElementFocusable(true);
-                blockMoveToSDCardBorder.Focus();
-                gridInfo.Visibility = Visibility.Collapsed;
+                if (CopyFiles(gameBarCaptureFolder, fileInSDCardFolderWithDriveLetter))
+                {
+                    SetUIElementFocusable(true);
+                    blockMoveToSDCardBorder.Focus();
+                    gridInfo.Visibility = Visibility.Collapsed;
+                }
                 SharedData.API.SendDataToMainUI(System.Text.Encoding.UTF8.GetBytes("HideWaiting"));
             }
             catch (Exception)

@@ -44,6 +44,25 @@ namespace Screens2.Tests
             Assert.Equal((37.5).ToString() + " GB of " + (119.24).ToString() + " GB used", info.spaceInfo);
         }
 
+        // Without a local Captures folder the destination is empty: the copy must report that it
+        // failed, so the confirmation does not close as done. The control needs WPF: only the copy is run.
+        [Fact]
+        public void Storage_CopyReportsAFailedCopy()
+        {
+            var storage = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(UC_Storage.UserControl1));
+            var copy = typeof(UC_Storage.UserControl1).GetMethod("CopyFiles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            string dir = Path.Combine(Path.GetTempPath(), "storage_copy_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "card"));
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "card", "clip.mp4"), "x");
+                Assert.Equal((object)false, copy.Invoke(storage, new object[] { Path.Combine(dir, "card"), "" }));
+                Assert.Equal((object)true, copy.Invoke(storage, new object[] { Path.Combine(dir, "card"), Path.Combine(dir, "local") }));
+                Assert.True(File.Exists(Path.Combine(dir, "local", "clip.mp4")));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
         [Fact]
         public void SystemInfo_ColumnsPadFullWidthCharactersAsTwo()
         {
