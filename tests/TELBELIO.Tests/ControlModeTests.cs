@@ -73,6 +73,12 @@ namespace TELBELIO.Tests
             Assert.Equal("done", Send(loader, mapping("CRO", false)));
             Assert.True(Pad.WaitUntil(() => Pad.Device.Memory[cro + 1] == 0 && Pad.Device.Memory[cro + 2] == 0, 5000));
             Assert.NotEmpty(Pad.Written(0x22)); // SyncToROM after the writes
+
+            var mappings = DataCenter.gamepad.mappings;
+            mappings.SelectedSource = "CRO";
+            mappings.SelectedTarget = "SQU";
+            mappings.Instance_OnRequestToSave();
+            Assert.True(Pad.WaitUntil(() => Pad.Device.Memory[cro + 3] == 11, 5000));
         }
 
         [Fact]

@@ -126,10 +126,9 @@ namespace LightBrightnessControl
                             string sBrightness = NativeNamedPipeClient.ReadRegistry(NativeNamedPipeClient.RegistryRoot.HKLM, str_reg_ControlMode_, str_reg_LightingBrightness_keyname, out bIsExist);
 
                             int iBrightnessForRegistry = 0;
-                            // IsNumber checks the runtime type, and sBrightness is a string, so
-                            // this test is true whenever the value exists too; the stored value is
-                            // rewritten on every run.
-                            if (!bIsExist || (bIsExist && !IsNumber(sBrightness)))
+                            // Only a missing or non-numeric stored flag is replaced by the current
+                            // brightness; a valid one is kept for SetBrightness to replay.
+                            if (!bIsExist || (bIsExist && !int.TryParse(sBrightness, out _)))
                             {
                                 // Brightness is sampled twice, 1000 ms apart, and only written
                                 // once both readings agree, so a value still settling is not
@@ -157,6 +156,10 @@ namespace LightBrightnessControl
                                     WriteLog("LightsModel != null, loop time : " + iLoopCount.ToString() + " iBrightnessForRegistry != LightsModel.Brightness => continue");
                                     
                                 }
+                            }
+                            else
+                            {
+                                break;
                             }
                         }
                         catch

@@ -182,6 +182,7 @@ namespace API_ControlMode.CalleRenModels
 
             // Index 1 is written on every save, the same value TriggersModel writes for L2 and R2.
             this.Profile[this.SelectedSource].Index = 1;
+            this.Profile[this.SelectedSource].MapKeyName = this.SelectedTarget;
             this.Profile[this.SelectedSource].KeyBasicFlag.MapOrMacroEn = mapEn;
             this.Profile[this.SelectedSource].KeyBasicFlag.KeyTurboEn = this.TurboEn;
             this.Profile[this.SelectedSource].TurboSpeed = this.TurboSpeed;
